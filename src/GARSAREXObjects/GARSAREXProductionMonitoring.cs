@@ -1,0 +1,38 @@
+using System;
+using GARSAREX.ArcLink;
+
+namespace GARSAREX.GARSAREXObjects
+{
+    /* This is a class to support the Production Monitoring object */
+    class GARSAREXProductionMonitoring : GARSAREXGeneral
+    {
+        /// <summary>
+        /// Builds the cache slots for every ProductionMonitoring attribute that ShouldCache
+        /// accepts.
+        /// </summary>
+        public GARSAREXProductionMonitoring(int objectId, ObjectClass classEnumId, int objVendorId, int embeddedObjNum)
+            : base(objectId, classEnumId, objVendorId, embeddedObjNum)
+        {
+            /* Sanity check the class Id to make sure we pasted in the correct one */
+            if (classEnumId != ObjectClass.ProdMon)
+            {
+                throw new ArgumentException("GARSAREXProductMonitor can only have " +
+                                                ObjectClass.ProdMon.ToString() + " (not " + classEnumId.ToString() + ") as class id.");
+            }
+
+            /* Add the ArcLink Attributes we want to cache */
+            foreach (Attributes.ProductionMonitoring enVal in Enum.GetValues(typeof(Attributes.ProductionMonitoring)))
+            {
+                if (this.ShouldCache(enVal))
+                {
+                    // Guard keeps the constructor from throwing when two enum names share a value,
+                    // or the base already added the key.
+                    if (!this.AttrList.ContainsKey((int)enVal))
+                    {
+                        this.AttrList.Add((int)enVal, new GARSAREXAttribute());
+                    }
+                }
+            }
+        }
+    }
+}
