@@ -73,7 +73,7 @@ namespace GARSAREX
 
 
 			if ( xtObject.Owner.Mapped == false )
-			    throw new GARSAREX.ArcLink.ServerException (Responses.ServerError.ConnectionNotEstablished);		
+			    throw new GARSAREX.ServerException (GARSAREX.ServerError.ConnectionNotEstablished);		
 
 			  // The lock keeps the sequence number and the shared send and receive buffers tied to
 			  // a single request until its reply has been parsed.
@@ -161,9 +161,9 @@ namespace GARSAREX
 
 							  // parse the response
 							  if( recvLen <= 0 )
-								  throw new GARSAREX.ArcLink.ServerException ( Responses.ServerError.TimedOut );
+								  throw new GARSAREX.ServerException ( GARSAREX.ServerError.TimedOut );
 							  else if ( recvLen < 10 )
-								  throw new GARSAREX.ArcLink.ServerException ( Responses.ServerError.DataFormatInvalid );
+								  throw new GARSAREX.ServerException ( GARSAREX.ServerError.DataFormatInvalid );
 
 							  errorOffset  =  0;
 							  outPtr	=	0;
@@ -177,7 +177,7 @@ namespace GARSAREX
 							  // A reply to an older request is rejected, and the retry loop
 							  // resends the same frame.
 							  if ( rseq != seq )
-								  throw new GARSAREX.ArcLink.ServerException ( Responses.ServerError.SequenceError );
+								  throw new GARSAREX.ServerException ( GARSAREX.ServerError.SequenceError );
 
 							  uint	err	=	Functions.conv_endian(BitConverter.ToUInt32(recvBytes, outPtr));
 							  outPtr			+=	4;
@@ -198,7 +198,7 @@ namespace GARSAREX
 							  if ( msgType == 5 )
 								  throw new ArcLinkError ( (ErrorCode) err,  obj,  service,  property,  id );
 							  else if ( msgType != 0 )
-								  throw new ServerException ( (Responses.ServerError) err );
+								  throw new ServerException ( (GARSAREX.ServerError) err );
 
 							  // skip over the error bitmask byte
 							  outPtr++;
@@ -235,7 +235,7 @@ namespace GARSAREX
 
 						  break;
 					  }
-					  catch ( GARSAREX.ArcLink.ArcLinkError ) 
+					  catch ( GARSAREX.ArcLinkError ) 
 					  {
 						  // A device error is retried as it is; Retries = 2 allows three attempts
 						  // in all.
@@ -244,7 +244,7 @@ namespace GARSAREX
 						  else
 							  throw;
 					  }
-					  catch ( GARSAREX.ArcLink.ServerException ) 
+					  catch ( GARSAREX.ServerException ) 
 					  {
 						  // Server errors reset the connection before resending; if the reset
 						  // itself fails, the original exception is rethrown.
@@ -278,7 +278,7 @@ namespace GARSAREX
 
 						  // Any other failure, once retries are used up, is wrapped as a
 						  // WindowsError that keeps the original message.
-						  throw new GARSAREX.ArcLink.ServerException ( Responses.ServerError.WindowsError, ex.Message );
+						  throw new GARSAREX.ServerException ( GARSAREX.ServerError.WindowsError, ex.Message );
 					  }	
 
 				  }

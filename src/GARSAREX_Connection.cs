@@ -3154,7 +3154,7 @@ namespace GARSAREX
                 {
                     tmp = this.GetWeldModeCategoryName(obj, (char)i, languageID, returnDefault);
                 }
-                catch (ArcLinkError) { tmp = GARSAREX.Support.Localizer.GetLocalizedUIString("msg_Unknown"); }
+                catch (ArcLinkError) { tmp = GARSAREX.Localizer.GetLocalizedUIString("msg_Unknown"); }
                 list.Insert(i, tmp);
             }
             return list;

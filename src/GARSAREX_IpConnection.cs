@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using GARSAREX.ArcLink;
 using GARSAREX.Support;
-using GARSAREX.Devices;
 
 namespace GARSAREX
 {

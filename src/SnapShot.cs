@@ -5,7 +5,7 @@ using System.Text;
 using System.IO;
 using System.Threading;
 using GARSAREX.ArcLink;
-using GARSAREX.ArcLink.Attributes;
+using static GARSAREX.ArcLink.Attributes;
 
 namespace GARSAREX
 {
@@ -466,7 +466,7 @@ namespace GARSAREX
 					try
 					{
 						ZLibError err = Functions.Uncompress(uncompress, ref destLen, compress, compress.Length);
-						if (err != ZLibError.Z_OK)
+						if (err != ZLibError.Success)
 						{
 							throw new System.ApplicationException("Failed to uncompress this Snapshot file (" + err.ToString() + ").");
 						}

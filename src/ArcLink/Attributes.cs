@@ -907,7 +907,10 @@ namespace GARSAREX.ArcLink
             CTWDAmperage = 0x7C01,
             NumberOfCategories = 0x7C06,
             SystemTypeSelection = 0x7C0B,
-            SenseLeadLossConfig = 0x7C0C
+            SenseLeadLossConfig = 0x7C0C,
+            PreflowTimer_AutoSuggestionEnabled = 0x7C0D,
+            RunInWFS_AutoSuggestionEnabled = 0x7C0E,
+            StartWFS_AutoSuggestionEnabled = 0x7C0F
         };
         
         /// <summary>

@@ -147,6 +147,9 @@ namespace GARSAREX.ArcLink
         DisabledPhaseGen  = 0x800B, //!< Disabled phase generator object
         DisabledProdMon   = 0x8011, //!< Prod Mon disabled object
 
+        NotValid          = -1,     //!< No machine object
+        RemoteIOControllerMapping = 0x4000, //!< Remapping bit, cleared by the class normalizers
+
         //Boot classes --- a successful boot attempt will lose the boot bits
         BootACDCSlave     = 0xFFFC,  //!< Master is in Bootflash, Slave is ACDC power source
         BootEnetSlave     = 0xFFFD,  //!< Booting Ethernet (which is a virtual object)
@@ -210,10 +213,13 @@ namespace GARSAREX.ArcLink
         EthernetProdMonAccess,
         DaqTooManyChannels,
         DaqIncorrectChanRq,
+        MalformedPacket,
+        ParameterNotFound,
+        InvalidData,
 
         /// <summary>
-        /// Explicit values restart here, so the implicit sequence above ends at DaqIncorrectChanRq
-        /// with 45.
+        /// Explicit values restart here, so the implicit sequence above ends at InvalidData
+        /// with 48.
         /// </summary>
         FanucProxyNoMap   = 0x1101,  //!< Fanuc Proxy No Object Mapped
         FanucProxyTimeout = 0x1102,  //!< Fanuc Proxy Timeout for Peripheral uC Response
@@ -246,7 +252,8 @@ namespace GARSAREX.ArcLink
         Unsigned2   , //!< Unsigned 16-bit integer
         Unsigned4   , //!< Unsigned 32-bit integer
         Float       , //!< Four-byte scientific notation floating-point
-        Ascii         //!< ASCII string
+        Ascii       , //!< ASCII string
+        Custom        //!< Custom type
     }
 
 

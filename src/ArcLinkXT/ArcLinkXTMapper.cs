@@ -711,7 +711,7 @@ namespace GARSAREX.ArcLinkXT
 
             Random rnd = new Random();
 
-            if (actionID == Actions.General.Reset)
+            if (actionID == Actions.General.Recognition)
             {
                 /* Reset action */
                 mapped = false;

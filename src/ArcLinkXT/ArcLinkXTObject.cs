@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using GARSAREX.ArcLink;
-using GARSAREX.ArcLink.Attributes;
+using static GARSAREX.ArcLink.Attributes;
 using System.Collections.ObjectModel;
 
 namespace GARSAREX.ArcLinkXT

@@ -1,8 +1,7 @@
 using System;
 using GARSAREX.ArcLink;
-using GARSAREX.ArcLink.Actions;
-using GARSAREX.ArcLink.Attributes;
-using GARSAREX.ArcLink.Protocol;
+using static GARSAREX.ArcLink.Actions;
+using static GARSAREX.ArcLink.Attributes;
 
 namespace GARSAREX.GARSAREXObjects
 {

@@ -1,6 +1,6 @@
 using System;
 using GARSAREX.ArcLink;
-using GARSAREX.ArcLink.Attributes;
+using static GARSAREX.ArcLink.Attributes;
 
 namespace GARSAREX.GARSAREXObjects
 {

@@ -334,7 +334,7 @@ namespace GARSAREX.UserInterface
 						uiobj = cnx.SearchObjects(0, pe.obcl, true)[0];
 					}
                     parameters[j].enumurationObj = uiobj;
-                    parameters[j].enumurationAlid = pe.alid;
+                    parameters[j].enumurationAlid = Convert.ToInt32(pe.alid);
                     parameters[j].enumerationType = pe.etype;
                     parameters[j].enumerations = P59_Manual_Auto_Select(cnx, parameters[j].enumurationObj);
 				}
@@ -363,7 +363,7 @@ namespace GARSAREX.UserInterface
 						uiobj = cnx.SearchObjects(0, pe.obcl, true)[0];
 					}
 					parameters[j].enumurationObj = uiobj;
-					parameters[j].enumurationAlid = pe.alid;
+					parameters[j].enumurationAlid = Convert.ToInt32(pe.alid);
 					parameters[j].enumerationType = pe.etype;
 					parameters[j].enumerations = cnx.ReadAttributeEnumerationValues(parameters[j].enumurationObj, parameters[j].enumurationAlid);
 				} catch
