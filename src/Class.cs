@@ -823,11 +823,10 @@ namespace GARSAREX
             }
             else // The else shouldn't exist, but this part of the API isn't know. It just gets thrown in as a byte array
             {
-                // data_length counts the 10 header bytes as well as the payload. A value of 30
-                // therefore gives a 20-byte payload. Anything below 10, or longer than the bytes
-                // actually received, is rejected before the copy.
-                int payloadLength = this.header.data_length - AltcpHeader.bytes_size;
-                if (payloadLength < 0 || payloadLength > bytes.Length - AltcpHeader.bytes_size)
+                // data_length counts the bytes after the 10-byte header. A value longer than the
+                // bytes actually received is rejected before the copy.
+                int payloadLength = this.header.data_length;
+                if (payloadLength > bytes.Length - AltcpHeader.bytes_size)
                 {
                     throw new InvalidDataException("data_length does not match the size of the received message.");
                 }

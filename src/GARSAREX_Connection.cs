@@ -299,7 +299,7 @@ namespace GARSAREX
                         vals[sz++] = Functions.conv_endian(BitConverter.ToUInt16(returnBytes, i * 2));
                     // Reaching alid 0xFFFF ends the search, because the next start value would
                     // wrap back to 0.
-                    if (vals[sz - 1] >= ushort.MaxValue) break;
+                    if (sz == 0 || vals[sz - 1] >= ushort.MaxValue) break;
                     // The next pass starts one past the last alid returned. The loop ends when a
                     // pass returns nothing.
                     val = (ushort)(vals[sz - 1] + 1);
@@ -1409,7 +1409,7 @@ namespace GARSAREX
             catch (Exception e) { status = false; }
             if (obj_instances != null)
             {
-                foreach (int i in obj_instances)
+                for (int i = 0; i < obj_instances.Length; i++)
                 {
                     //get object class
                     try { obj_classes[i] = ReadShortAttribute(obj_instances[i], Attributes.General.ClassID); }
@@ -1417,7 +1417,7 @@ namespace GARSAREX
                     catch (ServerException e) { status = false; }
                     catch (Exception e) { status = false; }
                     //Get Silicon SN (Module ID)
-                    try { module_ids[i] = 0; }
+                    try { module_ids[i] = ReadShortAttribute(obj_instances[i], Attributes.General.SiliconSerialNum); }
                     catch (ArcLinkError e) { status = false; }
                     catch (ServerException e) { status = false; }
                     catch (Exception e) { status = false; }

@@ -181,7 +181,8 @@ namespace GARSAREX
                         {
                             List<String> portChoices = GetPortChoices(ports);
 
-                            portName = SelectPort(portChoices);
+                            // The chosen label is "port-model"; the port is the part before the dash.
+                            portName = SelectPort(portChoices).Split('-')[0];
                         }
                     }
 
@@ -226,6 +227,8 @@ namespace GARSAREX
                 {
                     logger.LogDebug("GetPortChoices: Acquire Port");
                     this.AcquirePort(ports[idx]);
+                    // The port is open for the model read, though Connect has not finished.
+                    this.SetConnected(true);
                     try
                     {
                         if (this.Connected)
@@ -239,6 +242,7 @@ namespace GARSAREX
                         // list keeps one entry per port.
                         machName = Localizer.GetLocalizedUIString("msg_Unknown");
                     }
+                    this.SetConnected(false);
                     logger.LogDebug("GetPortChoices: Release Port");
                     this.ReleasePort();
                 }
