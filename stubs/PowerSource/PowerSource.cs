@@ -65,6 +65,10 @@ namespace PowerSource
         public readonly Dictionary<(int, int), Func<Request, byte[]>> ClassActions = new Dictionary<(int, int), Func<Request, byte[]>>();
         /// <summary>Called after an attribute is written (the effect of a write, such as a reset).</summary>
         public readonly Dictionary<int, Action<Request, MachineAttribute>> WriteEffects = new Dictionary<int, Action<Request, MachineAttribute>>();
+        /// <summary>Further server commands, by command number: (payload, client) -> reply data.</summary>
+        public readonly Dictionary<int, Func<byte[], Client, byte[]>> ServerCommands = new Dictionary<int, Func<byte[], Client, byte[]>>();
+        /// <summary>Further ArcLink services (such as BlockRead 5), by service number.</summary>
+        public readonly Dictionary<int, Func<Request, byte[]>> Services = new Dictionary<int, Func<Request, byte[]>>();
 
         private TcpListener listener;
         private Socket udp;
@@ -270,6 +274,7 @@ namespace PowerSource
                 case 12: // GetSessionID, little-endian
                     return BitConverter.GetBytes(Machine.SessionId);
                 default:
+                    if (ServerCommands.TryGetValue(command, out var other)) return other(payload, client);
                     throw new ServerFault(FunctionNotImplemented);
             }
         }
@@ -285,6 +290,7 @@ namespace PowerSource
                     if (req.Id < 512 && GeneralActions.TryGetValue(req.Id, out var action)) return action(req);
                     throw new DeviceError(ActionNotFound);
                 default:
+                    if (Services.TryGetValue(req.Service, out var service)) return service(req);
                     throw new DeviceError(23 /* ServiceNotSupported */);
             }
         }
