@@ -8,7 +8,7 @@ using System.Text.Json;
 namespace PowerSource
 {
     /// <summary>The whole machine: ports, session id and its objects.</summary>
-    public class Machine
+    public partial class Machine
     {
         public List<string> Ports { get; set; } = new List<string> { "EN1" };
         public int SessionId { get; set; } = 1;
@@ -21,7 +21,7 @@ namespace PowerSource
     }
 
     /// <summary>One ArcLink object with its attributes and memory image.</summary>
-    public class MachineObject
+    public partial class MachineObject
     {
         public int Number { get; set; }
         public int ClassId { get; set; }
@@ -75,7 +75,7 @@ namespace PowerSource
     /// One attribute. Type is the ArcLink type byte (0 Boolean ... 13 Float, 14 Ascii); numbers
     /// are kept raw (unscaled) in Value, Low and High; Text holds an Ascii value.
     /// </summary>
-    public class MachineAttribute
+    public partial class MachineAttribute
     {
         public int Id { get; set; }
         public string Name { get; set; } = "";
