@@ -796,9 +796,8 @@ namespace GARSAREX.ArcLinkXT
                             Array.Copy(BitConverter.GetBytes(Functions.conv_endian(theObject.attributes[i].ALID)), 0, outBytes, found * 2, 2);
                             found++;
                             // The list stops at 125 IDs (250 bytes), which keeps within the
-                            // 254-byte buffer. Because the check comes after the increment, maxALs
-                            // + 1 IDs can be returned, for example 4 when maxALs is 3.
-                            if (found * 2 >= 250 || found > maxALs)
+                            // 254-byte buffer, or at maxALs IDs.
+                            if (found * 2 >= 250 || found >= maxALs)
                                 break;
                         }
                     }
@@ -1071,7 +1070,7 @@ namespace GARSAREX.ArcLinkXT
                     // 1-byte attribute fails with RequestSizeInvalid.
                     if (count != 1)
                         throw new ArcLinkError(ErrorCode.RequestSizeInvalid, theObject.objAddress, Service.Write, property, alid);
-                    ((ByteAttribute)attr).SetValue(inBytes[offset]);
+                    ((ByteAttribute)attr).SetValue(inBytes[offset], state);
 
                     // Writing 1 to attribute 23 marks the node online. Nothing in this class ever
                     // sets it back to offline.
@@ -1085,7 +1084,7 @@ namespace GARSAREX.ArcLinkXT
                 {
                     if (count != 2)
                         throw new ArcLinkError(ErrorCode.RequestSizeInvalid, theObject.objAddress, Service.Write, property, alid);
-                    ((ShortAttribute)attr).SetValue(Functions.conv_endian(BitConverter.ToUInt16(inBytes, offset)));
+                    ((ShortAttribute)attr).SetValue(Functions.conv_endian(BitConverter.ToUInt16(inBytes, offset)), state);
                 }
                 else if (attr.AttrType == PropertyType.Unsigned4 ||
                     attr.AttrType == PropertyType.Signed4 ||
