@@ -3220,7 +3220,7 @@ namespace GARSAREX
             byte[] inBytes = this.Action(obj, ArcLink.Actions.WeldController.GetTrimUnscaled, outBytes);
 
             if (inBytes[0] != 0)
-                throw new ArcLinkError((ErrorCode)inBytes[0], obj, Service.Action, Property.Value, (ushort)ArcLink.Actions.WeldController.GetTrimScaled);
+                throw new ArcLinkError((ErrorCode)inBytes[0], obj, Service.Action, Property.Value, (ushort)ArcLink.Actions.WeldController.GetTrimUnscaled);
 
             return Functions.conv_endian(BitConverter.ToUInt16(inBytes, 1));
         }

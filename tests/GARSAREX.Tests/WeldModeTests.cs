@@ -115,5 +115,125 @@ namespace GARSAREX.Tests
                 Assert.Equal(73, modes.Count);
             }
         }
+
+        [Fact]
+        public void NamesWeldModeCategories()
+        {
+            Machine m = WeldMachine();
+            m.WeldCategories.Add(new WeldCategory { Id = 1, Names = { ["eng"] = "Steel", ["deu"] = "Stahl" } });
+            m.WeldCategories.Add(new WeldCategory { Id = 2, Names = { ["eng"] = "Pulse" } });
+            using (StandIn standIn = new StandIn(m))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                Assert.Equal(new[] { "Unknown", "Steel", "Pulse" }, cnx.GetWeldModeCategories(Wc, 3, "eng".ToCharArray(), false));
+                Assert.Equal("Stahl", cnx.GetWeldModeCategoryName(Wc, (char)1, "deu".ToCharArray(), false));
+                Assert.Equal("Pulse", cnx.GetWeldModeCategoryName(Wc, (char)2, "deu".ToCharArray(), true));
+                Assert.Throws<ArcLinkError>(() => cnx.GetWeldModeCategoryName(Wc, (char)2, "deu".ToCharArray(), false));
+            }
+        }
+
+        [Fact]
+        public void ScalesTrimsAndReadsTrimAndSystemInterfaceInfo()
+        {
+            using (StandIn standIn = new StandIn(WeldMachine()))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                Assert.Equal(2, cnx.GetTrimScaled(Wc, 100, 2500, 0x0210, 60));
+                Assert.Equal(30, cnx.GetTrimUnscaled(Wc, 100, 2500, 0x0210, -4));
+                cnx.GetTrimInfo(Wc, 100, 0x0210, out short max, out short min, out Units units, out int decimals, out string name);
+                Assert.Equal((10, -10, Units.None, 1, "Pinch"), (max, min, units, decimals, name));
+                cnx.GetSystemInterfaceInfo(Wc, 100, out short maxFreq, out short nomFreq, out short minFreq, out short maxBal, out short nomBal, out short minBal, out byte dc);
+                Assert.Equal((400, 120, 20, 85, 65, 35, 2), (maxFreq, nomFreq, minFreq, maxBal, nomBal, minBal, dc));
+            }
+        }
+
+        [Fact]
+        public void TrimUnscaledErrorNamesItsOwnAction()
+        {
+            using (StandIn standIn = new StandIn(WeldMachine()))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                ArcLinkError e = Assert.Throws<ArcLinkError>(() => cnx.GetTrimUnscaled(Wc, 100, 2500, 0x0299, 1));
+                Assert.Equal((ErrorCode.AttributeNotFound, (ushort)Actions.WeldController.GetTrimUnscaled), (e.error, e.ALID));
+            }
+        }
+
+        static Machine AutoDataMachine()
+        {
+            Machine m = WeldMachine();
+            m.WeldModes.Single(x => x.Number == 100).AutoData.AddRange(new[]
+            {
+                new AutoDataEntry { AttributeId = (int)Attributes.WeldController.PreflowTimer_AutoSuggestionEnabled, ObjClass = (int)ObjectClass.WeldSeq, State = (int)WeldSeqState.Preflow, Group = 1, Flags = 3 },
+                new AutoDataEntry { AttributeId = (int)Attributes.WeldController.RunInWFS_AutoSuggestionEnabled, ObjClass = (int)ObjectClass.WireDrive, State = (int)WeldSeqState.Strike },
+                new AutoDataEntry { AttributeId = (int)Attributes.WeldController.StartWFS_AutoSuggestionEnabled, ObjClass = (int)ObjectClass.WeldCont, State = (int)WeldSeqState.Crater },
+                new AutoDataEntry { AttributeId = (int)Attributes.WeldController.PreflowTimer_AutoSuggestionEnabled, ObjClass = (int)ObjectClass.WeldSeq, State = (int)WeldSeqState.Postflow },
+                // Start wants the weld controller's StartWFS item, not the sequencer's.
+                new AutoDataEntry { AttributeId = (int)Attributes.WeldController.StartWFS_AutoSuggestionEnabled, ObjClass = (int)ObjectClass.WeldSeq, State = (int)WeldSeqState.Start },
+            });
+            return m;
+        }
+
+        [Fact]
+        public void ListsAutoData()
+        {
+            using (StandIn standIn = new StandIn(AutoDataMachine()))
+            {
+                List<GARSAREX_Connection.AutoData> list = standIn.Tcp().GetAutoDataList(Wc, 100);
+                Assert.Equal(5, list.Count);
+                Assert.Equal(((ushort)0x7C0D, ObjectClass.WeldSeq, (byte)2, (byte)1, (byte)3), (list[0].autoAttribID, list[0].objClass, list[0].state, list[0].autoGroup, list[0].flags));
+                Assert.Equal(((ushort)0x7C0E, ObjectClass.WireDrive, (byte)3), (list[1].autoAttribID, list[1].objClass, list[1].state));
+            }
+        }
+
+        [Fact]
+        public void AutoDataEnabledStatesAcrossThePhases()
+        {
+            using (StandIn standIn = new StandIn(AutoDataMachine()))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                Assert.True(cnx.GetAutoDataEnabledStates(Wc, 100, out bool preflow, out bool runIn, out bool start, out bool crater, out bool burnBack, out bool postFlow));
+                Assert.Equal((true, true, false, true, false, true), (preflow, runIn, start, crater, burnBack, postFlow));
+                Assert.True(cnx.GetAutoDataEnabledStates(Wc, 101, out preflow, out runIn, out start, out crater, out burnBack, out postFlow));
+                Assert.False(preflow || runIn || start || crater || burnBack || postFlow);
+                Assert.False(cnx.GetAutoDataEnabledStates(Wc, 99, out preflow, out runIn, out start, out crater, out burnBack, out postFlow));
+            }
+        }
+
+        [Fact]
+        public void FollowsCrossReferencesBothWays()
+        {
+            Machine m = WeldMachine();
+            m.CrossRefs.Add(new CrossRef { SeqId = 0x7010, AttributeId = (int)Attributes.WeldController.WeldMode, ObjClass = (int)ObjectClass.WeldCont, Group = 2, Schedule = 3 });
+            using (StandIn standIn = new StandIn(m))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                Assert.Equal(0x7010, cnx.GetCrossRefAttribute(0, Attributes.WeldController.WeldMode, ObjectClass.WeldCont, 2, 0, 3));
+                cnx.GetCrossRefAttribute(0, 0x7010, out ushort alid, out ObjectClass cls, out byte group, out byte instance, out byte schedule);
+                Assert.Equal(((ushort)0x0201, ObjectClass.WeldCont, (byte)2, (byte)0, (byte)3), (alid, cls, group, instance, schedule));
+                Assert.Throws<ArcLinkError>(() => cnx.GetCrossRefAttribute(0, Attributes.WeldController.WeldMode, ObjectClass.WeldCont, 1, 0, 3));
+            }
+        }
+
+        [Fact]
+        public void FansOutShortAndByteValuesPerState()
+        {
+            Machine m = WeldMachine();
+            m.Objects[0].Attributes.Add(new MachineAttribute { Id = 0x7020, Name = "SeqTime", Type = 11, Class = 10, Value = 5 });
+            m.Objects[0].Attributes.Add(new MachineAttribute { Id = 0x7021, Name = "SeqFlag", Type = 10, Class = 10 });
+            using (StandIn standIn = new StandIn(m))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                cnx.WriteShortAttributeStateFanout(0, 0x7020, 150, WeldSeqStateMask.Preflow | WeldSeqStateMask.Postflow);
+                cnx.WriteShortAttributeStateFanout(0, 0x7020, new ushort[] { 10, 20 }, WeldSeqStateMask.Start | WeldSeqStateMask.Crater);
+                short[] shorts = cnx.ReadShortAttributeStateFanout(0, 0x7020, WeldSeqStateMask.Idle | WeldSeqStateMask.Preflow | WeldSeqStateMask.Start | WeldSeqStateMask.Crater | WeldSeqStateMask.Postflow);
+                Assert.Equal(new short[] { 5, 0, 150, 0, 10, 0, 0, 0, 0, 20, 0, 150, 0, 0, 0, 0 }, shorts);
+                Assert.Equal("150", cnx.ReadAttribute(0, 0x7020, WeldSeqState.Postflow));
+
+                cnx.WriteByteAttributeStateFanout(0, 0x7021, 1, WeldSeqStateMask.Weld1 | WeldSeqStateMask.Weld2);
+                cnx.WriteByteAttributeStateFanout(0, 0x7021, new byte[] { 7 }, WeldSeqStateMask.Weld2);
+                byte[] bytes = cnx.ReadByteAttributeStateFanout(0, 0x7021, WeldSeqStateMask.Weld1 | WeldSeqStateMask.Weld2 | WeldSeqStateMask.Burnback);
+                Assert.Equal(new byte[] { 0, 0, 0, 0, 0, 0, 1, 7, 0, 0, 0, 0, 0, 0, 0, 0 }, bytes);
+            }
+        }
     }
 }
