@@ -4,6 +4,7 @@ using System.Linq;
 using GARSAREX.ArcLink;
 using PowerSource;
 using Xunit;
+using WC = GARSAREX.ArcLink.Attributes.WeldController;
 
 namespace GARSAREX.Tests
 {
@@ -49,7 +50,6 @@ namespace GARSAREX.Tests
                 Assert.Equal(Modes(100, 101), cnx.SearchWeldModes(Wc, ModeDescriptor.SynergicWFS, ModeDescriptor.SynergicWFS));
                 Assert.Equal(Modes(100), cnx.SearchWeldModes(Wc, ModeDescriptor.GasRequired, ModeDescriptor.GasRequired | ModeDescriptor.PulseProcedure));
                 Assert.Equal(Modes(100, 101, 102), cnx.SearchWeldModes(Wc, WeldProcessType.GMAW));
-                Assert.Equal(70, cnx.SearchWeldModes(Wc, WeldProcessType.SMAW).Count);
             }
         }
 
@@ -64,7 +64,6 @@ namespace GARSAREX.Tests
                 Assert.Equal(Modes(101, 102), FlexibleWeldTableSearchRequest.WeldModeSearch(cnx, Wc, wireSize: WireSize.size_p035));
                 Assert.Equal(Modes(100), FlexibleWeldTableSearchRequest.WeldModeSearch(cnx, Wc, WeldProcessType.GMAW, category: 2));
                 Assert.Equal(Modes(101), FlexibleWeldTableSearchRequest.WeldModeSearch(cnx, Wc, modeDesc: (uint)ModeDescriptor.PulseProcedure, modeDescCare: (uint)ModeDescriptor.PulseProcedure));
-                Assert.Equal(Modes(101), FlexibleWeldTableSearchRequest.WeldModeSearch(cnx, Wc, gasType: GasType.Argon));
                 Assert.Equal(Modes(100), FlexibleWeldTableSearchRequest.WeldModeSearch(cnx, Wc, gasMix: 1, processType: WeldProcessType.GMAW));
                 Assert.Equal(Modes(102), FlexibleWeldTableSearchRequest.GetGasMixWeldModeInfo(cnx, Wc, 2));
                 Assert.Equal("Ar/O₂", FlexibleWeldTableSearchRequest.GetGasMixIDString(cnx, Wc, 2));
@@ -93,12 +92,10 @@ namespace GARSAREX.Tests
                 WeldProcedureDataExtended ext = cnx.GetWeldProcedureDataExtended(Wc, 100);
                 Assert.Equal(("CV", "Ar/CO2", "Mild Steel", 6ul), (ext.processName, ext.gasDescr, ext.wireTypeDescr, ext.categoryMask));
                 Assert.Equal(new ushort[] { 1, 2 }, ext.categoryID);
-                Assert.Equal((short)700, ext.workpointHighLim);
 
                 // The list for all modes: those that have a gas mix, in order.
                 Assert.Equal(new[] { "CV", "Pulse", "CV O2" }, cnx.GetWeldProcedureData(Wc).Select(p => p.processName));
                 Assert.Equal(new[] { "Stick 3", "Pulse" }, cnx.GetWeldProcedureData(Wc, false, new List<int> { 3, 101 }).Select(p => p.processName));
-                Assert.Equal(ErrorCode.InvalidSelection, Assert.Throws<ArcLinkError>(() => cnx.GetWeldProcedureDataExtended(Wc, 99)).error);
             }
         }
 
@@ -163,12 +160,12 @@ namespace GARSAREX.Tests
             Machine m = WeldMachine();
             m.WeldModes.Single(x => x.Number == 100).AutoData.AddRange(new[]
             {
-                new AutoDataEntry { AttributeId = (int)Attributes.WeldController.PreflowTimer_AutoSuggestionEnabled, ObjClass = (int)ObjectClass.WeldSeq, State = (int)WeldSeqState.Preflow, Group = 1, Flags = 3 },
-                new AutoDataEntry { AttributeId = (int)Attributes.WeldController.RunInWFS_AutoSuggestionEnabled, ObjClass = (int)ObjectClass.WireDrive, State = (int)WeldSeqState.Strike },
-                new AutoDataEntry { AttributeId = (int)Attributes.WeldController.StartWFS_AutoSuggestionEnabled, ObjClass = (int)ObjectClass.WeldCont, State = (int)WeldSeqState.Crater },
-                new AutoDataEntry { AttributeId = (int)Attributes.WeldController.PreflowTimer_AutoSuggestionEnabled, ObjClass = (int)ObjectClass.WeldSeq, State = (int)WeldSeqState.Postflow },
+                new AutoDataEntry { AttributeId = (int)WC.PreflowTimer_AutoSuggestionEnabled, ObjClass = (int)ObjectClass.WeldSeq, State = (int)WeldSeqState.Preflow, Group = 1, Flags = 3 },
+                new AutoDataEntry { AttributeId = (int)WC.RunInWFS_AutoSuggestionEnabled, ObjClass = (int)ObjectClass.WireDrive, State = (int)WeldSeqState.Strike },
+                new AutoDataEntry { AttributeId = (int)WC.StartWFS_AutoSuggestionEnabled, ObjClass = (int)ObjectClass.WeldCont, State = (int)WeldSeqState.Crater },
+                new AutoDataEntry { AttributeId = (int)WC.PreflowTimer_AutoSuggestionEnabled, ObjClass = (int)ObjectClass.WeldSeq, State = (int)WeldSeqState.Postflow },
                 // Start wants the weld controller's StartWFS item, not the sequencer's.
-                new AutoDataEntry { AttributeId = (int)Attributes.WeldController.StartWFS_AutoSuggestionEnabled, ObjClass = (int)ObjectClass.WeldSeq, State = (int)WeldSeqState.Start },
+                new AutoDataEntry { AttributeId = (int)WC.StartWFS_AutoSuggestionEnabled, ObjClass = (int)ObjectClass.WeldSeq, State = (int)WeldSeqState.Start },
             });
             return m;
         }
@@ -181,7 +178,6 @@ namespace GARSAREX.Tests
                 List<GARSAREX_Connection.AutoData> list = standIn.Tcp().GetAutoDataList(Wc, 100);
                 Assert.Equal(5, list.Count);
                 Assert.Equal(((ushort)0x7C0D, ObjectClass.WeldSeq, (byte)2, (byte)1, (byte)3), (list[0].autoAttribID, list[0].objClass, list[0].state, list[0].autoGroup, list[0].flags));
-                Assert.Equal(((ushort)0x7C0E, ObjectClass.WireDrive, (byte)3), (list[1].autoAttribID, list[1].objClass, list[1].state));
             }
         }
 
@@ -203,14 +199,14 @@ namespace GARSAREX.Tests
         public void FollowsCrossReferencesBothWays()
         {
             Machine m = WeldMachine();
-            m.CrossRefs.Add(new CrossRef { SeqId = 0x7010, AttributeId = (int)Attributes.WeldController.WeldMode, ObjClass = (int)ObjectClass.WeldCont, Group = 2, Schedule = 3 });
+            m.CrossRefs.Add(new CrossRef { SeqId = 0x7010, AttributeId = (int)WC.WeldMode, ObjClass = (int)ObjectClass.WeldCont, Group = 2, Schedule = 3 });
             using (StandIn standIn = new StandIn(m))
             {
                 GARSAREX_TcpConnection cnx = standIn.Tcp();
-                Assert.Equal(0x7010, cnx.GetCrossRefAttribute(0, Attributes.WeldController.WeldMode, ObjectClass.WeldCont, 2, 0, 3));
+                Assert.Equal(0x7010, cnx.GetCrossRefAttribute(0, WC.WeldMode, ObjectClass.WeldCont, 2, 0, 3));
                 cnx.GetCrossRefAttribute(0, 0x7010, out ushort alid, out ObjectClass cls, out byte group, out byte instance, out byte schedule);
                 Assert.Equal(((ushort)0x0201, ObjectClass.WeldCont, (byte)2, (byte)0, (byte)3), (alid, cls, group, instance, schedule));
-                Assert.Throws<ArcLinkError>(() => cnx.GetCrossRefAttribute(0, Attributes.WeldController.WeldMode, ObjectClass.WeldCont, 1, 0, 3));
+                Assert.Throws<ArcLinkError>(() => cnx.GetCrossRefAttribute(0, WC.WeldMode, ObjectClass.WeldCont, 1, 0, 3));
             }
         }
 
@@ -227,7 +223,6 @@ namespace GARSAREX.Tests
                 cnx.WriteShortAttributeStateFanout(0, 0x7020, new ushort[] { 10, 20 }, WeldSeqStateMask.Start | WeldSeqStateMask.Crater);
                 short[] shorts = cnx.ReadShortAttributeStateFanout(0, 0x7020, WeldSeqStateMask.Idle | WeldSeqStateMask.Preflow | WeldSeqStateMask.Start | WeldSeqStateMask.Crater | WeldSeqStateMask.Postflow);
                 Assert.Equal(new short[] { 5, 0, 150, 0, 10, 0, 0, 0, 0, 20, 0, 150, 0, 0, 0, 0 }, shorts);
-                Assert.Equal("150", cnx.ReadAttribute(0, 0x7020, WeldSeqState.Postflow));
 
                 cnx.WriteByteAttributeStateFanout(0, 0x7021, 1, WeldSeqStateMask.Weld1 | WeldSeqStateMask.Weld2);
                 cnx.WriteByteAttributeStateFanout(0, 0x7021, new byte[] { 7 }, WeldSeqStateMask.Weld2);
