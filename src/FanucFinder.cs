@@ -69,7 +69,7 @@ namespace GARSAREX
 
                 byte[] bytes = Encoding.ASCII.GetBytes(finder);
                 // Sent to port 60007 whichever local port was bound.
-                IPEndPoint sendPoint = new IPEndPoint(IPAddress.Broadcast, 60007);
+                IPEndPoint sendPoint = new IPEndPoint(Functions.BroadcastAddress, 60007);
                 socket.SendTo(bytes, sendPoint);
 
 
@@ -89,7 +89,9 @@ namespace GARSAREX
                 {
                     try
                     {
-                        socket.Shutdown(SocketShutdown.Both);
+                        // Only TCP sockets are shut down; Shutdown throws on a UDP socket.
+                        if (socket.ProtocolType == ProtocolType.Tcp)
+                            socket.Shutdown(SocketShutdown.Both);
                     }
                     finally
                     {

@@ -14,6 +14,11 @@ namespace GARSAREX
     /// </summary>
     public class Functions
     {
+        /// <summary>
+        /// Where the searches, blink, relay and alternate IP requests are sent (UDP 4320 or
+        /// 60007). Point it at 127.0.0.1 to keep them on this machine.
+        /// </summary>
+        public static IPAddress BroadcastAddress = IPAddress.Broadcast;
 
         /// <summary>
         /// Precomputed values of powers of two as floating point numbers.
@@ -478,7 +483,7 @@ namespace GARSAREX
                 // The packet goes to the limited broadcast address, so it can reach a device whose
                 // current IP is on a different subnet. Only the MAC selects the target.
                 IPEndPoint ipEndPoint = new IPEndPoint(
-                        IPAddress.Broadcast, 4320);
+                        BroadcastAddress, 4320);
 
                 socket.SendTo(ipChangeData, ipEndPoint);
             }
@@ -486,9 +491,9 @@ namespace GARSAREX
             {
                 try
                 {
-                    // Shutdown can throw on a connectionless UDP socket. The nested finally makes
-                    // sure Close runs anyway.
-                    socket.Shutdown(SocketShutdown.Both);
+                    // Only TCP sockets are shut down; Shutdown throws on a connectionless UDP socket.
+                    if (socket.ProtocolType == ProtocolType.Tcp)
+                        socket.Shutdown(SocketShutdown.Both);
                 }
                 finally
                 {

@@ -218,7 +218,7 @@ namespace GARSAREX
                 bbytes[4 + n] = Convert.ToByte(Functions.MacToString(nicMAC).Substring(n * 3, 2), 16);
             }
             // Limited broadcast to the same port the multicast search uses.
-            IPEndPoint sendPoint = new IPEndPoint(IPAddress.Broadcast, multicastPort);
+            IPEndPoint sendPoint = new IPEndPoint(Functions.BroadcastAddress, multicastPort);
             socket.SendTo(bbytes, sendPoint);
         }
 
@@ -289,8 +289,8 @@ namespace GARSAREX
                 this.networkAdapters = new List<NetworkAdapter>();
                 Functions.GetAdapterFromNetworkInterface(ref networkAdapters);
                 var na = networkAdapters.FirstOrDefault(n => n.name == adapterName);
-                this.Sockets = new Socket[networkAdapters.Count];
                 this.ResetSockets();
+                this.Sockets = new Socket[networkAdapters.Count];
 
                 if (na != null)
                 {

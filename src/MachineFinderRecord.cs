@@ -412,7 +412,7 @@ namespace GARSAREX
 					data[16] = (byte)(on ? 1 : 0);
 					data[17] = 0;
 					
-					socket.SendTo(data, new IPEndPoint(IPAddress.Broadcast, 4320));
+					socket.SendTo(data, new IPEndPoint(Functions.BroadcastAddress, 4320));
 				}
 			}
 			catch
@@ -446,9 +446,10 @@ namespace GARSAREX
 					{
 						try
 						{
-							// Shutdown can throw on a connectionless socket; the nested finally
-							// makes sure Close still runs.
-							socket.Shutdown(SocketShutdown.Both);
+							// Only TCP sockets are shut down; Shutdown throws on a connectionless
+							// socket.
+							if (socket.ProtocolType == ProtocolType.Tcp)
+								socket.Shutdown(SocketShutdown.Both);
 						}
 						finally
 						{
@@ -579,7 +580,7 @@ namespace GARSAREX
 					data[16] = (byte)(on ? 1 : 0);
 					data[17] = 0;
 					
-					socket.SendTo(data, new IPEndPoint(IPAddress.Broadcast, 4320));
+					socket.SendTo(data, new IPEndPoint(Functions.BroadcastAddress, 4320));
 				}
 			}
 			catch
@@ -618,7 +619,8 @@ namespace GARSAREX
 					{
 						try
 						{
-							socket.Shutdown(SocketShutdown.Both);
+							if (socket.ProtocolType == ProtocolType.Tcp)
+								socket.Shutdown(SocketShutdown.Both);
 						}
 						finally
 						{
