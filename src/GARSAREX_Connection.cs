@@ -3675,6 +3675,7 @@ namespace GARSAREX
             byte[] b = new byte[1];
             b[0] = value;
             this.ArcLinkTransaction(b, obj, Service.Write, (ushort)alid, property, state);
+            this.CachedObjects?.GetObject(obj)?.UpdateCachedProperty(alid, (int)property, b);
         }
 
         /// <summary>Writes the attribute (as a ushort)</summary>
@@ -3688,6 +3689,7 @@ namespace GARSAREX
             byte[] b = new byte[2];
             Array.Copy(BitConverter.GetBytes(Functions.conv_endian(value)), b, 2);
             this.ArcLinkTransaction(b, obj, Service.Write, (ushort)alid, property, state);
+            this.CachedObjects?.GetObject(obj)?.UpdateCachedProperty(alid, (int)property, b);
         }
 
         /// <summary>Writes the attribute (as a uint)</summary>
@@ -3701,6 +3703,7 @@ namespace GARSAREX
             byte[] b = new byte[4];
             Array.Copy(BitConverter.GetBytes(Functions.conv_endian(value)), b, 4);
             this.ArcLinkTransaction(b, obj, Service.Write, (ushort)alid, property, state);
+            this.CachedObjects?.GetObject(obj)?.UpdateCachedProperty(alid, (int)property, b);
         }
 
         /// <summary>Writes the attribute (as a float)</summary>
@@ -3715,6 +3718,7 @@ namespace GARSAREX
             Array.Copy(BitConverter.GetBytes(value), b, 4);
             Functions.conv_endian(b, 4);
             this.ArcLinkTransaction(b, obj, Service.Write, (ushort)alid, property, state);
+            this.CachedObjects?.GetObject(obj)?.UpdateCachedProperty(alid, (int)property, b);
         }
 
         /// <summary>Writes the attribute (as a string)</summary>
@@ -3731,6 +3735,7 @@ namespace GARSAREX
             Array.Copy(Encoding.ASCII.GetBytes(value), b, value.Length);
             b[value.Length] = 0;
             this.ArcLinkTransaction(b, obj, Service.Write, (ushort)alid, property, state);
+            this.CachedObjects?.GetObject(obj)?.UpdateCachedProperty(alid, (int)property, b);
         }
 
 
@@ -3741,6 +3746,7 @@ namespace GARSAREX
             Array.Copy(encoding.GetBytes(value), b, value.Length);
             b[value.Length] = 0;
             this.ArcLinkTransaction(b, obj, Service.Write, (ushort)alid, property, state);
+            this.CachedObjects?.GetObject(obj)?.UpdateCachedProperty(alid, (int)property, b);
         }
 
 
@@ -4253,7 +4259,7 @@ namespace GARSAREX
         /// makes you have extra overhead.
         /// </summary>
         /// <param name="on"> Setting this to TRUE rebuilds the object cache and, if supported, starts
-        /// monitoring the session ID.  Setting this to FALSE drops the object cache. </param>
+        /// monitoring the session ID.  Setting this to FALSE drops the object cache and stops the monitoring. </param>
         /// <param name="monitorSessionId"> whether to start the session ID monitoring thread </param>
         public void TurnOnGARSAREXCache(bool on, bool monitorSessionId = true)
         {
@@ -4286,6 +4292,8 @@ namespace GARSAREX
             {
                 this.logger.LogDebug("Turn OFF GARSAREX Caching");
 
+                // The monitor rebuilds a missing list, so it stops with the cache.
+                StopSessionMonitoring();
                 GARSAREXDestroyObjectList();
             }                       
         }
@@ -4322,7 +4330,7 @@ namespace GARSAREX
                 }
 
 
-                if (this.connected)
+                if (this.connected && !this.sessionThreadKaput)
                 {
                     try
                     {

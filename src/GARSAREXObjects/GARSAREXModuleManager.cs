@@ -217,6 +217,16 @@ namespace GARSAREX.GARSAREXObjects
                             ushort ssn = _connection.ReadShortAttribute(obj.ObjectId, Attributes.General.SiliconSerialNum);
                             // Dips is always passed as -1 here.
                             var garsarexModule = CtorInfo.Invoke(new object[] { obj.ObjectId, obj.VendorId, ssn, -1 });
+                            /* The module's objects are those with its silicon serial number */
+                            foreach (GARSAREXObject embObj in garsarexObjs)
+                            {
+                                if ((embObj.VendorId == GARSAREXObject.ZALBERIX_VENDOR_ID ||
+                                     embObj.VendorId == GARSAREXObject.ZALBERIX_EXTENDED_ID) &&
+                                    ssn == _connection.ReadShortAttribute(embObj.ObjectId, Attributes.General.SiliconSerialNum))
+                                {
+                                    ((GARSAREXModule)garsarexModule).AddObject(embObj);
+                                }
+                            }
                             if (null != minfo)
                             {
                                 /* Add object module info */
