@@ -436,10 +436,11 @@ namespace GARSAREX
             try
             {
                 // If a WeldSetUser section is present in the flash directory, the machine is
-                // G4800. GetFirmwareAddress may also fall back to default addresses without
-                // throwing.
+                // G4800. GetFirmwareAddress does not throw when it is missing (and the default
+                // tables have no WeldSetUser), so the size found decides.
                 GetFirmwareAddress(wsObj, FirmwareFileType.WeldSetUser, ref address, ref size);
-                ret = PowerWaveArchitecture.G4800;
+                if (size != 0)
+                    ret = PowerWaveArchitecture.G4800;
             }
             catch (ArcLinkError e) 
             { 
@@ -1582,10 +1583,13 @@ namespace GARSAREX
         }
 
         /// <summary>
-        /// Does nothing; sending by file type is not supported.
+        /// Sends a flash file to the address of the first section of the given type.
         /// </summary>
         public void SendFile(int obj, string fileName, ArcLink.FirmwareFileType fileType)
         {
+            uint address = 0, size = 0;
+            GetFirmwareAddress(obj, fileType, ref address, ref size);
+            SendFile(obj, fileName, address);
         }
 
         /// <summary>

@@ -31,6 +31,10 @@ namespace PowerSource
         public int? RunClassId { get; set; }
         /// <summary>The class while bootstrapped: 0xFFFF (BootMaster) for object 0, else 0xFFFE (BootSlave).</summary>
         public int? BootClassId { get; set; }
+        /// <summary>The object number while not bootstrapped (taken from Number at the first restart when not given).</summary>
+        public int? RunNumber { get; set; }
+        /// <summary>The object number while bootstrapped (the run number when not given).</summary>
+        public int? BootNumber { get; set; }
         /// <summary>The saved (EE) attribute values at the last SaveFlashAttributesToFlashMemory.</summary>
         public Dictionary<int, double> FlashAttributes { get; set; } = new Dictionary<int, double>();
 
@@ -39,6 +43,12 @@ namespace PowerSource
         internal uint FileNext, FileEnd, HexBase;
 
         public bool Bootstrapped => (Find(24)?.Value ?? 0) != 0 || (Find(0x7822 /* PFC TrueBootstrap */)?.Value ?? 0) != 0;
+    }
+
+    public partial class MachineAttribute
+    {
+        /// <summary>The attribute this one stands for: alid, object class, group, instance, schedule.</summary>
+        public int[] CrossRefOf { get; set; }
     }
 
     public partial class PowerSourceServer
@@ -58,6 +68,8 @@ namespace PowerSource
                     foreach (MachineObject o in objects)
                     {
                         o.RunClassId ??= o.ClassId;
+                        o.RunNumber ??= o.Number;
+                        o.Number = o.Bootstrapped ? o.BootNumber ?? o.RunNumber.Value : o.RunNumber.Value;
                         o.ClassId = o.Bootstrapped ? o.BootClassId ?? (o.Number == 0 ? 0xFFFF : 0xFFFE) : o.RunClassId.Value;
                         o.FileIsOpen = false;
                         Machine.Objects.Add(o);
@@ -120,6 +132,20 @@ namespace PowerSource
                 boot.Value = req.Payload[0] == 0 ? 1 : 0;
                 Restart(new List<MachineObject> { o });
                 return null;
+            };
+        }
+
+        /// <summary>
+        /// CrossReference (9) as far as SendMode0 needs it: [alid u16][class u16][group][instance][schedule]
+        /// -> the id of this object's attribute whose CrossRefOf names that attribute.
+        /// </summary>
+        private void RegisterFirmwareCrossReference()
+        {
+            GeneralActions[9] = req =>
+            {
+                int[] key = { U16(req.Payload, 0), U16(req.Payload, 2), req.Payload[4], req.Payload[5], req.Payload[6] };
+                MachineAttribute a = req.Object.Attributes.FirstOrDefault(x => x.CrossRefOf != null && x.CrossRefOf.SequenceEqual(key));
+                return BE16((a ?? throw new DeviceError(AttributeNotFound)).Id);
             };
         }
 

@@ -32,6 +32,13 @@ namespace GARSAREX.Tests
             return m;
         }
 
+        private static MachineAttribute Add(Machine m, int obj, object id, int type, double value, string text = "")
+        {
+            MachineAttribute a = new MachineAttribute { Id = Convert.ToInt32(id), Name = "A" + Convert.ToInt32(id), Type = type, Class = 2, Value = value, Text = text, High = uint.MaxValue };
+            m.Find(obj).Attributes.Add(a);
+            return a;
+        }
+
         private static string TempFile(string extension, byte[] contents)
         {
             string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + extension);
@@ -40,6 +47,119 @@ namespace GARSAREX.Tests
         }
 
         private static byte[] Bytes(int count, int seed) => Enumerable.Range(0, count).Select(i => (byte)(i * 13 + seed)).ToArray();
+
+        [Fact]
+        public void IdentifiesTheHardware()
+        {
+            Machine m = FirmwareMachine();
+            Add(m, 1, Attributes.WeldController.TrimmerIFeedHigh, 10, 3);
+            Add(m, 2, Attributes.General.HardwareRev, 14, 0, "G8951-2");
+            Add(m, 2, Attributes.WeldController.WeldDevVersion, 12, 1201);
+            m.Objects.Add(new MachineObject { Number = 3, ClassId = 2, SiliconSerial = 0x1004, EmbeddedObject = 1 });
+            using (StandIn standIn = new StandIn(m))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                Assert.Equal(PowerWaveArchitecture.G4800, cnx.GetArchitecture(1));
+                Assert.Equal(PowerWaveArchitecture.L11088, cnx.GetArchitecture(2));
+                Assert.Equal(PowerWaveArchitecture.G4800, cnx.GetArchitecturewhileInBootstrap(0));
+                Assert.True(cnx.HasWeldDevVersionSupport(2));
+                Assert.False(cnx.HasWeldDevVersionSupport(1));
+                Assert.Equal(CalibrationType.G4800, cnx.GetCalibrationType(1));
+                Assert.Equal(CalibrationType.G8951, cnx.GetCalibrationType(2));
+                Assert.Equal(CalibrationType.Unknown, cnx.GetCalibrationType(0));
+                Assert.Equal(2, GARSAREX_Connection.GetModuleID(cnx, 3));
+                Assert.Equal(1, GARSAREX_Connection.GetModuleID(cnx, 1));
+            }
+        }
+
+        [Fact]
+        public void ArchitectureInBootstrapIsL11088WithoutAWeldSetUserSection()
+        {
+            using (StandIn standIn = new StandIn(FirmwareMachine()))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                Assert.Equal(PowerWaveArchitecture.L11088, cnx.GetArchitecturewhileInBootstrap(1)); // directory without it
+                Assert.Equal(PowerWaveArchitecture.L11088, cnx.GetArchitecturewhileInBootstrap(2)); // no directory
+            }
+        }
+
+        [Fact]
+        public void BootstrapsInAndOutFindingTheModuleBySerial()
+        {
+            Machine m = FirmwareMachine();
+            m.Find(2).BootNumber = 7;
+            using (StandIn standIn = new StandIn(m))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                int obj = 2;
+                Assert.False(cnx.IsModuleBootstrapped(obj));
+                cnx.ModuleBootstrap(ref obj, true, msDelay: 0);
+                Assert.Equal(7, obj);
+                Assert.True(cnx.IsModuleBootstrapped(obj));
+                Assert.Equal((ushort)ObjectClass.BootSlave, cnx.ReadShortAttribute(obj, Attributes.General.ClassID));
+                cnx.ModuleBootstrap(ref obj, false);
+                Assert.Equal(2, obj);
+                Assert.False(cnx.IsModuleBootstrapped(obj));
+                Assert.Equal((ushort)ObjectClass.WireDrive, cnx.ReadShortAttribute(obj, Attributes.General.ClassID));
+            }
+        }
+
+        [Fact]
+        public void PfcLeavesTrueBootstrap()
+        {
+            Machine m = FirmwareMachine();
+            m.Objects.Add(new MachineObject { Number = 3, ClassId = (int)ObjectClass.PFC, SiliconSerial = 0x1004 });
+            Add(m, 3, Attributes.PFC.TrueBootstrap, 0, 1);
+            using (StandIn standIn = new StandIn(m))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                int obj = 3;
+                cnx.ModuleBootstrapPFC(ref obj, false);
+                Assert.False(cnx.ReadBooleanAttribute(obj, Attributes.PFC.TrueBootstrap));
+            }
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task BootstrapBurstReachesTheObjectsNotExcluded()
+        {
+            using (StandIn standIn = new StandIn(FirmwareMachine()))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                Assert.True(cnx.SendBootstrapBurst(true));
+                Assert.All(new[] { 0, 1, 2 }, o => Assert.True(cnx.IsModuleBootstrapped(o)));
+                Assert.True(await cnx.SendBootstrapBurstAsync(false, new List<int> { 2 }));
+                Assert.False(cnx.IsModuleBootstrapped(0));
+                Assert.False(cnx.IsModuleBootstrapped(1));
+                Assert.True(cnx.IsModuleBootstrapped(2));
+            }
+        }
+
+        [Fact]
+        public void ResetSystemReturnsWhenTheObjectsAnswerAgain()
+        {
+            using (StandIn standIn = new StandIn(FirmwareMachine()))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                cnx.ResetSystem(1);
+                Assert.True(cnx.ReadBooleanAttribute(0, Attributes.General.Reset));
+                Assert.Equal(new[] { 0, 1, 2 }, cnx.SearchObjects());
+            }
+        }
+
+        [Fact]
+        public void WaitForProgrammingReturnsOnceTheModuleIsOutOfBootstrap()
+        {
+            Machine m = FirmwareMachine();
+            m.Find(1).Find(24).Value = 1;
+            using (StandIn standIn = new StandIn(m))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                ushort ssn = cnx.ReadShortAttribute(1, Attributes.General.SiliconSerialNum);
+                cnx.WriteBooleanAttribute(1, Attributes.General.Bootstrap, false);
+                cnx.WaitForProgramming(ssn);
+                Assert.False(cnx.IsModuleBootstrapped(1));
+            }
+        }
 
         [Fact]
         public void SendsBinaryAndHexFilesIntoMemory()
@@ -68,6 +188,113 @@ namespace GARSAREX.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task SendFileExReportsThroughSendingDataEx()
+        {
+            using (StandIn standIn = new StandIn(FirmwareMachine()))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                byte[] image = Bytes(300, 2);
+                string bin = TempFile(".bin", image);
+                try
+                {
+                    await cnx.SendFileEx(CancellationToken.None, 1, bin, 0x6000, -1, false, 0);
+                    Assert.Equal(3, cnx.SendingDataEx);
+                    Assert.Equal(image, cnx.ReadMemory(1, 0x6000, 300));
+                    cnx.SendingDataEx = 0;
+                    cnx.SendFileEx(CancellationToken.None, 2, bin, 0x6000u, false, 0);
+                    Assert.True(SpinWait.SpinUntil(() => cnx.SendingDataEx >= 2, 10000));
+                    Assert.Equal(3, cnx.SendingDataEx);
+                    Assert.Equal(image, cnx.ReadMemory(2, 0x6000, 300));
+                }
+                finally { File.Delete(bin); }
+            }
+        }
+
+        [Fact]
+        public void SendFileWithTokenStopsWhenCancelled()
+        {
+            using (StandIn standIn = new StandIn(FirmwareMachine()))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                byte[] image = Bytes(601, 3);
+                string bin = TempFile(".bin", image);
+                try
+                {
+                    CancellationTokenSource cts = new CancellationTokenSource();
+                    cnx.OnSendFileProgress += p => { cts.Cancel(); return true; }; // after the first block
+                    Assert.False(cnx.SendFileWithToken(cts.Token, 1, bin, 0x7000, -1, false));
+                    Assert.Equal(image.Take(252), cnx.ReadMemory(1, 0x7000, 252));
+                    Assert.All(cnx.ReadMemory(1, 0x7000 + 252, 349), b => Assert.Equal(0xFF, b));
+                }
+                finally { File.Delete(bin); }
+            }
+        }
+
+        [Fact]
+        public void SendFileBootstrapsAroundTheTransfer()
+        {
+            Machine m = FirmwareMachine();
+            m.Find(1).Find(24).Value = 1; // already bootstrapped: no entry delay
+            using (StandIn standIn = new StandIn(m))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                byte[] image = Bytes(100, 4);
+                string bin = TempFile(".bin", image);
+                try
+                {
+                    cnx.SendFile(1, bin, 0x9000u);
+                    Assert.False(cnx.IsModuleBootstrapped(1));
+                    Assert.Equal(image, cnx.ReadMemory(1, 0x9000, 100));
+                }
+                finally { File.Delete(bin); }
+            }
+        }
+
+        [Fact]
+        public void SendFileByTypeGoesToTheSectionAddress()
+        {
+            Machine m = FirmwareMachine();
+            m.Find(1).Find(24).Value = 1;
+            using (StandIn standIn = new StandIn(m))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                byte[] image = Bytes(100, 5);
+                string bin = TempFile(".bin", image);
+                try
+                {
+                    cnx.SendFile(1, bin, FirmwareFileType.Main);
+                    Assert.Equal(image, cnx.ReadMemory(1, 0x20000, 100));
+                }
+                finally { File.Delete(bin); }
+            }
+        }
+
+        [Fact]
+        public void FlashFileSendBufferSendsToTheDirectorySections()
+        {
+            using (StandIn standIn = new StandIn(FirmwareMachine()))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                byte[] main = Bytes(400, 6), param = Bytes(64, 7), again = Bytes(400, 8);
+                GARSAREX_Connection.FlashFileSendBuffer buffer = new GARSAREX_Connection.FlashFileSendBuffer(cnx, 1);
+                buffer.AddFile(FirmwareFileType.Main, new MemoryStream(main));
+                buffer.AddFile(FirmwareFileType.Param, 2, new MemoryStream(param));
+                Assert.Equal(2, buffer.Count);
+                Assert.True(buffer.SendFiles(false));
+                Assert.Equal(main, cnx.ReadMemory(1, 0x20000, 400));
+                Assert.Equal(param, cnx.ReadMemory(1, 0x8200, 64));
+
+                // Saving the flash attributes puts the module in bootstrap; it leaves it after the send.
+                buffer = new GARSAREX_Connection.FlashFileSendBuffer(cnx, 1) { SaveFlashSavedAttributes = true };
+                buffer.AddFile(FirmwareFileType.Main, new MemoryStream(again));
+                Assert.True(buffer.SaveAttributesAndSendFiles());
+                Assert.False(cnx.IsModuleBootstrapped(1));
+                Assert.Equal(again, cnx.ReadMemory(1, 0x20000, 400));
+                Assert.Equal(5, standIn.Machine.Find(1).FlashAttributes[513]);
+            }
+        }
+
+        [Fact]
         public void ReadsTheFirmwareDirectory()
         {
             using (StandIn standIn = new StandIn(FirmwareMachine()))
@@ -84,6 +311,60 @@ namespace GARSAREX.Tests
                 Assert.Equal((0x20000u, 0x4000u), (address, size));
                 cnx.GetFirmwareAddress(1, FirmwareFileType.Param, 3, ref address, ref size);
                 Assert.Equal((0x8300u, 0x100u), (address, size));
+            }
+        }
+
+        [Fact]
+        public void DefaultAddressesFillInForMissingTypes()
+        {
+            Machine m = FirmwareMachine();
+            Add(m, 1, Attributes.General.HardwareRev, 14, 0, "X1");
+            Add(m, 2, Attributes.General.HardwareRev, 14, 0, "G4800-B");
+            using (StandIn standIn = new StandIn(m))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                uint address = 0, size = 0;
+                cnx.GetFirmwareAddress(1, FirmwareFileType.WeldSet, ref address, ref size); // not in its directory
+                Assert.Equal((0x080000u, 0x020000u), (address, size));
+                cnx.GetDefaultAddressAndSize(2, FirmwareFileType.Main, ref address, ref size);
+                Assert.Equal((0x180000u, 0x200000u), (address, size));
+            }
+        }
+
+        [Fact]
+        public void WeldSetSelectionKeepsTheSetsInTheDirectory()
+        {
+            using (StandIn standIn = new StandIn(FirmwareMachine()))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                List<AttributeEnumeration> options = new List<AttributeEnumeration>
+                    { new AttributeEnumeration(0, "WeldSet"), new AttributeEnumeration(1, "WeldSet2"), new AttributeEnumeration(2, "User") };
+                int init = 0, lo = 0, hi = 2;
+                cnx.WeldSetSelectionAdjust(ref options, ref init, ref lo, ref hi);
+                Assert.Equal(new[] { "WeldSet", "User" }, options.Select(o => o.EnumString));
+            }
+        }
+
+        [Fact]
+        public void SendMode0WithoutWeldDevFlashesTheSequencerAndWritesTheMode()
+        {
+            Machine m = FirmwareMachine();
+            Add(m, 1, Attributes.WeldController.Mode0RamStart, 12, 0x48000);
+            Add(m, 0, 534, 10, 0xFF); // group 0 programmed
+            Add(m, 0, 0x0301, 11, 5).CrossRefOf = new[] { (int)Attributes.WeldController.WeldMode, (int)ObjectClass.WeldCont, 0, 0, 0 };
+            using (StandIn standIn = new StandIn(m))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                byte[] image = Bytes(200, 9);
+                string file = TempFile(".bin", image);
+                try
+                {
+                    cnx.SendMode0(0, 1, file);
+                    Assert.Equal(image, cnx.ReadMemory(0, 0x48000, 200));
+                    Assert.Equal(0, cnx.ReadShortAttribute(0, 0x0301));
+                    Assert.Equal("0", cnx.ReadAttributeLowLimit(0, 0x0301));
+                }
+                finally { File.Delete(file); }
             }
         }
     }
