@@ -38,9 +38,9 @@ namespace PowerSource
         /// <summary>The saved (EE) attribute values at the last SaveFlashAttributesToFlashMemory.</summary>
         public Dictionary<int, double> FlashAttributes { get; set; } = new Dictionary<int, double>();
 
-        // The file being written: next address (binary data), end, and the upper address of hex records.
+        // The file being written: next address of binary data, upper address of hex records.
         internal bool FileIsOpen;
-        internal uint FileNext, FileEnd, HexBase;
+        internal uint FileNext, HexBase;
 
         public bool Bootstrapped => (Find(24)?.Value ?? 0) != 0 || (Find(0x7822 /* PFC TrueBootstrap */)?.Value ?? 0) != 0;
     }
@@ -70,7 +70,7 @@ namespace PowerSource
                         o.RunClassId ??= o.ClassId;
                         o.RunNumber ??= o.Number;
                         o.Number = o.Bootstrapped ? o.BootNumber ?? o.RunNumber.Value : o.RunNumber.Value;
-                        o.ClassId = o.Bootstrapped ? o.BootClassId ?? (o.Number == 0 ? 0xFFFF : 0xFFFE) : o.RunClassId.Value;
+                        o.ClassId = o.Bootstrapped ? o.BootClassId ?? (o.RunNumber == 0 ? 0xFFFF : 0xFFFE) : o.RunClassId.Value;
                         o.FileIsOpen = false;
                         Machine.Objects.Add(o);
                     }
@@ -79,18 +79,17 @@ namespace PowerSource
 
         private void RegisterFirmware()
         {
-            WriteEffects[22] = (req, a) => Restart(Machine.Objects.ToList()); // Reset: the whole system
+            WriteEffects[22] = (req, a) => Restart(req.Object.Number == 0 ? Machine.Objects.ToList() : new List<MachineObject> { req.Object }); // Reset: object 0 resets the system
             WriteEffects[24] = (req, a) => Restart(new List<MachineObject> { req.Object }); // Bootstrap
             WriteEffects[0x7822] = WriteEffects[24]; // PFC TrueBootstrap
 
-            GeneralActions[24] = req => // FileOpen: [0][1][flags][0][address u32][size u32][password u32]
+            GeneralActions[24] = req => // FileOpen: [0][1][flags][0][address u32][size u32][password u32]; the size is not kept
             {
                 MachineObject o = req.Object;
                 if (U32(req.Payload, 12) != 0x08675309) throw new DeviceError(FileOpenPassword);
                 if (o.FileIsOpen) throw new DeviceError(FileOpenOpen);
                 o.FileIsOpen = true;
                 o.FileNext = U32(req.Payload, 4);
-                o.FileEnd = o.FileNext + U32(req.Payload, 8);
                 o.HexBase = 0;
                 return null;
             };

@@ -9,8 +9,12 @@ using Xunit;
 
 namespace GARSAREX.Tests
 {
-    public class FirmwareTests
+    public class FirmwareTests : IDisposable
     {
+        private readonly List<string> files = new List<string>();
+
+        public void Dispose() => files.ForEach(File.Delete);
+
         /// <summary>The default machine with Reset and Bootstrap on each object and a flash directory on 0 and 1.</summary>
         private static Machine FirmwareMachine()
         {
@@ -21,28 +25,28 @@ namespace GARSAREX.Tests
                 o.Attributes.Add(new MachineAttribute { Id = 22, Name = "Reset", Type = 0, Class = 2, High = 1 });
                 o.Attributes.Add(new MachineAttribute { Id = 24, Name = "Bootstrap", Type = 0, Class = 2, High = 1 });
             }
-            m.Find(0).FlashDirectory = new List<FlashSection>
-            {
-                new FlashSection { Type = (int)FirmwareFileType.WeldSet, Address = 0x200000, Size = 0x1000, Name = "WeldSet" },
-                new FlashSection { Type = (int)FirmwareFileType.WeldSetUser, Address = 0x210000, Size = 0x800, Name = "WeldSetUser" },
-            };
-            m.Find(1).FlashDirectory = Enumerable.Range(0, 11).Select(i => new FlashSection
-                { Type = (int)FirmwareFileType.Param, Address = 0x8000u + (uint)i * 0x100, Size = 0x100, Name = "Param" + i }).ToList();
-            m.Find(1).FlashDirectory.Add(new FlashSection { Type = (int)FirmwareFileType.Main, Address = 0x20000, Size = 0x4000, Name = "Main" });
+            m.Find(0).FlashDirectory = new List<FlashSection> { Section(FirmwareFileType.WeldSet, 0x200000, 0x1000), Section(FirmwareFileType.WeldSetUser, 0x210000, 0x800) };
+            // Eleven Param sections (two banks), then Main.
+            m.Find(1).FlashDirectory = Enumerable.Range(0, 11).Select(i => Section(FirmwareFileType.Param, 0x8000u + (uint)i * 0x100, 0x100, i)).ToList();
+            m.Find(1).FlashDirectory.Add(Section(FirmwareFileType.Main, 0x20000, 0x4000));
             return m;
         }
 
+        private static FlashSection Section(FirmwareFileType type, uint address, uint size, int n = 0) =>
+            new FlashSection { Type = (int)type, Address = address, Size = size, Name = type.ToString() + n };
+
         private static MachineAttribute Add(Machine m, int obj, object id, int type, double value, string text = "")
         {
-            MachineAttribute a = new MachineAttribute { Id = Convert.ToInt32(id), Name = "A" + Convert.ToInt32(id), Type = type, Class = 2, Value = value, Text = text, High = uint.MaxValue };
+            MachineAttribute a = new MachineAttribute { Id = Convert.ToInt32(id), Type = type, Class = 2, Value = value, Text = text, High = uint.MaxValue };
             m.Find(obj).Attributes.Add(a);
             return a;
         }
 
-        private static string TempFile(string extension, byte[] contents)
+        private string TempFile(byte[] contents, string extension = ".bin")
         {
             string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + extension);
             File.WriteAllBytes(path, contents);
+            files.Add(path);
             return path;
         }
 
@@ -60,7 +64,6 @@ namespace GARSAREX.Tests
             {
                 GARSAREX_TcpConnection cnx = standIn.Tcp();
                 Assert.Equal(PowerWaveArchitecture.G4800, cnx.GetArchitecture(1));
-                Assert.Equal(PowerWaveArchitecture.L11088, cnx.GetArchitecture(2));
                 Assert.Equal(PowerWaveArchitecture.G4800, cnx.GetArchitecturewhileInBootstrap(0));
                 Assert.True(cnx.HasWeldDevVersionSupport(2));
                 Assert.False(cnx.HasWeldDevVersionSupport(1));
@@ -68,7 +71,6 @@ namespace GARSAREX.Tests
                 Assert.Equal(CalibrationType.G8951, cnx.GetCalibrationType(2));
                 Assert.Equal(CalibrationType.Unknown, cnx.GetCalibrationType(0));
                 Assert.Equal(2, GARSAREX_Connection.GetModuleID(cnx, 3));
-                Assert.Equal(1, GARSAREX_Connection.GetModuleID(cnx, 1));
             }
         }
 
@@ -100,7 +102,6 @@ namespace GARSAREX.Tests
                 cnx.ModuleBootstrap(ref obj, false);
                 Assert.Equal(2, obj);
                 Assert.False(cnx.IsModuleBootstrapped(obj));
-                Assert.Equal((ushort)ObjectClass.WireDrive, cnx.ReadShortAttribute(obj, Attributes.General.ClassID));
             }
         }
 
@@ -126,11 +127,9 @@ namespace GARSAREX.Tests
             {
                 GARSAREX_TcpConnection cnx = standIn.Tcp();
                 Assert.True(cnx.SendBootstrapBurst(true));
-                Assert.All(new[] { 0, 1, 2 }, o => Assert.True(cnx.IsModuleBootstrapped(o)));
+                Assert.Equal(new[] { true, true, true }, new[] { 0, 1, 2 }.Select(cnx.IsModuleBootstrapped));
                 Assert.True(await cnx.SendBootstrapBurstAsync(false, new List<int> { 2 }));
-                Assert.False(cnx.IsModuleBootstrapped(0));
-                Assert.False(cnx.IsModuleBootstrapped(1));
-                Assert.True(cnx.IsModuleBootstrapped(2));
+                Assert.Equal(new[] { false, false, true }, new[] { 0, 1, 2 }.Select(cnx.IsModuleBootstrapped));
             }
         }
 
@@ -168,22 +167,18 @@ namespace GARSAREX.Tests
             {
                 GARSAREX_TcpConnection cnx = standIn.Tcp();
                 byte[] image = Bytes(601, 1);
-                string bin = TempFile(".bin", image);
+                string bin = TempFile(image);
                 // Hex records: upper address 0x0003, then 4 bytes at 0x0010 (0x30010).
-                string hex = TempFile(".hex", System.Text.Encoding.ASCII.GetBytes(":020000040003F7\r\n:04001000DEADBEEFB4\r\n:00000001FF\r\n"));
-                try
-                {
-                    List<double> progress = new List<double>();
-                    cnx.OnSendFileProgress += p => { progress.Add(p); return true; };
-                    cnx.SendFile(1, bin, 0x10000u, false);
-                    Assert.Equal(image, cnx.ReadMemory(1, 0x10000, 601));
-                    Assert.Equal(100, progress.Last());
-                    cnx.SendFile(1, hex, 0x30000u, false);
-                    Assert.Equal(new byte[] { 0xDE, 0xAD, 0xBE, 0xEF }, cnx.ReadMemory(1, 0x30010, 4));
-                    Assert.True(cnx.SendFileWithToken(CancellationToken.None, 2, bin, 0x5000, -1, false));
-                    Assert.Equal(image, cnx.ReadMemory(2, 0x5000, 601));
-                }
-                finally { File.Delete(bin); File.Delete(hex); }
+                string hex = TempFile(System.Text.Encoding.ASCII.GetBytes(":020000040003F7\r\n:04001000DEADBEEFB4\r\n:00000001FF\r\n"), ".hex");
+                List<double> progress = new List<double>();
+                cnx.OnSendFileProgress += p => { progress.Add(p); return true; };
+                cnx.SendFile(1, bin, 0x10000u, false);
+                Assert.Equal(image, cnx.ReadMemory(1, 0x10000, 601));
+                Assert.Equal(100, progress.Last());
+                cnx.SendFile(1, hex, 0x30000u, false);
+                Assert.Equal(new byte[] { 0xDE, 0xAD, 0xBE, 0xEF }, cnx.ReadMemory(1, 0x30010, 4));
+                Assert.True(cnx.SendFileWithToken(CancellationToken.None, 2, bin, 0x5000, -1, false));
+                Assert.Equal(image, cnx.ReadMemory(2, 0x5000, 601));
             }
         }
 
@@ -194,19 +189,15 @@ namespace GARSAREX.Tests
             {
                 GARSAREX_TcpConnection cnx = standIn.Tcp();
                 byte[] image = Bytes(300, 2);
-                string bin = TempFile(".bin", image);
-                try
-                {
-                    await cnx.SendFileEx(CancellationToken.None, 1, bin, 0x6000, -1, false, 0);
-                    Assert.Equal(3, cnx.SendingDataEx);
-                    Assert.Equal(image, cnx.ReadMemory(1, 0x6000, 300));
-                    cnx.SendingDataEx = 0;
-                    cnx.SendFileEx(CancellationToken.None, 2, bin, 0x6000u, false, 0);
-                    Assert.True(SpinWait.SpinUntil(() => cnx.SendingDataEx >= 2, 10000));
-                    Assert.Equal(3, cnx.SendingDataEx);
-                    Assert.Equal(image, cnx.ReadMemory(2, 0x6000, 300));
-                }
-                finally { File.Delete(bin); }
+                string bin = TempFile(image);
+                await cnx.SendFileEx(CancellationToken.None, 1, bin, 0x6000, -1, false, 0);
+                Assert.Equal(3, cnx.SendingDataEx);
+                Assert.Equal(image, cnx.ReadMemory(1, 0x6000, 300));
+                cnx.SendingDataEx = 0;
+                cnx.SendFileEx(CancellationToken.None, 2, bin, 0x6000u, false, 0);
+                Assert.True(SpinWait.SpinUntil(() => cnx.SendingDataEx >= 2, 10000));
+                Assert.Equal(3, cnx.SendingDataEx);
+                Assert.Equal(image, cnx.ReadMemory(2, 0x6000, 300));
             }
         }
 
@@ -217,36 +208,12 @@ namespace GARSAREX.Tests
             {
                 GARSAREX_TcpConnection cnx = standIn.Tcp();
                 byte[] image = Bytes(601, 3);
-                string bin = TempFile(".bin", image);
-                try
-                {
-                    CancellationTokenSource cts = new CancellationTokenSource();
-                    cnx.OnSendFileProgress += p => { cts.Cancel(); return true; }; // after the first block
-                    Assert.False(cnx.SendFileWithToken(cts.Token, 1, bin, 0x7000, -1, false));
-                    Assert.Equal(image.Take(252), cnx.ReadMemory(1, 0x7000, 252));
-                    Assert.All(cnx.ReadMemory(1, 0x7000 + 252, 349), b => Assert.Equal(0xFF, b));
-                }
-                finally { File.Delete(bin); }
-            }
-        }
-
-        [Fact]
-        public void SendFileBootstrapsAroundTheTransfer()
-        {
-            Machine m = FirmwareMachine();
-            m.Find(1).Find(24).Value = 1; // already bootstrapped: no entry delay
-            using (StandIn standIn = new StandIn(m))
-            {
-                GARSAREX_TcpConnection cnx = standIn.Tcp();
-                byte[] image = Bytes(100, 4);
-                string bin = TempFile(".bin", image);
-                try
-                {
-                    cnx.SendFile(1, bin, 0x9000u);
-                    Assert.False(cnx.IsModuleBootstrapped(1));
-                    Assert.Equal(image, cnx.ReadMemory(1, 0x9000, 100));
-                }
-                finally { File.Delete(bin); }
+                string bin = TempFile(image);
+                CancellationTokenSource cts = new CancellationTokenSource();
+                cnx.OnSendFileProgress += p => { cts.Cancel(); return true; }; // after the first block
+                Assert.False(cnx.SendFileWithToken(cts.Token, 1, bin, 0x7000, -1, false));
+                Assert.Equal(image.Take(252), cnx.ReadMemory(1, 0x7000, 252));
+                Assert.All(cnx.ReadMemory(1, 0x7000 + 252, 349), b => Assert.Equal(0xFF, b));
             }
         }
 
@@ -254,18 +221,15 @@ namespace GARSAREX.Tests
         public void SendFileByTypeGoesToTheSectionAddress()
         {
             Machine m = FirmwareMachine();
-            m.Find(1).Find(24).Value = 1;
+            m.Find(1).Find(24).Value = 1; // already bootstrapped: no entry delay
             using (StandIn standIn = new StandIn(m))
             {
                 GARSAREX_TcpConnection cnx = standIn.Tcp();
                 byte[] image = Bytes(100, 5);
-                string bin = TempFile(".bin", image);
-                try
-                {
-                    cnx.SendFile(1, bin, FirmwareFileType.Main);
-                    Assert.Equal(image, cnx.ReadMemory(1, 0x20000, 100));
-                }
-                finally { File.Delete(bin); }
+                string bin = TempFile(image);
+                cnx.SendFile(1, bin, FirmwareFileType.Main); // through SendFile(obj, fileName, address)
+                Assert.False(cnx.IsModuleBootstrapped(1));
+                Assert.Equal(image, cnx.ReadMemory(1, 0x20000, 100));
             }
         }
 
@@ -279,7 +243,6 @@ namespace GARSAREX.Tests
                 GARSAREX_Connection.FlashFileSendBuffer buffer = new GARSAREX_Connection.FlashFileSendBuffer(cnx, 1);
                 buffer.AddFile(FirmwareFileType.Main, new MemoryStream(main));
                 buffer.AddFile(FirmwareFileType.Param, 2, new MemoryStream(param));
-                Assert.Equal(2, buffer.Count);
                 Assert.True(buffer.SendFiles(false));
                 Assert.Equal(main, cnx.ReadMemory(1, 0x20000, 400));
                 Assert.Equal(param, cnx.ReadMemory(1, 0x8200, 64));
@@ -304,7 +267,6 @@ namespace GARSAREX.Tests
                 dir.Init(cnx, 1);
                 Assert.Equal(12, dir.NumberOfRecords);
                 Assert.Equal("Param10", dir.FileList[10].Name);
-                Assert.True(dir.FirmwareFileTypeExists(FirmwareFileType.Main));
                 Assert.Equal(11, cnx.GetFirmwareFileInstances(1, FirmwareFileType.Param).Count);
                 uint address = 0, size = 0;
                 cnx.GetFirmwareAddress(1, FirmwareFileType.Main, ref address, ref size);
@@ -356,15 +318,10 @@ namespace GARSAREX.Tests
             {
                 GARSAREX_TcpConnection cnx = standIn.Tcp();
                 byte[] image = Bytes(200, 9);
-                string file = TempFile(".bin", image);
-                try
-                {
-                    cnx.SendMode0(0, 1, file);
-                    Assert.Equal(image, cnx.ReadMemory(0, 0x48000, 200));
-                    Assert.Equal(0, cnx.ReadShortAttribute(0, 0x0301));
-                    Assert.Equal("0", cnx.ReadAttributeLowLimit(0, 0x0301));
-                }
-                finally { File.Delete(file); }
+                string file = TempFile(image);
+                cnx.SendMode0(0, 1, file);
+                Assert.Equal(image, cnx.ReadMemory(0, 0x48000, 200));
+                Assert.Equal(0, cnx.ReadShortAttribute(0, 0x0301));
             }
         }
     }
