@@ -45,12 +45,6 @@ namespace PowerSource
         public bool Bootstrapped => (Find(24)?.Value ?? 0) != 0 || (Find(0x7822 /* PFC TrueBootstrap */)?.Value ?? 0) != 0;
     }
 
-    public partial class MachineAttribute
-    {
-        /// <summary>The attribute this one stands for: alid, object class, group, instance, schedule.</summary>
-        public int[] CrossRefOf { get; set; }
-    }
-
     public partial class PowerSourceServer
     {
         public const int FileOpenOpen = 129, FileOpenPassword = 130, FileOpenFormat = 128;
@@ -131,20 +125,6 @@ namespace PowerSource
                 boot.Value = req.Payload[0] == 0 ? 1 : 0;
                 Restart(new List<MachineObject> { o });
                 return null;
-            };
-        }
-
-        /// <summary>
-        /// CrossReference (9) as far as SendMode0 needs it: [alid u16][class u16][group][instance][schedule]
-        /// -> the id of this object's attribute whose CrossRefOf names that attribute.
-        /// </summary>
-        private void RegisterFirmwareCrossReference()
-        {
-            GeneralActions[9] = req =>
-            {
-                int[] key = { U16(req.Payload, 0), U16(req.Payload, 2), req.Payload[4], req.Payload[5], req.Payload[6] };
-                MachineAttribute a = req.Object.Attributes.FirstOrDefault(x => x.CrossRefOf != null && x.CrossRefOf.SequenceEqual(key));
-                return BE16((a ?? throw new DeviceError(AttributeNotFound)).Id);
             };
         }
 

@@ -313,7 +313,8 @@ namespace GARSAREX.Tests
             Machine m = FirmwareMachine();
             Add(m, 1, Attributes.WeldController.Mode0RamStart, 12, 0x48000);
             Add(m, 0, 534, 10, 0xFF); // group 0 programmed
-            Add(m, 0, 0x0301, 11, 5).CrossRefOf = new[] { (int)Attributes.WeldController.WeldMode, (int)ObjectClass.WeldCont, 0, 0, 0 };
+            Add(m, 0, 0x0301, 11, 5);
+            m.CrossRefs.Add(new CrossRef { SeqId = 0x0301, AttributeId = (int)Attributes.WeldController.WeldMode, ObjClass = (int)ObjectClass.WeldCont });
             using (StandIn standIn = new StandIn(m))
             {
                 GARSAREX_TcpConnection cnx = standIn.Tcp();
