@@ -48,6 +48,49 @@ namespace GARSAREX.Tests
             }
         }
 
+        /// <summary>Fatal records of 512 bytes: the code in bytes 2-3, the timestamp in the last four.</summary>
+        public static byte[] FatalRecords(params int[] codes) => codes.SelectMany(c =>
+            PowerSourceServer.BE32((uint)c).Concat(Enumerable.Repeat((byte)c, 504)).Concat(PowerSourceServer.BE32((uint)c * 1000))).ToArray();
+
+        /// <summary>Gives the object a flash directory with a three-record fatal log at 0x6000 holding the codes.</summary>
+        public static void AddFatalLog(MachineObject o, params int[] codes)
+        {
+            o.FlashDirectory = new List<FlashSection> { new FlashSection { Type = (int)ArcLink.FirmwareFileType.FatalLog, Address = 0x6000, Size = 0x600, Name = "Fatals" } };
+            o.Memory.Add(new MemoryBlock { Address = 0x6000, Bytes = FatalRecords(codes) });
+        }
+
+        [Fact]
+        public void ReadsAndClearsTheFatalLog()
+        {
+            Machine machine = StandIn.DefaultMachine();
+            machine.RestartPause = 10;
+            foreach (int n in new[] { 1, 2 })
+            {
+                AddFatalLog(machine.Find(n), 0x101, 0x202);
+                // Already bootstrapped, so clearing does not wait for the module to enter bootstrap.
+                machine.Find(n).Attributes.Add(new MachineAttribute { Id = 24, Name = "Bootstrap", Type = 0, Class = 4, Value = 1 });
+            }
+            using (StandIn standIn = new StandIn(machine))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                List<FatalLogEntry> fatals = cnx.ReadFatalLogFull(1);
+                Assert.Equal(new[] { 0x101, 0x202 }, fatals.Select(f => f.Code));
+                Assert.Equal(514000u, fatals[1].TimeStamp);
+                Assert.Equal(0x02, fatals[1].Data[100]);
+                Assert.Equal(new ushort[] { 0x101, 0x202 }, cnx.ReadFatalLogLight(1));
+
+                cnx.ClearFatalLog(1);
+                cnx.ClearFatalLog(2, ArcLink.Attributes.General.Bootstrap, false);
+                foreach (int n in new[] { 1, 2 })
+                {
+                    Assert.True(System.Threading.SpinWait.SpinUntil(() => { lock (standIn.Server.Sync) return machine.Find(n) != null; }, 2000));
+                    Assert.Empty(cnx.ReadFatalLogLight(n));
+                    Assert.False(cnx.IsModuleBootstrapped(n));
+                }
+                cnx.Disconnect();
+            }
+        }
+
         [Fact]
         public void ReadsTheBoardIdentityAndCalibration()
         {
