@@ -398,7 +398,7 @@ namespace GARSAREX
 				byte[] compress = new byte[ms.Length];
 				try
 				{
-					Functions.Compress(compress, ref dstLen, uncompress, (int)ms.Length);
+					Compression.Compress(compress, ref dstLen, uncompress, (int)ms.Length);
 					fs.Write(Encoding.ASCII.GetBytes("WSS2"), 0, 4);
 					fs.Write(BitConverter.GetBytes(ms.Length), 0, 4);
 				}
@@ -465,16 +465,12 @@ namespace GARSAREX
 					byte[] uncompress = new byte[destLen];
 					try
 					{
-						ZLibError err = Functions.Uncompress(uncompress, ref destLen, compress, compress.Length);
-						if (err != ZLibError.Success)
-						{
-							throw new System.ApplicationException("Failed to uncompress this Snapshot file (" + err.ToString() + ").");
-						}
+						Compression.Decompress(uncompress, ref destLen, compress, compress.Length);
 						ms.Write(uncompress, 0, destLen);
 					}
 					catch
 					{
-						throw new System.ApplicationException("Could not find the zlib.dll library.");
+						throw new System.ApplicationException("Failed to uncompress this Snapshot file.");
 					}
 				}
 				else
@@ -514,6 +510,10 @@ namespace GARSAREX
 					{
 						eepromDumps.Add(new SnapShotEepromContainer(reader, 65536));
 					}
+					else if (recordType == SnapShot.REC_EE_MEM_VAR)
+					{
+						eepromDumps.Add(new SnapShotEepromContainer(reader, -1));
+					}
 					else if (recordType == SnapShot.REC_VERSIONINFO)
 					{
 						versionInfo = new SnapShotVersionInfoContainer(reader);
@@ -547,7 +547,8 @@ namespace GARSAREX
 			obj0Class = (ObjectClass)reader.ReadUInt16();
 			objAddr = reader.ReadByte();
 			reader.ReadByte();
-			data = reader.ReadBytes(byteCount);
+			// A byteCount of -1 (REC_EE_MEM_VAR) takes the size from the u32 before the data.
+			data = reader.ReadBytes(byteCount < 0 ? reader.ReadInt32() : byteCount);
 		}
 	}
 	public class SnapShotVersionInfoContainer
@@ -569,7 +570,7 @@ namespace GARSAREX
 				userName = userName.Substring(0, n);
 			int len = reader.ReadInt32();
 			if (len == 0)
-				len = 152;
+				len = 148;
 			reader.ReadBytes(len - 4);
 			v = reader.ReadBytes(256);
 			comment = Encoding.ASCII.GetString(v);
