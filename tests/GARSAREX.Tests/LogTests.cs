@@ -6,13 +6,14 @@ using System.Text;
 using GARSAREX.FileOps;
 using PowerSource;
 using Xunit;
+using static PowerSource.PowerSourceServer;
 
 namespace GARSAREX.Tests
 {
     public class LogTests
     {
         /// <summary>Big-endian bytes of the given 32-bit words.</summary>
-        private static byte[] Longs(params uint[] v) => v.SelectMany(PowerSourceServer.BE32).ToArray();
+        private static byte[] Longs(params uint[] v) => v.SelectMany(BE32).ToArray();
 
         private static byte[] Text(string s, int width)
         {
@@ -48,15 +49,12 @@ namespace GARSAREX.Tests
             }
         }
 
-        /// <summary>Fatal records of 512 bytes: the code in bytes 2-3, the timestamp in the last four.</summary>
-        public static byte[] FatalRecords(params int[] codes) => codes.SelectMany(c =>
-            PowerSourceServer.BE32((uint)c).Concat(Enumerable.Repeat((byte)c, 504)).Concat(PowerSourceServer.BE32((uint)c * 1000))).ToArray();
-
-        /// <summary>Gives the object a flash directory with a three-record fatal log at 0x6000 holding the codes.</summary>
+        /// <summary>Gives the object a flash directory with a three-record fatal log at 0x6000 holding
+        /// 512-byte records: the code in bytes 2-3, the timestamp in the last four.</summary>
         public static void AddFatalLog(MachineObject o, params int[] codes)
         {
-            o.FlashDirectory = new List<FlashSection> { new FlashSection { Type = (int)ArcLink.FirmwareFileType.FatalLog, Address = 0x6000, Size = 0x600, Name = "Fatals" } };
-            o.Memory.Add(new MemoryBlock { Address = 0x6000, Bytes = FatalRecords(codes) });
+            o.FlashDirectory = new List<FlashSection> { new FlashSection { Type = (int)ArcLink.FirmwareFileType.FatalLog, Address = 0x6000, Size = 0x600 } };
+            o.Memory.Add(new MemoryBlock { Address = 0x6000, Bytes = codes.SelectMany(c => BE32((uint)c).Concat(Enumerable.Repeat((byte)c, 504)).Concat(BE32((uint)c * 1000))).ToArray() });
         }
 
         [Fact]
@@ -94,8 +92,8 @@ namespace GARSAREX.Tests
         [Fact]
         public void ReadsTheBoardIdentityAndCalibration()
         {
-            byte[] block = PowerSourceServer.BE16(1).Concat(Text("Stand-in Vendor", 64))
-                .Concat(PowerSourceServer.BE16(0x1234)).Concat(Text("U1234567890", 64)).Concat(Text("G3000-2", 64))
+            byte[] block = BE16(1).Concat(Text("Stand-in Vendor", 64))
+                .Concat(BE16(0x1234)).Concat(Text("U1234567890", 64)).Concat(Text("G3000-2", 64))
                 .Concat(new byte[] { 0x00, 0x0B, 0x32, 0x01, 0x02, 0x03 })
                 .Concat(Longs(1001, 9, 11, 12, 13, 21, 22, 23, 31, 40, 50, 60000)).ToArray();
             Machine machine = StandIn.DefaultMachine();
@@ -104,16 +102,10 @@ namespace GARSAREX.Tests
             {
                 BoardID id = new BoardID();
                 id.Read(standIn.Tcp(), 1);
-                Assert.Equal(1, id.vendorID);
-                Assert.Equal("Stand-in Vendor", id.vendorName);
-                Assert.Equal(0x1234, id.serialCRC);
-                Assert.Equal("U1234567890", id.serialNum);
-                Assert.Equal("G3000-2", id.hardwareRev);
+                Assert.Equal((1, "Stand-in Vendor", 0x1234, "U1234567890", "G3000-2"), (id.vendorID, id.vendorName, id.serialCRC, id.serialNum, id.hardwareRev));
                 Assert.Equal(new byte[] { 0x00, 0x0B, 0x32, 0x01, 0x02, 0x03 }, id.macAddress);
                 BoardID.CalibrationParameters cp = Assert.Single(id.calibParamList);
-                Assert.Equal(11u, cp.trim_VF_adjust);
-                Assert.Equal(50u, cp.zeroOffsetV);
-                Assert.Equal(60000u, cp.frequency);
+                Assert.Equal((11u, 50u, 60000u), (cp.trim_VF_adjust, cp.zeroOffsetV, cp.frequency));
             }
         }
 
@@ -124,9 +116,7 @@ namespace GARSAREX.Tests
             // two extra channels; the first is a header record (state 700) naming channels 5 and 3.
             List<byte> records = new List<byte>();
             for (int i = 0; i < 12; i++)
-                records.AddRange(PowerSourceServer.BE32((uint)(i * 10)).Concat(PowerSourceServer.BE16(1024)).Concat(PowerSourceServer.BE16(2048))
-                    .Concat(PowerSourceServer.BE16(16384)).Concat(PowerSourceServer.BE16(i == 0 ? 700 : 4))
-                    .Concat(PowerSourceServer.BE16(i == 0 ? 5 : i)).Concat(PowerSourceServer.BE16(i == 0 ? 3 : 100 + i)));
+                records.AddRange(BE32((uint)(i * 10)).Concat(new[] { 1024, 2048, 16384, i == 0 ? 700 : 4, i == 0 ? 5 : i, i == 0 ? 3 : 100 + i }.SelectMany(BE16)));
             Machine machine = StandIn.DefaultMachine();
             MachineObject wc = machine.Find(1);
             wc.Memory.Add(new MemoryBlock { Address = 0x8000, Bytes = records.ToArray() });
@@ -137,11 +127,9 @@ namespace GARSAREX.Tests
                 WeldTrace trace = new WeldTrace(standIn.Tcp(), 1);
                 Assert.False(trace.StateChangeOnly);
                 trace.StateChangeOnly = true;
-                Assert.True(trace.StateChangeOnly);
                 trace.BreakpointState = 7;
-                Assert.Equal(7, trace.BreakpointState);
                 trace.SingleShotCount = 3;
-                Assert.Equal(3, trace.SingleShotCount);
+                Assert.Equal((true, 7, 3), (trace.StateChangeOnly, trace.BreakpointState, trace.SingleShotCount));
                 trace.SetExtraChannels(5, 40);
                 int c1 = 0, c2 = 0;
                 trace.GetExtraChannels(ref c1, ref c2);
@@ -189,14 +177,10 @@ namespace GARSAREX.Tests
                 Assert.Equal((FileType.WeldManager, "Pipe set", 4096u), (read.type, read.version, read.size));
                 Assert.Equal("Pipe set", ((WeldSetHeader)read).name);
 
-                // A weld set file in the older "(C" layout keeps size and checksum at 56 and 60.
-                byte[] old = new byte[64];
-                Encoding.ASCII.GetBytes("(C").CopyTo(old, 0);
-                Longs(512, 77).CopyTo(old, 56);
-                string oldFile = Path.Combine(dir, "old.bin");
-                File.WriteAllBytes(oldFile, old);
-                Assert.False(FileFunctions.IsZalberixFile(oldFile));
-                read.ReadFromFile(oldFile);
+                // A weld set file in the older "(C" layout: size and checksum at 56 and 60.
+                File.WriteAllBytes(snapFile, Encoding.ASCII.GetBytes("(C").Concat(new byte[54]).Concat(Longs(512, 77)).ToArray());
+                Assert.False(FileFunctions.IsZalberixFile(snapFile));
+                read.ReadFromFile(snapFile);
                 Assert.Equal(("(C", 512u, 77u), (read.magic, read.size, read.checksum));
             }
             finally
