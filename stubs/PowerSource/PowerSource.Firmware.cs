@@ -31,14 +31,24 @@ namespace PowerSource
         public int? RunClassId { get; set; }
         /// <summary>The class while bootstrapped: 0xFFFF (BootMaster) for object 0, else 0xFFFE (BootSlave).</summary>
         public int? BootClassId { get; set; }
+        /// <summary>The object number while not bootstrapped (taken from Number at the first restart when not given).</summary>
+        public int? RunNumber { get; set; }
+        /// <summary>The object number while bootstrapped (the run number when not given).</summary>
+        public int? BootNumber { get; set; }
         /// <summary>The saved (EE) attribute values at the last SaveFlashAttributesToFlashMemory.</summary>
         public Dictionary<int, double> FlashAttributes { get; set; } = new Dictionary<int, double>();
 
-        // The file being written: next address (binary data), end, and the upper address of hex records.
+        // The file being written: next address of binary data, upper address of hex records.
         internal bool FileIsOpen;
-        internal uint FileNext, FileEnd, HexBase;
+        internal uint FileNext, HexBase;
 
         public bool Bootstrapped => (Find(24)?.Value ?? 0) != 0 || (Find(0x7822 /* PFC TrueBootstrap */)?.Value ?? 0) != 0;
+    }
+
+    public partial class MachineAttribute
+    {
+        /// <summary>The attribute this one stands for: alid, object class, group, instance, schedule.</summary>
+        public int[] CrossRefOf { get; set; }
     }
 
     public partial class PowerSourceServer
@@ -58,7 +68,9 @@ namespace PowerSource
                     foreach (MachineObject o in objects)
                     {
                         o.RunClassId ??= o.ClassId;
-                        o.ClassId = o.Bootstrapped ? o.BootClassId ?? (o.Number == 0 ? 0xFFFF : 0xFFFE) : o.RunClassId.Value;
+                        o.RunNumber ??= o.Number;
+                        o.Number = o.Bootstrapped ? o.BootNumber ?? o.RunNumber.Value : o.RunNumber.Value;
+                        o.ClassId = o.Bootstrapped ? o.BootClassId ?? (o.RunNumber == 0 ? 0xFFFF : 0xFFFE) : o.RunClassId.Value;
                         o.FileIsOpen = false;
                         Machine.Objects.Add(o);
                     }
@@ -67,18 +79,17 @@ namespace PowerSource
 
         private void RegisterFirmware()
         {
-            WriteEffects[22] = (req, a) => Restart(Machine.Objects.ToList()); // Reset: the whole system
+            WriteEffects[22] = (req, a) => Restart(req.Object.Number == 0 ? Machine.Objects.ToList() : new List<MachineObject> { req.Object }); // Reset: object 0 resets the system
             WriteEffects[24] = (req, a) => Restart(new List<MachineObject> { req.Object }); // Bootstrap
             WriteEffects[0x7822] = WriteEffects[24]; // PFC TrueBootstrap
 
-            GeneralActions[24] = req => // FileOpen: [0][1][flags][0][address u32][size u32][password u32]
+            GeneralActions[24] = req => // FileOpen: [0][1][flags][0][address u32][size u32][password u32]; the size is not kept
             {
                 MachineObject o = req.Object;
                 if (U32(req.Payload, 12) != 0x08675309) throw new DeviceError(FileOpenPassword);
                 if (o.FileIsOpen) throw new DeviceError(FileOpenOpen);
                 o.FileIsOpen = true;
                 o.FileNext = U32(req.Payload, 4);
-                o.FileEnd = o.FileNext + U32(req.Payload, 8);
                 o.HexBase = 0;
                 return null;
             };
@@ -120,6 +131,20 @@ namespace PowerSource
                 boot.Value = req.Payload[0] == 0 ? 1 : 0;
                 Restart(new List<MachineObject> { o });
                 return null;
+            };
+        }
+
+        /// <summary>
+        /// CrossReference (9) as far as SendMode0 needs it: [alid u16][class u16][group][instance][schedule]
+        /// -> the id of this object's attribute whose CrossRefOf names that attribute.
+        /// </summary>
+        private void RegisterFirmwareCrossReference()
+        {
+            GeneralActions[9] = req =>
+            {
+                int[] key = { U16(req.Payload, 0), U16(req.Payload, 2), req.Payload[4], req.Payload[5], req.Payload[6] };
+                MachineAttribute a = req.Object.Attributes.FirstOrDefault(x => x.CrossRefOf != null && x.CrossRefOf.SequenceEqual(key));
+                return BE16((a ?? throw new DeviceError(AttributeNotFound)).Id);
             };
         }
 
