@@ -850,7 +850,7 @@ namespace GARSAREX
                     OnReceiveWeldDaqData(weldDaqData, index, weldDaqTempHeader.sequence);
                 }
                 if (OnReceiveRawDaqData != null)
-                    OnReceiveRawDaqData(rawData, offset, dataLength - offset, weldDaqTempHeader.sequence, weldDaqTempHeader.isSuspect);
+                    OnReceiveRawDaqData(rawData, weldDaqTempHeader.byteLength, dataLength - weldDaqTempHeader.byteLength, weldDaqTempHeader.sequence, weldDaqTempHeader.isSuspect);
             }
         }
         #endregion
