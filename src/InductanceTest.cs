@@ -839,7 +839,7 @@ namespace GARSAREX
 
             double time = 0;
             double volt = 0;
-            for (int i = startIndex + 1; i < stopIndex; i++)
+            for (int i = startIndex + 1; i <= stopIndex; i++)
             {
                 // Trapezoid midpoint of two neighbouring samples, so the sums cover the intervals
                 // between startIndex and stopIndex.

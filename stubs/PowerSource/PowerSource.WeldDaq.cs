@@ -124,9 +124,10 @@ namespace PowerSource
                 if (payload[2] == 1) SendDatagrams(o, new IPEndPoint(client.Remote.Address, U16(payload, 0)));
                 return new byte[0];
             };
-            WriteEffects[512] = (req, a) => // OutputCommand of a weld controller: the output pulses
+            WriteEffects[512] = (req, a) => // OutputCommand of a weld controller: in an inductance-test mode the output pulses
             {
-                if (req.Object.ClassId != 1 || a.Value == 0) return;
+                int mode = (int)(req.Object.Find(513)?.Value ?? -1);
+                if (req.Object.ClassId != 1 || a.Value == 0 || !Machine.WeldModes.Any(m => m.Number == mode && (m.Descriptor & 0x00200000) != 0)) return;
                 foreach (MachineObject o in Machine.Objects.Where(o => o.Daq != null && o.Daq.Tracing))
                     o.Daq.Pulse = req.Object;
             };
@@ -176,8 +177,10 @@ namespace PowerSource
         private void StartDaq(Request req, bool eth)
         {
             MachineObject o = req.Object;
-            DaqSetup d = o.Daq ?? throw new DeviceError(AttributeLimitError);
+            DaqSetup d = o.Daq;
             bool enable = req.Payload[12] == 1;
+            if (d == null && enable) throw new DeviceError(AttributeLimitError);
+            if (d == null) return;
             if (d.Internal)
             {
                 if (enable) { d.Tracing = true; d.Pulse = null; d.TraceBytes = 0; }

@@ -144,6 +144,41 @@ namespace GARSAREX.Tests
             }
         }
 
+        [Fact]
+        public void InductanceTestFindsTheLoadsResistanceAndInductance()
+        {
+            Machine m = DaqMachine();
+            m.LoadResistance = 0.01;
+            m.LoadInductance = 20e-6;
+            m.WeldModes.Add(new WeldMode { Number = 200, Descriptor = (uint)ArcLink.ModeDescriptor.InductanceTest, ProcessName = "Inductance" });
+            MachineObject wc = m.Find(1);
+            wc.Inductance = new InductanceParams();
+            wc.Attributes.Add(new MachineAttribute { Id = 512, Name = "OutputCommand", Type = 0, High = 1 });
+            wc.Attributes.Add(new MachineAttribute { Id = 0x7818, Name = "AutoSenseLeadEnable", Type = 0, High = 1, Value = 1 });
+            wc.Attributes.Add(new MachineAttribute { Id = 0x7819, Name = "VoltageMatrixManualSel", Type = 10, Value = 2 });
+            m.Find(0).TraceSize = 750;
+            string log = Path.GetTempFileName();
+            using (StandIn standIn = new StandIn(m))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                InductanceTest test = new InductanceTest();
+                double[,] table = test.DoTest(cnx, log);
+                Assert.Equal(0.01, test.Resistance, 6);
+                Assert.InRange(test.Inductance, 19.8e-6, 20.2e-6);
+                // Current falling window by window, each giving about 20 uH.
+                Assert.True(table.GetLength(0) > 5);
+                for (int i = 0; i < table.GetLength(0); i++)
+                {
+                    Assert.InRange(table[i, 1], 19.5, 20.5);
+                    if (i > 0) Assert.True(table[i, 0] < table[i - 1, 0]);
+                }
+                Assert.InRange(table[0, 0], 250, 270.1);
+                // The machine is set back as it was.
+                Assert.Equal((5.0, 1.0, 2.0), (wc.Find(513).Value, wc.Find(0x7818).Value, wc.Find(0x7819).Value));
+            }
+            File.Delete(log);
+        }
+
         [DllImport("libc", SetLastError = true)]
         private static extern int setns(int fd, int nstype);
 
