@@ -120,7 +120,7 @@ namespace PowerSource
             // CreateUDP: [port u16][enable][data id][10 u16][target object][0][0 u16]
             ServerCommands[14] = (payload, client) =>
             {
-                MachineObject o = Machine.Find(payload[6]) ?? throw new ServerFault(PortDoesNotExist);
+                MachineObject o = Machine.Find(payload[6]) ?? throw new ServerFault(FunctionNotImplemented);
                 if (payload[2] == 1) SendDatagrams(o, new IPEndPoint(client.Remote.Address, U16(payload, 0)));
                 return new byte[0];
             };
@@ -283,10 +283,10 @@ namespace PowerSource
             for (int k = PulsePre; k < Math.Min(off, count); k++)
             {
                 if (k >= on)
-                    for (int s = 0; s < 100; s++) i += dt / 100 * didt(i + dt / 200 * didt(i));
+                    for (int s = 0; s < 100; s++) i = Math.Max(0, i + dt / 100 * didt(i + dt / 200 * didt(i))); // the output cannot reverse it
                 t[0][k] = k < on ? 2 : 3;
                 t[1][k] = i;
-                t[2][k] = k < on ? r * i : -Drop(p, i);
+                t[2][k] = k < on ? r * i : i > 0 ? -Drop(p, i) : 0;
             }
             return t;
         }
