@@ -17,6 +17,8 @@ namespace GARSAREX.Tests
         private static Machine UiMachine(params int[] missingActions)
         {
             Machine m = StandIn.DefaultMachine();
+            m.WeldModes.Add(new WeldMode { Number = 5 });
+            m.WeldModes.Add(new WeldMode { Number = 7 });
             m.Find(0).Attributes.Add(new MachineAttribute { Id = 522, Name = "TriggerMode", Type = 1, Class = 10, Low = 3, High = 0, Enums = { "2-Step", "4-Step" } });
             m.Objects.Add(new MachineObject
             {
