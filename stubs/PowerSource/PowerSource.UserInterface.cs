@@ -77,13 +77,13 @@ namespace PowerSource
                 if (ui == null || ui.MissingActions.Contains(action)) throw new DeviceError(ActionNotFound);
                 return f(req, ui);
             };
-            Ui(512, (req, ui) => MemoryBlock(ui, Memory(req, ui, req.Payload[0], req.Payload[1], false))); // ReadUserMemory
-            Ui(513, (req, ui) => StoreMemory(ui, Memory(req, ui, req.Payload[0], req.Payload[1], false), req.Payload)); // WriteUserMemory
-            Ui(514, (req, ui) => MemoryBlock(ui, Memory(req, ui, req.Payload[0], req.Payload[1], true))); // ReadProcMemory
-            Ui(515, (req, ui) => StoreMemory(ui, Memory(req, ui, req.Payload[0], req.Payload[1], true), req.Payload)); // WriteProcMemory
+            Ui(512, (req, ui) => MemoryReply(ui, UiMemory(req, ui, req.Payload[0], req.Payload[1], false))); // ReadUserMemory
+            Ui(513, (req, ui) => StoreMemory(ui, UiMemory(req, ui, req.Payload[0], req.Payload[1], false), req.Payload)); // WriteUserMemory
+            Ui(514, (req, ui) => MemoryReply(ui, UiMemory(req, ui, req.Payload[0], req.Payload[1], true))); // ReadProcMemory
+            Ui(515, (req, ui) => StoreMemory(ui, UiMemory(req, ui, req.Payload[0], req.Payload[1], true), req.Payload)); // WriteProcMemory
             Ui(516, (req, ui) => // ReadUserLimits: [5][0] then low/high pairs of the limited parameters, then the checksum
             {
-                UIMemory m = Memory(req, ui, req.Payload[0], req.Payload[1], false);
+                UIMemory m = UiMemory(req, ui, req.Payload[0], req.Payload[1], false);
                 List<byte> r = new List<byte> { 5, 0 };
                 foreach (int id in LimitedParams(ui))
                     foreach (int v in m.Limits.TryGetValue(id.ToString(), out var l) ? l : new List<int> { 0, 0 }) r.AddRange(BE16(v));
@@ -91,7 +91,7 @@ namespace PowerSource
             });
             Ui(517, (req, ui) => // WriteUserLimits: [head][memory][5][0] then the pairs
             {
-                UIMemory m = Memory(req, ui, req.Payload[0], req.Payload[1], false);
+                UIMemory m = UiMemory(req, ui, req.Payload[0], req.Payload[1], false);
                 int i = 4;
                 foreach (int id in LimitedParams(ui))
                 {
@@ -115,7 +115,7 @@ namespace PowerSource
                 byte[] r = new byte[1 + ui.Heads * max * 17];
                 r[0] = 1;
                 foreach (UIMemory m in ui.Memories.Where(m => !m.Procedure && m.Head < ui.Heads && m.Number < max))
-                    Name(m.Name, 17).CopyTo(r, 1 + (m.Head * max + m.Number) * 17);
+                    NameBytes(m.Name, 17).CopyTo(r, 1 + (m.Head * max + m.Number) * 17);
                 return r;
             });
             Ui(524, (req, ui) => // WriteMemoryNames: the whole buffer as ReadMemoryNames gives it
@@ -123,13 +123,13 @@ namespace PowerSource
                 int max = MaxMemories(req);
                 for (int head = 0; head < ui.Heads; head++)
                     for (int n = 0; n < max; n++)
-                        Memory(req, ui, head, n, false).Name = Encoding.ASCII.GetString(req.Payload, 1 + (head * max + n) * 17, 17).Split('\0')[0];
+                        UiMemory(req, ui, head, n, false).Name = Encoding.ASCII.GetString(req.Payload, 1 + (head * max + n) * 17, 17).Split('\0')[0];
                 return null;
             });
-            Ui(529, (req, ui) => new byte[] { 1 }.Concat(Name(Memory(req, ui, req.Payload[1], req.Payload[2], false).Name, 16)).ToArray()); // ReadMemoryName
+            Ui(529, (req, ui) => new byte[] { 1 }.Concat(NameBytes(UiMemory(req, ui, req.Payload[1], req.Payload[2], false).Name, 16)).ToArray()); // ReadMemoryName
             Ui(530, (req, ui) => // WriteMemoryName: [1][head][memory][17-byte name]
             {
-                Memory(req, ui, req.Payload[1], req.Payload[2], false).Name = Encoding.ASCII.GetString(req.Payload, 3, req.Payload.Length - 3).Split('\0')[0];
+                UiMemory(req, ui, req.Payload[1], req.Payload[2], false).Name = Encoding.ASCII.GetString(req.Payload, 3, req.Payload.Length - 3).Split('\0')[0];
                 return new byte[] { 1 };
             });
             Ui(533, (req, ui) => // SetDisplayText: left at 0, right at 9, long at 18, lock at 35
@@ -143,7 +143,7 @@ namespace PowerSource
 
         private int MaxMemories(Request req) => (int)Attribute(req.Object, MaxMemoryAttribute).High;
 
-        private UIMemory Memory(Request req, UserInterface ui, int head, int number, bool procedure)
+        private UIMemory UiMemory(Request req, UserInterface ui, int head, int number, bool procedure)
         {
             if (head >= ui.Heads || number >= MaxMemories(req)) throw new DeviceError(AttributeLimitError);
             UIMemory m = ui.Memories.FirstOrDefault(x => x.Head == head && x.Number == number && x.Procedure == procedure);
@@ -153,7 +153,7 @@ namespace PowerSource
 
         private static IEnumerable<int> LimitedParams(UserInterface ui) => ui.CurrentParams.Where(ui.CurrentLimitParams.Contains);
 
-        private static byte[] Name(string name, int length)
+        private static byte[] NameBytes(string name, int length)
         {
             byte[] b = new byte[length];
             Encoding.ASCII.GetBytes(name, 0, Math.Min(name.Length, length), b, 0);
@@ -169,7 +169,7 @@ namespace PowerSource
         }
 
         /// <summary>[5][0][valid][limits on][relevance][workpoint units][trim units][0], then per parameter [decimals][units][value], then the checksum.</summary>
-        private static byte[] MemoryBlock(UserInterface ui, UIMemory m)
+        private static byte[] MemoryReply(UserInterface ui, UIMemory m)
         {
             List<byte> r = new List<byte> { 5, 0, (byte)(m.Valid ? 1 : 0), (byte)(m.UserLimits ? 1 : 0), (byte)m.Relevance, (byte)m.WorkpointUnits, (byte)m.TrimUnits, 0 };
             foreach (int id in ui.CurrentParams)
@@ -182,7 +182,7 @@ namespace PowerSource
             return WithChecksum(r, 2);
         }
 
-        /// <summary>Stores a written memory: [head][memory] then the block as MemoryBlock gives it; values at 12 + 4k.</summary>
+        /// <summary>Stores a written memory: [head][memory] then the block as MemoryReply gives it; values at 12 + 4k.</summary>
         private static byte[] StoreMemory(UserInterface ui, UIMemory m, byte[] p)
         {
             m.Valid = p[4] != 0;
@@ -199,7 +199,7 @@ namespace PowerSource
         private static byte[] ParamInfoReply(UserInterface ui, int id)
         {
             ParamInfo p = ui.Info.FirstOrDefault(x => x.Id == id) ?? throw new DeviceError(ParameterNotFound);
-            return Name(p.Name, 18).Concat(BE16(p.Low)).Concat(BE16(p.High))
+            return NameBytes(p.Name, 18).Concat(BE16(p.Low)).Concat(BE16(p.High))
                 .Concat(new[] { (byte)(p.Relevant ? 1 : 0), (byte)(p.UseOff ? 1 : 0) }).Concat(BE16(p.Off))
                 .Concat(new[] { (byte)p.Decimals, (byte)p.Units }).ToArray();
         }

@@ -9,6 +9,16 @@ using Xunit;
 
 namespace GARSAREX.Tests
 {
+    internal static class LocalizerSetup
+    {
+        /// <summary>
+        /// Localizer builds its tables on first use without a lock; test classes running in parallel
+        /// (any ArcLinkError is localized) could build them at once, so they are built before any test.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Init() => Localizer.InitializeCultureResources();
+    }
+
     public class UserInterfaceTests
     {
         private const int UI = 3;
