@@ -291,7 +291,7 @@ namespace PowerSource
                     throw new DeviceError(ActionNotFound);
                 default:
                     if (Services.TryGetValue(req.Service, out var service)) return service(req);
-                    throw new DeviceError(23 /* ServiceNotSupported */);
+                    throw new DeviceError(24 /* ServiceNotSupported */);
             }
         }
 
