@@ -13,6 +13,7 @@ using Xunit;
 
 namespace GARSAREX.Tests
 {
+    [Collection("UDP 4320")] // the discovery stand-in binds the same port
     public class WeldDaqTests
     {
         /// <summary>
@@ -79,6 +80,7 @@ namespace GARSAREX.Tests
                 setup = standIn.Machine.Find(0).Daq;
                 Assert.Equal((10000, true, true), (setup.Frequency, setup.Internal, setup.Wrap));
                 Assert.Equal(new[] { (2, 8) }, setup.Channels);
+                daq.StartWeldDaq(cnx, 3, false); // closes the PC's UDP port that SetWeldDaqChannels opened
             }
         }
 
