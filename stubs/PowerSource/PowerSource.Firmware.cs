@@ -77,7 +77,7 @@ namespace PowerSource
             WriteEffects[24] = (req, a) => Restart(new List<MachineObject> { req.Object }); // Bootstrap
             WriteEffects[0x7822] = WriteEffects[24]; // PFC TrueBootstrap
 
-            GeneralActions[24] = req => // FileOpen: [0][1][flags][0][address u32][size u32][password u32]; the size is not kept
+            GeneralActions[24] = req => // FileOpen: [0][1][flags][0][address u32][size u32][password u32]; erases the range, as flash does
             {
                 MachineObject o = req.Object;
                 if (U32(req.Payload, 12) != 0x08675309) throw new DeviceError(FileOpenPassword);
@@ -85,6 +85,7 @@ namespace PowerSource
                 o.FileIsOpen = true;
                 o.FileNext = U32(req.Payload, 4);
                 o.HexBase = 0;
+                o.WriteMemory(o.FileNext, Enumerable.Repeat((byte)0xFF, (int)U32(req.Payload, 8)).ToArray());
                 return null;
             };
             GeneralActions[25] = req => // FileData: raw bytes at the next address, or one Intel hex record
