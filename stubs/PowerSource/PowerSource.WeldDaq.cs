@@ -88,19 +88,6 @@ namespace PowerSource
         /// <summary>Idle samples a trace holds before the output pulse.</summary>
         public const int PulsePre = 10;
 
-        /// <summary>Serves TCP and UDP on the given address (the Ethernet stream needs one that is not loopback).</summary>
-        public PowerSourceServer Start(IPAddress address, int port)
-        {
-            listener = new TcpListener(address, port);
-            listener.Start();
-            Port = port;
-            udp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            udp.Bind(new IPEndPoint(address, port));
-            new Thread(AcceptLoop) { IsBackground = true }.Start();
-            new Thread(UdpLoop) { IsBackground = true }.Start();
-            return this;
-        }
-
         private void RegisterWeldDaq()
         {
             foreach (bool eth in new[] { false, true })

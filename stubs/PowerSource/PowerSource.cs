@@ -85,17 +85,20 @@ namespace PowerSource
         }
 
         /// <summary>Serves TCP and UDP on 127.0.0.1:port; port 0 takes a free port.</summary>
-        public PowerSourceServer Start(int port = 0)
+        public PowerSourceServer Start(int port = 0) => Start(IPAddress.Loopback, port);
+
+        /// <summary>Serves TCP and UDP on the given address (the Ethernet weld data stream needs one that is not loopback).</summary>
+        public PowerSourceServer Start(IPAddress address, int port)
         {
             for (int attempt = 0; ; attempt++)
             {
-                listener = new TcpListener(IPAddress.Loopback, port);
+                listener = new TcpListener(address, port);
                 listener.Start();
                 Port = ((IPEndPoint)listener.LocalEndpoint).Port;
                 try
                 {
                     udp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                    udp.Bind(new IPEndPoint(IPAddress.Loopback, Port));
+                    udp.Bind(new IPEndPoint(address, Port));
                     break;
                 }
                 catch (SocketException) when (port == 0 && attempt < 20)
