@@ -850,14 +850,14 @@ namespace GARSAREX
         public static DateTime LogClearDateToDateTime(uint logClearDate)
         {
             // Packed layout: 7 bits of years since 1980, 4 bits month, 5 bits day, 5 bits hour, 6
-            // bits minute and 6 bits second, with full seconds and no doubling. Invalid fields
-            // throw ArgumentOutOfRangeException.
+            // bits minute and 5 bits of seconds / 2. Invalid fields throw
+            // ArgumentOutOfRangeException.
             return new DateTime((int)((logClearDate & 0xFE000000) >> 25) + 1980,
                     (int)((logClearDate & 0x01E00000) >> 21),
                     (int)((logClearDate & 0x001F0000) >> 16),
                     (int)((logClearDate & 0x0000F800) >> 11),
                     (int)((logClearDate & 0x000007E0) >> 5),
-                    (int)(logClearDate & 0x0000001F));
+                    (int)(logClearDate & 0x0000001F) * 2);
         }
 
         public static uint DateTimeToLogClearDate(DateTime d)
@@ -865,7 +865,7 @@ namespace GARSAREX
             // This is the inverse of LogClearDateToDateTime. Years before 1980 or after 2107 do
             // not fit in 7 bits and corrupt the month field.
             return (0x00000000u) | ((uint)(d.Year - 1980) << 25) | ((uint)d.Month << 21) |
-                      ((uint)d.Day << 16) | ((uint)d.Hour << 11) | ((uint)d.Minute << 5) | ((uint)d.Second);
+                      ((uint)d.Day << 16) | ((uint)d.Hour << 11) | ((uint)d.Minute << 5) | ((uint)d.Second / 2);
         }
 
         public static bool HasClassType(byte value, ArcLink.ClassTypeOffset offset)

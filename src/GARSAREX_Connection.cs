@@ -4789,9 +4789,9 @@ namespace GARSAREX
             if (address > 0 && size > 0)
             {
                 // Opening a download over the fatal-log region erases it. No data is sent, and the
-                // module is taken out of bootstrap without waiting for it.
+                // module is taken out of bootstrap, waiting for it when waitForBootExit is set.
                 this.DownloadOpen(obj2, address, size, 0x01);
-                this.ModuleBootstrap(ref obj2, false, false, null, 15000, false);
+                this.ModuleBootstrap(ref obj2, false, bootstrapAttrID, false, null, 15000, waitForBootExit);
             }
         }
 

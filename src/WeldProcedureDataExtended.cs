@@ -33,9 +33,7 @@ namespace GARSAREX
 			bytePtr	=	0;
 			modeDescriptor	=	(ModeDescriptor) Functions.conv_endian(BitConverter.ToUInt32(inBytes, bytePtr));
 			bytePtr			+=	4;
-			// Only the low 16 bits of the 32-bit mask are kept by the ushort cast before the
-			// category list is built.
-			categoryMask	=	(ushort) Functions.conv_endian(BitConverter.ToUInt32(inBytes, bytePtr));
+			categoryMask	=	Functions.conv_endian(BitConverter.ToUInt32(inBytes, bytePtr));
 			bytePtr			+=	4;
 			categoryID		=	Functions.conv_bitmask((uint) categoryMask);
 

@@ -994,12 +994,12 @@ namespace GARSAREX.ArcLinkXT
                         attr.AttrType == PropertyType.Enumerated4)
                     {
                         outPayload = new byte[4];
-                        Array.Copy(BitConverter.GetBytes(Functions.conv_endian(((LongAttribute)attr).GetValue())), outPayload, 4);
+                        Array.Copy(BitConverter.GetBytes(Functions.conv_endian(((LongAttribute)attr).GetValue(state))), outPayload, 4);
                     }
                     else if (attr.AttrType == PropertyType.Float)
                     {
                         outPayload = new byte[4];
-                        Array.Copy(BitConverter.GetBytes(((FloatAttribute)attr).GetValue()), outPayload, 4);
+                        Array.Copy(BitConverter.GetBytes(((FloatAttribute)attr).GetValue(state)), outPayload, 4);
                         Functions.conv_endian(outPayload, 4);
                     }
                 }
@@ -1093,7 +1093,7 @@ namespace GARSAREX.ArcLinkXT
                 {
                     if (count != 4)
                         throw new ArcLinkError(ErrorCode.RequestSizeInvalid, theObject.objAddress, Service.Write, property, alid);
-                    ((LongAttribute)attr).SetValue(Functions.conv_endian(BitConverter.ToUInt32(inBytes, offset)));
+                    ((LongAttribute)attr).SetValue(Functions.conv_endian(BitConverter.ToUInt32(inBytes, offset)), state);
                 }
                 else if (attr.AttrType == PropertyType.Float)
                 {
@@ -1104,7 +1104,7 @@ namespace GARSAREX.ArcLinkXT
                     // The bytes are swapped to host order before being turned into a float, the
                     // reverse of the read path.
                     Functions.conv_endian(b, 4);
-                    ((FloatAttribute)attr).SetValue(BitConverter.ToSingle(b, 0));
+                    ((FloatAttribute)attr).SetValue(BitConverter.ToSingle(b, 0), state);
                 }
             }
         }

@@ -112,6 +112,14 @@ namespace GARSAREX.Tests
             Send(a, Service.Write, 601, BE16(300), state: WeldSeqState.Start);
             Assert.Equal(BE16(300), Send(a, Service.Read, 601, state: WeldSeqState.Start));
             Assert.Equal(BE16(250), Send(a, Service.Read, 601));
+            obj.attributes.Add(new LongAttribute(605, PropertyType.Unsigned4, "Burnback", 70000, 0, 1000000, Units.Seconds, 0, AttributeEE.NotSaved, AttributeClass.CommandSMem));
+            obj.attributes.Add(new FloatAttribute(606, PropertyType.Float, "Slope", 1.5f, 0, 10, Units.None, 2, AttributeEE.Saved, AttributeClass.CommandSMem));
+            Send(a, Service.Write, 605, PowerSourceServer.BE32(5000), state: WeldSeqState.Start);
+            Assert.Equal(PowerSourceServer.BE32(5000), Send(a, Service.Read, 605, state: WeldSeqState.Start));
+            Assert.Equal(PowerSourceServer.BE32(70000), Send(a, Service.Read, 605));
+            Send(a, Service.Write, 606, BitConverter.GetBytes(2.25f).Reverse().ToArray(), state: WeldSeqState.Start);
+            Assert.Equal(BitConverter.GetBytes(2.25f).Reverse(), Send(a, Service.Read, 606, state: WeldSeqState.Start));
+            Assert.Equal(BitConverter.GetBytes(1.5f).Reverse(), Send(a, Service.Read, 606));
         }
 
         [Fact]

@@ -40,8 +40,8 @@ namespace GARSAREX.Tests
                 Assert.Equal("Class: 1, Index: 2, Error: 3, ID: 4", Functions.ParseEventData(log[1].Code, log[1].Data));
                 Assert.Equal(new DateTime(2001, 2, 1, 1, 1, 1), Functions.GetEventDateStamp(log[0].TimeStamp));
                 Assert.Equal("1 Hours, 1 Minutes, 1 Seconds", Functions.GetLengthOfTime(log[1].TimeStamp));
-                DateTime cleared = new DateTime(2024, 5, 17, 13, 45, 30);
-                Assert.Equal(cleared, Functions.LogClearDateToDateTime(Functions.DateTimeToLogClearDate(cleared)));
+                DateTime cleared = new DateTime(2024, 5, 17, 13, 45, 45);
+                Assert.Equal(cleared.AddSeconds(-1), Functions.LogClearDateToDateTime(Functions.DateTimeToLogClearDate(cleared)));
 
                 cnx.ClearEventLog(1);
                 Assert.Empty(cnx.ReadEventLog(1));
@@ -61,13 +61,15 @@ namespace GARSAREX.Tests
         public void ReadsAndClearsTheFatalLog()
         {
             Machine machine = StandIn.DefaultMachine();
-            machine.RestartPause = 10;
+            machine.RestartPause = 500;
             foreach (int n in new[] { 1, 2 })
             {
                 AddFatalLog(machine.Find(n), 0x101, 0x202);
-                // Already bootstrapped, so clearing does not wait for the module to enter bootstrap.
-                machine.Find(n).Attributes.Add(new MachineAttribute { Id = 24, Name = "Bootstrap", Type = 0, Class = 4, Value = 1 });
+                // Already bootstrapped, so clearing does not wait for the module to enter bootstrap;
+                // object 2 is a PFC in true bootstrap.
+                machine.Find(n).Attributes.Add(new MachineAttribute { Id = 24, Name = "Bootstrap", Type = 0, Class = 4, Value = n == 1 ? 1 : 0 });
             }
+            machine.Find(2).Attributes.Add(new MachineAttribute { Id = 0x7822, Name = "TrueBootstrap", Type = 0, Class = 4, Value = 1 });
             using (StandIn standIn = new StandIn(machine))
             {
                 GARSAREX_TcpConnection cnx = standIn.Tcp();
@@ -78,13 +80,15 @@ namespace GARSAREX.Tests
                 Assert.Equal(new ushort[] { 0x101, 0x202 }, cnx.ReadFatalLogLight(1));
 
                 cnx.ClearFatalLog(1);
-                cnx.ClearFatalLog(2, ArcLink.Attributes.General.Bootstrap, false);
+                lock (standIn.Server.Sync) Assert.NotNull(machine.Find(1)); // waited for the module to answer again
+                cnx.ClearFatalLog(2, ArcLink.Attributes.PFC.TrueBootstrap, false);
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => { lock (standIn.Server.Sync) return machine.Find(2) != null; }, 2000));
                 foreach (int n in new[] { 1, 2 })
                 {
-                    Assert.True(System.Threading.SpinWait.SpinUntil(() => { lock (standIn.Server.Sync) return machine.Find(n) != null; }, 2000));
                     Assert.Empty(cnx.ReadFatalLogLight(n));
                     Assert.False(cnx.IsModuleBootstrapped(n));
                 }
+                Assert.False(cnx.ReadBooleanAttribute(2, ArcLink.Attributes.PFC.TrueBootstrap));
                 cnx.Disconnect();
             }
         }

@@ -22,7 +22,7 @@ namespace GARSAREX.Tests
             m.WeldModes.Add(new WeldMode
             {
                 Number = 100, Descriptor = (uint)(ModeDescriptor.SynergicWFS | ModeDescriptor.WireRequired | ModeDescriptor.GasRequired),
-                CategoryMask = 0x6, ProcessType = (int)WeldProcessType.GMAW, WorkpointLow = -1, WorkpointHigh = 700, FileId = 0x1234,
+                CategoryMask = 0x40006, ProcessType = (int)WeldProcessType.GMAW, WorkpointLow = -1, WorkpointHigh = 700, FileId = 0x1234,
                 WireType = (int)WireType.Steel, WireSize = (int)WireSize.size_p045, GasType = (int)(GasType.Argon | GasType.CarbonDioxide),
                 ProcessName = "CV", ProcessDescr = "Steel .045", GasDescr = "Ar/CO2", WireTypeDescr = "Mild Steel", GasMixes = { 1 },
                 Trims = { new Trim { Id = 0x0210, Name = "Pinch", Low = -10, High = 10, Units = 0, Decimals = 1, Factor = 0.2, Offset = -10 } },
@@ -90,8 +90,8 @@ namespace GARSAREX.Tests
                 Assert.Equal(("CV", "", 0ul), (asExtended.processName, asExtended.wireTypeDescr, asExtended.categoryMask));
 
                 WeldProcedureDataExtended ext = cnx.GetWeldProcedureDataExtended(Wc, 100);
-                Assert.Equal(("CV", "Ar/CO2", "Mild Steel", 6ul), (ext.processName, ext.gasDescr, ext.wireTypeDescr, ext.categoryMask));
-                Assert.Equal(new ushort[] { 1, 2 }, ext.categoryID);
+                Assert.Equal(("CV", "Ar/CO2", "Mild Steel", 0x40006ul), (ext.processName, ext.gasDescr, ext.wireTypeDescr, ext.categoryMask));
+                Assert.Equal(new ushort[] { 1, 2, 18 }, ext.categoryID);
 
                 // The list for all modes: those that have a gas mix, in order.
                 Assert.Equal(new[] { "CV", "Pulse", "CV O2" }, cnx.GetWeldProcedureData(Wc).Select(p => p.processName));
