@@ -73,6 +73,14 @@ namespace PowerSource
             };
             GeneralActions[0x101] = req => { Module(req); return req.Object.ReadMemory(U32(req.Payload, 0) * 2, req.Payload[4]); }; // ReadMemory [address u32][count]
             GeneralActions[0x102] = req => { Module(req); req.Object.WriteMemory(U32(req.Payload, 0) * 2, req.Payload.Skip(4).Take(2).ToArray()); return null; }; // WriteMemory [address u32][word]
+            // CommitMode0 (object 0's class): [CF length in bytes u32] -> [CF byte sum u32] from 0x9800; with no
+            // length -> [CF byte sum u32][FGen byte sum u32] of the 1024 words from 0x9400 and from 0xBC00.
+            ClassActions[(WeldSeqClass, 0x203)] = req =>
+            {
+                Module(req);
+                uint Sum(uint word, uint bytes) => (uint)req.Object.ReadMemory(word * 2, (int)bytes).Sum(b => b);
+                return req.Payload.Length >= 4 ? BE32(Sum(0x9800, U32(req.Payload, 0))) : BE32(Sum(0x9400, 2048)).Concat(BE32(Sum(0xBC00, 2048))).ToArray();
+            };
         }
 
         private static Dictionary<string, List<uint>> Module(Request req) => req.Object.CodeAreas ?? throw new DeviceError(ActionNotFound);

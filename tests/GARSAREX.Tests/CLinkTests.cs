@@ -101,5 +101,36 @@ namespace GARSAREX.Tests
                 finally { File.Delete(file); }
             }
         }
+
+        [Fact]
+        public void ModuleTakesMode0FromTheWeldDevConverter()
+        {
+            Machine m = StandIn.DefaultMachine();
+            MachineObject module = m.Find(0);
+            module.Attributes.Add(Short(0x211, 9));
+            module.CodeAreas = new Dictionary<string, List<uint>>();
+            using (StandIn standIn = new StandIn(m))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                foreach ((int version, uint cf) in new[] { (2001, cLinkDirect.Mode0Location_v1), (2, cLinkDirect.Mode0Location_v2) })
+                {
+                    string file = Path.GetTempFileName();
+                    try
+                    {
+                        byte[] mode = System.Text.Encoding.ASCII.GetBytes($"<?xml version=\"1.0\"?><weldmode version=\"{version}\"/>".PadRight(64));
+                        File.WriteAllBytes(file, mode);
+                        cLinkDirect.WriteAttribute(cnx, cLinkAttributes.Switchboard.WeldMode, 9);
+                        cLinkDirect.SendMode0(cnx, file);
+                        // Each 16-bit word of the image (read little-endian) is one memory word, held big-endian.
+                        byte[] words = mode.Select((b, i) => mode[i ^ 1]).ToArray();
+                        Assert.Equal(words, module.ReadMemory(cf * 2, 64));
+                        if (version == 2001)
+                            Assert.Equal(words, module.ReadMemory(cLinkDirect.Mode0FGenLocation_v1 * 2, 64));
+                        Assert.Equal(0, cLinkDirect.ReadAttribute(cnx, cLinkAttributes.Switchboard.WeldMode));
+                    }
+                    finally { File.Delete(file); }
+                }
+            }
+        }
     }
 }

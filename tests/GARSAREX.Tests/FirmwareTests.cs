@@ -307,15 +307,21 @@ namespace GARSAREX.Tests
             }
         }
 
-        [Fact]
-        public void SendMode0WithoutWeldDevFlashesTheSequencerAndWritesTheMode()
+        /// <summary>Mode 0 goes to 0x48000 of the sequencer; group 0 reads programmed; the weld mode is cross-referenced to 0x0301.</summary>
+        private static Machine Mode0Machine()
         {
             Machine m = FirmwareMachine();
             Add(m, 1, Attributes.WeldController.Mode0RamStart, 12, 0x48000);
             Add(m, 0, 534, 10, 0xFF); // group 0 programmed
             Add(m, 0, 0x0301, 11, 5);
             m.CrossRefs.Add(new CrossRef { SeqId = 0x0301, AttributeId = (int)Attributes.WeldController.WeldMode, ObjClass = (int)ObjectClass.WeldCont });
-            using (StandIn standIn = new StandIn(m))
+            return m;
+        }
+
+        [Fact]
+        public void SendMode0WithoutWeldDevFlashesTheSequencerAndWritesTheMode()
+        {
+            using (StandIn standIn = new StandIn(Mode0Machine()))
             {
                 GARSAREX_TcpConnection cnx = standIn.Tcp();
                 byte[] image = Bytes(200, 9);
@@ -323,6 +329,26 @@ namespace GARSAREX.Tests
                 cnx.SendMode0(0, 1, file);
                 Assert.Equal(image, cnx.ReadMemory(0, 0x48000, 200));
                 Assert.Equal(0, cnx.ReadShortAttribute(0, 0x0301));
+            }
+        }
+
+        [Fact]
+        public void SendMode0ThroughWeldDevFlashesTheConvertedModeAndChecksItsVersion()
+        {
+            Machine m = Mode0Machine();
+            Add(m, 1, Attributes.WeldController.WeldDevVersion, 12, 1203);
+            Add(m, 1, Attributes.WeldController.FGenMode0Address, 12, 0x50000);
+            using (StandIn standIn = new StandIn(m))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                byte[] mode = System.Text.Encoding.ASCII.GetBytes("<?xml version=\"1.0\"?><weldmode version=\"3\" name=\"CableTest\"/>");
+                cnx.SendMode0(0, 1, TempFile(mode, ".xml"));
+                Assert.Equal(mode, cnx.ReadMemory(0, 0x48000, (uint)mode.Length));
+                Assert.Equal(0, cnx.ReadShortAttribute(0, 0x0301));
+
+                string other = TempFile(System.Text.Encoding.ASCII.GetBytes("<?xml version=\"1.0\"?><weldmode version=\"4\"/>"), ".xml");
+                ApplicationException e = Assert.Throws<ApplicationException>(() => cnx.SendMode0(0, 1, other));
+                Assert.Equal(string.Format(Localizer.GetLocalizedUIString("Error_WeldModeVersion"), 4, 3), e.Message);
             }
         }
     }
