@@ -207,7 +207,7 @@ namespace PowerSource
             };
             ClassActions[(WeldContClass, 516)] = req => TrimScaling(req, true); // GetTrimScaled
             ClassActions[(WeldContClass, 517)] = req => TrimScaling(req, false); // GetTrimUnscaled
-            ClassActions[(WeldContClass, 522)] = req => null; // SendMode0ToFGen: takes mode 0 from the sequencer's RAM
+            ClassActions[(WeldContClass, 522)] = req => null; // SendMode0ToFGen: accepted (the stand-in has no function generator to load)
             ClassActions[(WeldContClass, 535)] = req => // ReadSysIntItems: [mode]
             {
                 SystemInterface s = RequestedMode(req).SystemInterface;
