@@ -13,12 +13,12 @@ namespace GARSAREX
     private static readonly byte[] zlibHeader = new byte[] { 0x78, 0x9C };
 
     /// <summary>
-    /// destBytes must be large enough for the framed result; destLen receives its length and srcLen
-    /// is not used.
+    /// destBytes must be large enough for the framed result; destLen receives its length and only
+    /// the first srcLen bytes of srcBytes are compressed.
     /// </summary>
     public static void Compress(byte[] destBytes, ref int destLen, byte[] srcBytes, int srcLen)
     {
-      MemoryStream msInput = new MemoryStream(srcBytes);
+      MemoryStream msInput = new MemoryStream(srcBytes, 0, srcLen);
       MemoryStream msOutput = new MemoryStream();
 
       using (DeflateStream deflateStream = new DeflateStream(msOutput, CompressionLevel.Optimal, true))
@@ -27,7 +27,7 @@ namespace GARSAREX
         msInput.CopyTo(deflateStream);
       }
 
-      // The checksum covers all of srcBytes and is byte-swapped by conv_endian before being
+      // The checksum covers the first srcLen bytes and is byte-swapped by conv_endian before being
       // written.
       byte[] adler32 = BitConverter.GetBytes(Functions.conv_endian(CalculateAdler32Checksum(msInput.ToArray())));
 
@@ -61,16 +61,15 @@ namespace GARSAREX
       msOutput.ToArray().CopyTo(destBytes, 0);
 
       uint expectedAdler32 = BitConverter.ToUInt32(srcBytes, srcLen - 4);
-      // The checksum is taken over the whole destBytes array, so it matches only when the array
-      // length equals the decompressed size.
-      uint calculatedAdler32 = Functions.conv_endian(CalculateAdler32Checksum(destBytes));
+      // The checksum is taken over the decompressed bytes only, not the rest of destBytes.
+      uint calculatedAdler32 = Functions.conv_endian(CalculateAdler32Checksum(msOutput.ToArray()));
 
       if (expectedAdler32 != calculatedAdler32)
       {
         throw new InvalidDataException("Decompress: Invalid checksum.");
       }
 
-      destLen = destBytes.Length;
+      destLen = (int)msOutput.Length;
     }
 
     /// <summary>
