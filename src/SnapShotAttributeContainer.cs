@@ -44,7 +44,7 @@ namespace GARSAREX
       this.alid = alid;
       try
       {
-        // Any ArcLinkError below ends population early and is kept in errType and errNum; fields
+        // Any error below ends population early and is kept in errType and errNum; fields
         // not yet read keep their earlier values.
         name = cnx.ReadAttributeName(obj, alid);
         attrType = cnx.ReadAttributeType(obj, alid);
@@ -120,13 +120,15 @@ namespace GARSAREX
       }
       catch (ArcLinkError e)
       {
-        // Type 5 marks a protocol error whose code is in errNum; other exceptions are swallowed
-        // and leave both at zero.
+        // Type 5 marks a protocol error whose code is in errNum; other exceptions are kept as type
+        // 4, a server error (a timeout is one), with the ServerError in errNum.
         errType = 5;
         errNum = (uint)e.error;
       }
-      catch
+      catch (Exception e)
       {
+        errType = 4;
+        errNum = (uint)((e as ServerException)?.error ?? ServerError.Unknown);
       }
     }
     /// <summary>
