@@ -54,6 +54,8 @@ namespace GARSAREX
             // With the default 0x402 start, the MAC begins at 0x402 + 2 + 64 + 2 + 64 + 64 = 0x502
             // and the calibration marker at 0x508.
             UInt32 locationPointer = address;
+            // A second Read refreshes the records instead of adding them again.
+            calibParamList.Clear();
 
             vendorID = cnx.ReadMemoryWord(obj, locationPointer);
             locationPointer += 2;

@@ -105,7 +105,9 @@ namespace GARSAREX.Tests
             using (StandIn standIn = new StandIn(machine))
             {
                 BoardID id = new BoardID();
-                id.Read(standIn.Tcp(), 1);
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                id.Read(cnx, 1);
+                id.Read(cnx, 1); // a refresh keeps one set of calibration records
                 Assert.Equal((1, "Stand-in Vendor", 0x1234, "U1234567890", "G3000-2"), (id.vendorID, id.vendorName, id.serialCRC, id.serialNum, id.hardwareRev));
                 Assert.Equal(new byte[] { 0x00, 0x0B, 0x32, 0x01, 0x02, 0x03 }, id.macAddress);
                 BoardID.CalibrationParameters cp = Assert.Single(id.calibParamList);
