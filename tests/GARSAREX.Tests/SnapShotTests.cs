@@ -81,6 +81,31 @@ namespace GARSAREX.Tests
         }
 
         [Fact]
+        public void CompressesAndDecompressesWithinLargerBuffers()
+        {
+            byte[] src = { 1, 2, 3, 9, 9 }, packed = new byte[64], unpacked = new byte[16];
+            int packedLen = 0, unpackedLen = 0;
+            Compression.Compress(packed, ref packedLen, src, 3);
+            Compression.Decompress(unpacked, ref unpackedLen, packed, packedLen);
+            Assert.Equal(new byte[] { 1, 2, 3 }, unpacked.Take(unpackedLen));
+        }
+
+        [Fact]
+        public void KeepsAServerErrorOfAnAttribute()
+        {
+            using (StandIn standIn = new StandIn())
+            {
+                GARSAREX_UdpConnection cnx = new GARSAREX_UdpConnection("127.0.0.1", standIn.Server.Port);
+                cnx.Connect();
+                cnx.ReleasePort();
+                SnapShotAttributeContainer attr = new SnapShotAttributeContainer();
+                attr.Populate(cnx, 1, 513);
+                Assert.Equal((4, (uint)ServerError.NoPortCaptured), (attr.errType, attr.errNum));
+                cnx.Disconnect();
+            }
+        }
+
+        [Fact]
         public void ReadsAnUncompressedSnapShot()
         {
             MemoryStream ms = new MemoryStream();
