@@ -191,8 +191,10 @@ namespace GARSAREX
 							catch (ArcLinkError)
 							{
 							}
-							catch (ServerException)
+							catch (ServerException e)
 							{
+								if (e.error == ServerError.UserCancelled)
+									throw;
 								statusText = "Unable to read Events from Object " + objs[o].ToString() + " of " + objs.Length.ToString() + " due to Server error...";
 								partialSnapshot = true;
 							}
@@ -258,8 +260,10 @@ namespace GARSAREX
 									catch (ArcLinkError)
 									{
 									}
-									catch (ServerException)
+									catch (ServerException e)
 									{
+										if (e.error == ServerError.UserCancelled)
+											throw;
 										statusText = "Unable to read Fatals from Object " + objs[o].ToString() + " of " + objs.Length.ToString() + " due to Server error...";
 										partialSnapshot = true;
 									}
