@@ -210,11 +210,11 @@ namespace GARSAREX
 					{
 						if ((int)traceData[5, i] < WeldTraceExtraChannels.Channels.Count)
 						{
-							traceChannels[5].name = WeldTraceExtraChannels.Channels[(int)traceData[5, i]].Name;
+							traceChannels[traceChannels.Count - 2].name = WeldTraceExtraChannels.Channels[(int)traceData[5, i]].Name;
 						}
 						if ((int)traceData[6, i] < WeldTraceExtraChannels.Channels.Count)
 						{
-							traceChannels[6].name = WeldTraceExtraChannels.Channels[(int)traceData[6, i]].Name;
+							traceChannels[traceChannels.Count - 1].name = WeldTraceExtraChannels.Channels[(int)traceData[6, i]].Name;
 						}
 						
 						break;
