@@ -1049,6 +1049,8 @@ namespace GARSAREX
 
                                 if (sz >= weldDaqPacketMaxSize)
                                     weldDaqRecvState = WeldDaqRecvState.WaitSync;
+                                else if (sz == 0)
+                                    weldDaqRecvState = WeldDaqRecvState.RecvChksum; // no data bytes: the checksum follows
                                 else
                                     weldDaqRecvState = WeldDaqRecvState.RecvData;
                             }
@@ -1180,6 +1182,8 @@ namespace GARSAREX
                             // looking for sync bytes.
                             if (sz >= weldDaqPacketMaxSize)
                                 weldDaqRecvState = WeldDaqRecvState.WaitSync;
+                            else if (sz == 0)
+                                weldDaqRecvState = WeldDaqRecvState.RecvChksum; // no data bytes: the checksum follows
                             else
                                 weldDaqRecvState = WeldDaqRecvState.RecvData;
                         }

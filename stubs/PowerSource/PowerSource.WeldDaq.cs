@@ -77,6 +77,8 @@ namespace PowerSource
         public int TraceSize { get; set; } = 1000;
         /// <summary>The Ethernet object streams only when the server is asked (CreateUDP).</summary>
         public bool DaqByServer { get; set; }
+        /// <summary>Over the connection's own socket, an empty frame (size 0) goes before each packet.</summary>
+        public bool DaqEmptyFrames { get; set; }
         public InductanceParams Inductance { get; set; }
         public DaqSetup Daq;
     }
@@ -187,6 +189,7 @@ namespace PowerSource
             for (int n = 0; n < DaqPackets; n++)
             {
                 byte[] packet = Packet(o, n);
+                if (o.DaqEmptyFrames) frames.AddRange(new byte[] { 0xF0, 0xF0, 0, 0, 0, 0 }); // sync, size 0, checksum 0
                 frames.AddRange(new byte[] { 0xF0, 0xF0 }.Concat(BE16(packet.Length)).Concat(packet).Concat(BE16(packet.Sum(b => b))));
             }
             Client client = req.Client;

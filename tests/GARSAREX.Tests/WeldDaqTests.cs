@@ -123,6 +123,12 @@ namespace GARSAREX.Tests
                 daq.StartWeldDaq(cnx, 3, true);
                 received.Check();
                 daq.StartWeldDaq(cnx, 3, false);
+                // An empty frame (size 0) before each packet is passed over.
+                standIn.Machine.Find(3).DaqEmptyFrames = true;
+                received = new Received(daq);
+                daq.StartWeldDaq(cnx, 3, true);
+                received.Check();
+                daq.StartWeldDaq(cnx, 3, false);
                 Assert.Equal("K3000-1", cnx.ReadStringAttribute(0, ArcLink.Attributes.General.ModuleModelNumber));
             }
         }
