@@ -294,8 +294,14 @@ namespace GARSAREX
                 else if (classID == GARSAREX.ArcLink.ObjectClass.Ethernet)
                 {
                     // An Ethernet object is taken only when its silicon serial number matches the
-                    // weld controller's, tying it to the same machine.
-                    if (cnx.ReadShortAttribute(objWC, Attributes.General.SiliconSerialNum) == cnx.ReadShortAttribute(objects[i], Attributes.General.SiliconSerialNum))
+                    // weld controller's, tying it to the same machine. A controller listed later is
+                    // looked up here, and taken as the first one found.
+                    int wcIndex = objWC == -1 ? Array.FindIndex(objects, i + 1, o => (ObjectClass)cnx.ReadShortAttribute(o, GARSAREX.ArcLink.Attributes.General.ClassID) == GARSAREX.ArcLink.ObjectClass.WeldCont) : -1;
+                    if (wcIndex != -1)
+                    {
+                        objWC = objects[wcIndex];
+                    }
+                    if (objWC != -1 && cnx.ReadShortAttribute(objWC, Attributes.General.SiliconSerialNum) == cnx.ReadShortAttribute(objects[i], Attributes.General.SiliconSerialNum))
                     {
                         if (objEN == -1)
                         {
@@ -638,7 +644,7 @@ namespace GARSAREX
 
             if (logFileName == null)
             {
-                logFileName = "C:\\InductanceTest_" + DateTime.Now.ToString("MM-dd-yy_hh-mm-ss") + ".txt";
+                logFileName = "C:\\InductanceTest_" + DateTime.Now.ToString("MM-dd-yy_HH-mm-ss") + ".txt";
             }
             // A failure to write the log file is ignored, and the result array is still returned.
             try
@@ -778,9 +784,9 @@ namespace GARSAREX
             int fixedPoint = startState3Index;
             //
             //modify resistance calcuation to be points set in workpoint definition
-            //
-            int R_check_start = (int)((double)fixedPoint * (parameters.R_check_start_point / 100.0));
-            int R_check_end = (int)((double)fixedPoint * (parameters.R_check_end_point / 100.0));
+            //(percentages of the pulse, from the start of state 2 to the start of state 3)
+            int R_check_start = startIndex + (int)((double)(fixedPoint - startIndex) * (parameters.R_check_start_point / 100.0));
+            int R_check_end = startIndex + (int)((double)(fixedPoint - startIndex) * (parameters.R_check_end_point / 100.0));
             for (int i = R_check_start; i <= R_check_end; i++)
             {
                 if (points[i].i != 0)

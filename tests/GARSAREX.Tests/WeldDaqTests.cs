@@ -183,6 +183,14 @@ namespace GARSAREX.Tests
                 Assert.InRange(table[0, 0], 250, 270.1);
                 // The machine is set back as it was.
                 Assert.Equal((5.0, 1.0, 2.0), (wc.Find(513).Value, wc.Find(0x7818).Value, wc.Find(0x7819).Value));
+
+                // The controller listed after the Ethernet object, and a pulse (1 ms at 5 kHz: 5
+                // samples) shorter than the idle before it: the resistance is still the pulse's.
+                wc.Number = 4;
+                wc.Inductance.PulseMs = 1;
+                m.Find(0).DaqChannels[0].Frequency = 5000;
+                test.DoTest(cnx, log);
+                Assert.Equal(0.01, test.Resistance, 6);
             }
             File.Delete(log);
         }
