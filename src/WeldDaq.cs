@@ -245,12 +245,16 @@ namespace GARSAREX
                                         uint frequency,
                                         bool internalTrace, bool internalWrap)
         {
-            weldDaqInternal = internalTrace;
-            selectedWeldDaqChannels = channels;
-            // Up to 1000 data points are decoded from each received packet.
-            weldDaqData = new double[channels.Count, 1000];
-            weldDaqSocketData = new byte[weldDaqSocketDataSize];
-            weldDaqTempHeader = new WeldDaqTraceHeader();
+            // Swapped under the lock the decoder holds, so a packet is decoded with one layout.
+            lock (this)
+            {
+                weldDaqInternal = internalTrace;
+                selectedWeldDaqChannels = channels;
+                // Up to 1000 data points are decoded from each received packet.
+                weldDaqData = new double[channels.Count, 1000];
+                weldDaqSocketData = new byte[weldDaqSocketDataSize];
+                weldDaqTempHeader = new WeldDaqTraceHeader();
+            }
             bool eth = false;
 
             if (cnx.ReadShortAttribute(obj, ArcLink.Attributes.General.ClassID) == 8)
@@ -704,7 +708,13 @@ namespace GARSAREX
                     // Store the data.
                     if (bytesRead > 0)
                     {
-                        DispatchWeldDaqData(weldDaqSocketData, bytesRead);
+                        // A throwing subscriber or decoder loses this packet only: the next
+                        // receive is still issued below.
+                        try
+                        {
+                            DispatchWeldDaqData(weldDaqSocketData, bytesRead);
+                        }
+                        catch { }
                     }
 
                     // Read until the socket is closed.
