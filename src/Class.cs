@@ -499,6 +499,7 @@ namespace GARSAREX
         public AltcpRsRecord()
         {
             this.header = new AltcpRsRecordHeader();
+            this.data = new byte[0];
         }
 
         /// <summary>
@@ -841,11 +842,11 @@ namespace GARSAREX
         public byte[] ToBytes()
         {
             byte[] header = this.header.ToBytes();
-            // The body is picked only by the response flag. The request branch is used for every
-            // non-response, whatever the arclink flag is.
-            byte[] body = this.header.IsResponse()
+            // A raw (non-arclink) payload is written as it was read. Otherwise the body is picked
+            // by the response flag, and the request branch is used for every non-response.
+            byte[] body = this.unknown_payload ?? (this.header.IsResponse()
                 ? this.response.ToBytes()
-                : this.request.ToBytes();
+                : this.request.ToBytes());
 
             byte[] retval = new byte[header.Length + body.Length];
             using (MemoryStream memstream = new MemoryStream(retval))

@@ -122,6 +122,17 @@ namespace GARSAREX.Tests
         }
 
         [Fact]
+        public void MessagesSerializeBackToTheirBytes()
+        {
+            // A non-ArcLink message keeps its raw payload; a new response has an empty record.
+            byte[] raw = { 0, 1, 0, 7, 0, 0, 0, 0, 0, 3, 9, 8, 7 };
+            Assert.Equal(raw, new AltcpMessage(raw).ToBytes());
+            AltcpMessage m = new AltcpMessage();
+            m.header.flags = AltcpHeader.kFlagResponse;
+            Assert.Equal(16, m.ToBytes().Length);
+        }
+
+        [Fact]
         public void SearchAttributesWithNoMatchIsEmpty()
         {
             using (StandIn standIn = new StandIn())
