@@ -522,15 +522,16 @@ namespace GARSAREX
             secondsElapsed -= (UInt32)(hour * 3600);
             min = (int)(secondsElapsed / 60);
             sec = (int)(secondsElapsed - ((UInt32)min * 60));
-            // Whole years since 2001 are estimated by dividing by about 365.251 days per year.
-            // nDays * 1000 can overflow UInt32 once nDays passes about 4.29 million, but a UInt32
-            // timestamp gives at most about 49710 days.
-            jd = nDays * 1000 / 365251;
+            // Whole years since 2001 are estimated by dividing the day number, counted from one
+            // (1 January 2001 is day 1), by about 365.251 days per year. nDays * 1000 can overflow
+            // UInt32 once nDays passes about 4.29 million, but a UInt32 timestamp gives at most
+            // about 49710 days.
+            jd = (nDays + 1) * 1000 / 365251;
             year = 2001 + (int)jd;
-            // jd becomes the day of the year, counted from zero, plus 30. The year length of
+            // jd becomes the day of the year, counted from one, plus 30. The year length of
             // 365.25 days only matches the calendar between 1901 and 2099, where every fourth year
             // is a leap year.
-            jd = nDays - jd * 36525 / 100 + 30;
+            jd = nDays + 1 - jd * 36525 / 100 + 30;
             // From day-of-year offset 90 onward the date is past February. In a common year 2 is
             // added and in a leap year 1 is added, so that the 30.57-days-per-month division below
             // lands on the correct month.

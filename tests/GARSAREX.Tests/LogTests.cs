@@ -38,7 +38,9 @@ namespace GARSAREX.Tests
                 Assert.Equal(new[] { 0x37, 0x11 }, log.Select(e => e.Code));
                 Assert.Equal("Amperage: 100, Voltage: 10", Functions.ParseEventData(log[0].Code, log[0].Data));
                 Assert.Equal("Class: 1, Index: 2, Error: 3, ID: 4", Functions.ParseEventData(log[1].Code, log[1].Data));
-                Assert.Equal(new DateTime(2001, 2, 1, 1, 1, 1), Functions.GetEventDateStamp(log[0].TimeStamp));
+                // Time stamps count seconds from 1 January 2001: day 32 is 2 February.
+                Assert.Equal(new DateTime(2001, 2, 2, 1, 1, 1), Functions.GetEventDateStamp(log[0].TimeStamp));
+                Assert.Equal(new DateTime(2001, 1, 1, 1, 1, 1), Functions.GetEventDateStamp(log[1].TimeStamp));
                 Assert.Equal("1 Hours, 1 Minutes, 1 Seconds", Functions.GetLengthOfTime(log[1].TimeStamp));
                 DateTime cleared = new DateTime(2024, 5, 17, 13, 45, 45);
                 Assert.Equal(cleared.AddSeconds(-1), Functions.LogClearDateToDateTime(Functions.DateTimeToLogClearDate(cleared)));
