@@ -56,7 +56,7 @@ namespace GARSAREX.GARSAREXObjects
             {                
                 // Only the class is compared; a vendor or embedded number change on the same id
                 // and class keeps the old entry.
-                ObjectClass classId = (ObjectClass)cnx.ReadShortAttribute(objId, Attributes.General.ClassID);
+                ObjectClass classId = GARSAREXObject.NormalizeClass((ObjectClass)cnx.ReadShortAttribute(objId, Attributes.General.ClassID));
 
                 if (!ObjectList.ContainsKey(objId) ||
                     ObjectList[objId].ClassId != (int)classId)
@@ -124,8 +124,9 @@ namespace GARSAREX.GARSAREXObjects
 
             try
             {
-                // The class id is used as read, without NormalizeClass, so a remapped class value
-                // falls to the default case.
+                // The class id is normalized first, so a remapped class value (remote I/O mapping
+                // bits set) gets the holder of its plain class.
+                objClassId = GARSAREXObject.NormalizeClass(objClassId);
                 switch (objClassId)
                 {
                     case ObjectClass.AnyBus:

@@ -83,6 +83,23 @@ namespace GARSAREX.Tests
         }
 
         [Fact]
+        public void RemappedWeldControllerCachesItsOwnAttributes()
+        {
+            Machine m = StandIn.DefaultMachine();
+            m.Find(1).ClassId = 0x4001; // weld controller with the remote I/O mapping bit
+            MachineAttribute name = new MachineAttribute { Id = (int)Attributes.WeldController.WeldSetName, Name = "WeldSetName", Type = 14, Class = 4, Text = "Steel" };
+            m.Find(1).Attributes.Add(name);
+            using (StandIn standIn = new StandIn(m))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                cnx.TurnOnGARSAREXCache(true, false);
+                Assert.Equal("Steel", cnx.ReadStringAttribute(1, Attributes.WeldController.WeldSetName));
+                name.Text = "Alu";
+                Assert.Equal("Steel", cnx.ReadStringAttribute(1, Attributes.WeldController.WeldSetName));
+            }
+        }
+
+        [Fact]
         public void WrittenCacheableAttributeReadsBackNew()
         {
             using (StandIn standIn = new StandIn(Modules()))
