@@ -3746,9 +3746,10 @@ namespace GARSAREX
         /// <summary>Writes the attribute (as a string)</summary>
         public void WriteStringAttribute(int obj, int alid, string value, WeldSeqState state, Property property, Encoding encoding)
         {
-            byte[] b = new byte[value.Length + 1];
-            Array.Copy(encoding.GetBytes(value), b, value.Length);
-            b[value.Length] = 0;
+            byte[] e = encoding.GetBytes(value);
+            byte[] b = new byte[e.Length + 1];
+            Array.Copy(e, b, e.Length);
+            b[e.Length] = 0;
             this.ArcLinkTransaction(b, obj, Service.Write, (ushort)alid, property, state);
             this.CachedObjects?.GetObject(obj)?.UpdateCachedProperty(alid, (int)property, b);
         }

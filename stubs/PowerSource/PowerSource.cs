@@ -321,7 +321,7 @@ namespace PowerSource
             MachineAttribute a = Attribute(req.Object, req.Id);
             switch (req.Property)
             {
-                case 0: return a.Type == 14 ? Ascii(a.Text) : a.Encode(a.StateValue(req.State));
+                case 0: return a.Type == 14 ? Encoding.Latin1.GetBytes(a.Text + "\0") : a.Encode(a.StateValue(req.State)); // strings byte for byte
                 case 1: return new[] { (byte)a.Class };
                 case 2: return new[] { (byte)a.EE };
                 case 3: return new[] { (byte)a.Type };
@@ -342,7 +342,7 @@ namespace PowerSource
             {
                 case 0:
                     if (a.ReadOnly) throw new DeviceError(AttributeReadOnly);
-                    if (a.Type == 14) a.Text = Encoding.ASCII.GetString(req.Payload).Split('\0')[0];
+                    if (a.Type == 14) a.Text = Encoding.Latin1.GetString(req.Payload).Split('\0')[0];
                     else if (req.State != 0) a.States[req.State.ToString()] = a.Decode(req.Payload, 0);
                     else a.Value = a.Decode(req.Payload, 0);
                     break;

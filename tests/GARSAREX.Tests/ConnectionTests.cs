@@ -95,6 +95,19 @@ namespace GARSAREX.Tests
         }
 
         [Fact]
+        public void WritesAStringInAMultiByteEncoding()
+        {
+            Machine m = StandIn.DefaultMachine();
+            m.Find(1).Attributes.Add(new MachineAttribute { Id = 600, Name = "Label", Type = 14, Class = 4, Text = "" });
+            using (StandIn standIn = new StandIn(m))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                cnx.WriteStringAttribute(1, 600, "Grüße", WeldSeqState.Idle, Property.Value, System.Text.Encoding.UTF8);
+                Assert.Equal("Grüße", cnx.ReadStringAttribute(1, 600, WeldSeqState.Idle, Property.Value, System.Text.Encoding.UTF8));
+            }
+        }
+
+        [Fact]
         public void DeviceErrorsReachTheCaller()
         {
             using (StandIn standIn = new StandIn())
