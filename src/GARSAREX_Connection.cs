@@ -2582,9 +2582,9 @@ namespace GARSAREX
                     }
                     else
                     {
-                        // Here the last block is sent at its exact length, with no padding to an
-                        // even size. The announced size was still rounded up above.
-                        fileData = new byte[bytesLeft];
+                        // The last block is padded to an even size, as the announced size was
+                        // rounded up above.
+                        fileData = new byte[bytesLeft % 2 == 0 ? bytesLeft : bytesLeft + 1];
                         stream.Read(fileData, 0, bytesLeft);
                     }
 

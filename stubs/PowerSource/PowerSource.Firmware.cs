@@ -96,6 +96,7 @@ namespace PowerSource
                     WriteHexRecord(o, Encoding.ASCII.GetString(req.Payload).TrimEnd('\0', '\r', '\n'));
                 else
                 {
+                    if (req.Payload.Length % 2 != 0) throw new DeviceError(FileOpenFormat); // flash takes whole 16-bit words
                     o.WriteMemory(o.FileNext, req.Payload);
                     o.FileNext += (uint)req.Payload.Length;
                 }

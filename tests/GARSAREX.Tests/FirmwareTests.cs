@@ -166,7 +166,7 @@ namespace GARSAREX.Tests
             using (StandIn standIn = new StandIn(FirmwareMachine()))
             {
                 GARSAREX_TcpConnection cnx = standIn.Tcp();
-                byte[] image = Bytes(601, 1);
+                byte[] image = Bytes(601, 1); // odd: the last block goes out padded to whole words
                 string bin = TempFile(image);
                 // Hex records: upper address 0x0003, then 4 bytes at 0x0010 (0x30010).
                 string hex = TempFile(System.Text.Encoding.ASCII.GetBytes(":020000040003F7\r\n:04001000DEADBEEFB4\r\n:00000001FF\r\n"), ".hex");
