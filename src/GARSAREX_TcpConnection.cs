@@ -86,7 +86,7 @@ namespace GARSAREX
                     catch (System.ObjectDisposedException)
                     { }
                     catch (System.Net.Sockets.SocketException)
-                    { }
+                    { this.socket.Close(); }
                     // Cleared even when Shutdown or Close threw, so a later connect always makes a
                     // new socket.
                     this.socket = null;
@@ -117,9 +117,10 @@ namespace GARSAREX
                     // byte_count; for 10000 it goes 4096, 8192, 10000.
                     if (asz == bytes.Length)
                         Array.Resize(ref bytes, (int)Math.Min((long)byte_count, (long)bytes.Length * 2));
-                    // Each Receive asks for at most two bytes and never more than remain, so no
-                    // byte of the next message is taken.
-                    int pktsz = ((byte_count - asz) < 2) ? 1 : 2;
+                    // Each Receive asks for at most two bytes and never more than the buffer has
+                    // room for, which never exceeds what remains, so no byte of the next message
+                    // is taken.
+                    int pktsz = Math.Min(bytes.Length - asz, 2);
                     int rxsz = this.socket.Receive(bytes, asz, pktsz, System.Net.Sockets.SocketFlags.None);
                     // Zero bytes after a successful poll means the peer closed; the socket is torn
                     // down and reported as a reset.
