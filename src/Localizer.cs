@@ -327,10 +327,14 @@ namespace GARSAREX
                     retStr = DefaultErrorCultureStrings[str];
                 }
 
-                // The culture names zh-CN and pt-PT are mapped to the row codes zh-CHS and pt-BR
-                // so the placeholder compare uses the code written in the file. For example, under
-                // culture zh-CN, an entry "zh-CHS - Translate" is replaced by its en-US text.
+                // The placeholder compare uses the code of the table the local strings came from,
+                // so a culture matched by its language (de-AT takes de-DE) is covered too. The
+                // culture names zh-CN and pt-PT are mapped to the row codes zh-CHS and pt-BR. For
+                // example, under culture zh-CN, an entry "zh-CHS - Translate" is replaced by its
+                // en-US text.
                 string curCode = CultureName;
+                foreach (KeyValuePair<string, Dictionary<string, string>> table in SupportedErrorCultureStrings)
+                    if (table.Value == LocalErrorCultureStrings) curCode = table.Key;
                 if(curCode == "zh-CN")
                 {
                     curCode = "zh-CHS";
