@@ -87,16 +87,14 @@ namespace GARSAREX
 				  int		outPtr			=	0;
 				  int		errorOffset		=	0;
 
-				  // Passing false reuses the previous sequence number, but the counter still
-				  // advances either way, so the next incremented request skips one value.
+				  // Passing false reuses the previous sequence number; only an incremented
+				  // request advances the counter.
 				  if(increment_seq_no == true)
 				  {
-					  seq	=	msgSequence;
+					  seq	=	msgSequence++;
 				  }
 				  else
 					  seq = (ushort)(msgSequence - 1);
-
-				  msgSequence++;
 
 				  // auto-format the outBytes
 				  if(grpmsg == true)

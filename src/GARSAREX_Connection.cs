@@ -830,7 +830,7 @@ namespace GARSAREX
             foreach (int i in objectsToBootstrap)
             {
                 try { DisableHeartbeat(i); }
-                catch (Exception err) { return false; }
+                catch (Exception err) { this.Retries = oldRetries; this.Timeout = oldTimeout; return false; }
                 // sleep 1 second between each module - before sending the burst message
                 Thread.Sleep(1000);
             }
@@ -1329,9 +1329,9 @@ namespace GARSAREX
 			WeldSeqState state, bool overrideGARSAREXCache = false)
         {
             // These counters are static, so they add up across every connection in the process,
-            // and they are updated without a lock.
+            // and they are updated without a lock. The stopwatch restarts for each read.
             readHitCount++;
-            readLapsTick.Start();            
+            readLapsTick.Restart();            
             // This object cache is separate from attributeCache. It is used only for alids the
             // object marks as cacheable, and it is dropped when the session ID changes or the
             // cache is turned off.
@@ -2927,7 +2927,10 @@ namespace GARSAREX
                             }
                         }
                         else
+                        {
+                            FreeLibrary(hModule);
                             throw new ApplicationException("Could not find the correct function in the WeldDev DLL.");
+                        }
                     }
                     else
                         throw new ApplicationException("Could not load the necessary WeldDev DLL.");
