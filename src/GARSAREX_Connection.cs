@@ -830,7 +830,7 @@ namespace GARSAREX
             foreach (int i in objectsToBootstrap)
             {
                 try { DisableHeartbeat(i); }
-                catch (Exception err) { return false; }
+                catch (Exception err) { this.Retries = oldRetries; this.Timeout = oldTimeout; return false; }
                 // sleep 1 second between each module - before sending the burst message
                 Thread.Sleep(1000);
             }
@@ -1329,9 +1329,9 @@ namespace GARSAREX
 			WeldSeqState state, bool overrideGARSAREXCache = false)
         {
             // These counters are static, so they add up across every connection in the process,
-            // and they are updated without a lock.
+            // and they are updated without a lock. The stopwatch restarts for each read.
             readHitCount++;
-            readLapsTick.Start();            
+            readLapsTick.Restart();            
             // This object cache is separate from attributeCache. It is used only for alids the
             // object marks as cacheable, and it is dropped when the session ID changes or the
             // cache is turned off.
@@ -2582,9 +2582,9 @@ namespace GARSAREX
                     }
                     else
                     {
-                        // Here the last block is sent at its exact length, with no padding to an
-                        // even size. The announced size was still rounded up above.
-                        fileData = new byte[bytesLeft];
+                        // The last block is padded to an even size, as the announced size was
+                        // rounded up above.
+                        fileData = new byte[bytesLeft % 2 == 0 ? bytesLeft : bytesLeft + 1];
                         stream.Read(fileData, 0, bytesLeft);
                     }
 
@@ -2927,7 +2927,10 @@ namespace GARSAREX
                             }
                         }
                         else
+                        {
+                            FreeLibrary(hModule);
                             throw new ApplicationException("Could not find the correct function in the WeldDev DLL.");
+                        }
                     }
                     else
                         throw new ApplicationException("Could not load the necessary WeldDev DLL.");
@@ -3746,9 +3749,10 @@ namespace GARSAREX
         /// <summary>Writes the attribute (as a string)</summary>
         public void WriteStringAttribute(int obj, int alid, string value, WeldSeqState state, Property property, Encoding encoding)
         {
-            byte[] b = new byte[value.Length + 1];
-            Array.Copy(encoding.GetBytes(value), b, value.Length);
-            b[value.Length] = 0;
+            byte[] e = encoding.GetBytes(value);
+            byte[] b = new byte[e.Length + 1];
+            Array.Copy(e, b, e.Length);
+            b[e.Length] = 0;
             this.ArcLinkTransaction(b, obj, Service.Write, (ushort)alid, property, state);
             this.CachedObjects?.GetObject(obj)?.UpdateCachedProperty(alid, (int)property, b);
         }

@@ -95,6 +95,19 @@ namespace GARSAREX.Tests
         }
 
         [Fact]
+        public void WritesAStringInAMultiByteEncoding()
+        {
+            Machine m = StandIn.DefaultMachine();
+            m.Find(1).Attributes.Add(new MachineAttribute { Id = 600, Name = "Label", Type = 14, Class = 4, Text = "" });
+            using (StandIn standIn = new StandIn(m))
+            {
+                GARSAREX_TcpConnection cnx = standIn.Tcp();
+                cnx.WriteStringAttribute(1, 600, "Grüße", WeldSeqState.Idle, Property.Value, System.Text.Encoding.UTF8);
+                Assert.Equal("Grüße", cnx.ReadStringAttribute(1, 600, WeldSeqState.Idle, Property.Value, System.Text.Encoding.UTF8));
+            }
+        }
+
+        [Fact]
         public void DeviceErrorsReachTheCaller()
         {
             using (StandIn standIn = new StandIn())
@@ -119,6 +132,17 @@ namespace GARSAREX.Tests
                 Assert.Equal(new[] { 513, 517, 518 }, cnx.SearchAttributes(1, (int)AttributeClass.CommandSMem, -1, -1));
                 Assert.Equal(new[] { 513, 517 }, cnx.SearchAttributes(1, -1, (int)PropertyType.Unsigned2, 1));
             }
+        }
+
+        [Fact]
+        public void MessagesSerializeBackToTheirBytes()
+        {
+            // A non-ArcLink message keeps its raw payload; a new response has an empty record.
+            byte[] raw = { 0, 1, 0, 7, 0, 0, 0, 0, 0, 3, 9, 8, 7 };
+            Assert.Equal(raw, new AltcpMessage(raw).ToBytes());
+            AltcpMessage m = new AltcpMessage();
+            m.header.flags = AltcpHeader.kFlagResponse;
+            Assert.Equal(16, m.ToBytes().Length);
         }
 
         [Fact]
