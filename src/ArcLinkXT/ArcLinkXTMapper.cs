@@ -244,8 +244,8 @@ namespace GARSAREX.ArcLinkXT
 
         public void Unmap()
         {
-            // Unmapping clears groups even if the socket close below fails. Errors from closing
-            // are ignored.
+            // Unmapping clears groups even if the socket close below fails. A socket that cannot
+            // be shut down (one that never connected) is still closed.
             Mapped = false;
 
             try
@@ -259,6 +259,8 @@ namespace GARSAREX.ArcLinkXT
             }
             catch
             {
+                s?.Close();
+                s = null;
             }
         }
 
@@ -277,7 +279,8 @@ namespace GARSAREX.ArcLinkXT
                 {
                     s.Send(inBytes, inLength, SocketFlags.None);
                 }
-                for (int i = 0; i < timeout; i += 5)
+                int i;
+                for (i = 0; i < timeout; i += 5)
                 {
                     if (userResponseLength >= 0)
                     {
@@ -293,7 +296,7 @@ namespace GARSAREX.ArcLinkXT
                     else
                         Thread.Sleep(5);
                 }
-                if (userResponseLength == -1)
+                if (i >= timeout)
                     throw new ServerException(ServerError.TimedOut);
             }
         }
@@ -347,7 +350,14 @@ namespace GARSAREX.ArcLinkXT
                 }
                 catch
                 {
-                    // Any failure, including a closed socket, ends this receive loop for good.
+                    // A failure re-arms the receive; on a closed socket that throws and the loop ends.
+                    try
+                    {
+                        s_BC.BeginReceiveFrom(recv_BC_Buf, 0, bufferSize, SocketFlags.None, ref remoteEndPointBC, new AsyncCallback(onBC_ReadSocket), s_BC);
+                    }
+                    catch
+                    {
+                    }
                     return;
                 }
             }
@@ -391,7 +401,16 @@ namespace GARSAREX.ArcLinkXT
                 }
                 catch
                 {
-                    // After Unmap closes the socket, EndReceive throws and the loop stops here.
+                    // A failure (a reset from an unreachable reply, a failed reply send) re-arms
+                    // the receive. After Unmap closes the socket, that throws and the loop stops.
+                    try
+                    {
+                        Socket socket = (Socket)ar.AsyncState;
+                        socket.BeginReceive(recvBuf, 0, bufferSize, SocketFlags.None, new AsyncCallback(onReadSocket), socket);
+                    }
+                    catch
+                    {
+                    }
                     return;
                 }
             }
@@ -757,9 +776,9 @@ namespace GARSAREX.ArcLinkXT
             else if (actionID == Actions.General.AssignGroupAddress)
             {
                 DebugMessage("Assigning group address " + inBytes[offset]);
-                // Adding a group does not check for duplicates, so the same group can be listed
-                // twice. RemoveGroupAddress then removes only one entry.
-                theObject.myGroups.Add(inBytes[offset]);
+                // A group already held is not added twice, so RemoveGroupAddress removes it.
+                if (!theObject.myGroups.Contains(inBytes[offset]))
+                    theObject.myGroups.Add(inBytes[offset]);
             }
             else if (actionID == Actions.General.RemoveGroupAddress)
             {

@@ -200,6 +200,18 @@ namespace GARSAREX.Tests
         }
 
         [Fact]
+        public void NodeHearsAgainAfterItsRequestFoundNoPeer()
+        {
+            int a = peer.Map() + 1;
+            peer.Dispose();
+            obj.cnx.Timeout = 200;
+            // No peer on its port: the request is refused, and the node's receive sees a reset.
+            Assert.Equal(ServerError.TimedOut, Assert.Throws<ServerException>(() => obj.cnx.Noop(1)).error);
+            using (ArcLinkXTPeer back = standIn.Server.ArcLinkXT(node.ArcLinkXTPort))
+                Assert.Equal(new byte[] { 3 }, back.Send(a, (int)Service.Read, 600));
+        }
+
+        [Fact]
         public void AttributeSearchReturnsAtMostTheMaximum()
         {
             int a = peer.Map() + 1;
