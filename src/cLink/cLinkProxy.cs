@@ -244,7 +244,7 @@ namespace GARSAREX.cLink
 				length = (ushort)stream.Length;
 			else
 				length = (ushort)overrideSize;
-			try{ DownloadOpen(cnx, alObj, clObj, address, length); }catch {}
+			DownloadOpen(cnx, alObj, clObj, address, length);
 			int count = 0;
 			
 			// Data is sent only when no size override is given. With an override, only the open

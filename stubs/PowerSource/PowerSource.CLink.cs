@@ -15,7 +15,7 @@ namespace PowerSource
         public Dictionary<string, List<uint>> CodeAreas { get; set; }
     }
 
-    /// <summary>A cLink device: Number, Attributes (attribute 5 is Bootstrap) and Memory as for an object.</summary>
+    /// <summary>A cLink device: Number, Attributes (attribute 5 is Bootstrap), Memory and CodeAreas (where a download may go) as for an object.</summary>
     public class CLinkDevice : MachineObject
     {
         public int Type { get; set; }
@@ -50,8 +50,9 @@ namespace PowerSource
                     case 2: // WriteAttribute
                         CLinkAttribute(dev, U16(p, 4)).Value = U16(p, 6);
                         return reply;
-                    case 3: // FileOpen [address u32][size u16], in bootstrap only
+                    case 3: // FileOpen [address u32][size u16], in bootstrap only, and within a code area if the device lists any
                         if (CLinkAttribute(dev, CLinkBootstrap).Value == 0) throw new DeviceError(WriteFailed);
+                        if (dev.CodeAreas != null && !dev.CodeAreas.Values.Any(a => U32(p, 4) >= a[0] && U32(p, 4) + U16(p, 8) <= a[0] + a[1])) throw new DeviceError(WriteFailed);
                         dev.DownloadAt = U32(p, 4);
                         return reply;
                     case 4: // FileData

@@ -65,6 +65,19 @@ namespace GARSAREX.Tests
         }
 
         [Fact]
+        public void ProxyReportsAFileOpenTheDeviceRefuses()
+        {
+            Machine m = ProxyMachine();
+            m.Find(1).CLinkDevices[0].CodeAreas = new Dictionary<string, List<uint>> { ["1"] = new List<uint> { 0x4000, 0x100 } };
+            using (StandIn standIn = new StandIn(m))
+            {
+                // Opening 0x200 bytes (a size, no data) at 0x4000 runs past the device's only code area.
+                Assert.Equal(ArcLink.ErrorCode.WriteFailed, Assert.Throws<ArcLinkError>(() =>
+                    cLinkProxy.SendFile(standIn.Tcp(), 1, 2, new MemoryStream(), 0x4000, 0x200, null)).error);
+            }
+        }
+
+        [Fact]
         public void ModuleAsObjectZero()
         {
             Machine m = StandIn.DefaultMachine();
