@@ -196,13 +196,13 @@ namespace GARSAREX.UserInterface
                                 // tuning for entries whose enum value is 0 or 2, and disables it
                                 // for 1, 3, 4 and 5.
                                 short crackfreeparameterselectvalue = Convert.ToInt16(parameters[j].value);
-								// Enumeration entry k is paired with parameters[k], so the list
-								// must hold at least one entry per parameter.
+								// Enumeration entry k is paired with parameters[k]. A parameter
+								// with no entry (no list, or a shorter one) stays manually tunable.
 								for (int k=0; k < parameters.Count; k++) {
 									if (crackfreeparameterselect) {
                                         // The value 0xFF marks a position the machine does not
                                         // list. Such parameters stay manually tunable.
-                                        if (parameters[j].enumerations[k].EnumValue != 0xFF) {									
+                                        if (parameters[j].enumerations != null && k < parameters[j].enumerations.Count && parameters[j].enumerations[k].EnumValue != 0xFF) {									
                                             switch (parameters[j].enumerations[k].EnumValue) 	{
                                                 case 0:
                                                     parameters[k].manualEnabled = Convert.ToBoolean(crackfreeparameterselectvalue & 0x01);
@@ -922,7 +922,7 @@ namespace GARSAREX.UserInterface
 			i += 2;
 			isRelevant = inBytes[i++] == 0 ? false : true;
 			useOffValue = inBytes[i++] == 0 ? false : true;
-			offValue = Functions.conv_endian(BitConverter.ToUInt16(inBytes, i));
+			offValue = (short)Functions.conv_endian(BitConverter.ToUInt16(inBytes, i));
 			i += 2;
 			// Decimal places and units exist only in replies longer than 26 bytes. 26-byte file
 			// records keep the values already set from the memory block.
