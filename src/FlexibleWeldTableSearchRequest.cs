@@ -259,7 +259,8 @@ namespace GARSAREX
                     gasMix = gasMix.TrimEnd((Char)0);
                     gasMix = gasMix.Replace("O2", "O₂");
 
-                    gasMixList.Add(gasMix);
+                    if (!String.IsNullOrEmpty(gasMix))
+                        gasMixList.Add(gasMix);
                     index++;
                 }
                 catch
