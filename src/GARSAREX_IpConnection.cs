@@ -318,7 +318,10 @@ namespace GARSAREX
                 var newMachFinder = new MachineFinder();
                 // The MAC comparison ignores case. If no machine matches, the old address is kept
                 // and the reconnect still runs.
-                var machInfo = newMachFinder.FindMachines(null, true).FirstOrDefault(x => Functions.MacToString(x.machineMAC)?.ToUpper() == macAddress?.ToUpper());
+                var found = newMachFinder.FindMachines(null, true);
+                MachineFinderRecord machInfo;
+                lock (found) // late replies are added under the list's lock
+                    machInfo = found.FirstOrDefault(x => Functions.MacToString(x.machineMAC)?.ToUpper() == macAddress?.ToUpper());
                 if (machInfo != null)
                 {
                     this.address = machInfo.ip;

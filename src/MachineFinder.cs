@@ -36,7 +36,6 @@ namespace GARSAREX
         /// </summary>
         List<NetworkAdapter> networkAdapters;
         private const int rsSize = 1024;
-        byte[] rs;
         /// <summary>
         /// Both the multicast join in BroadcastWifiMessage and the drop in ResetSockets use this
         /// group.
@@ -49,7 +48,6 @@ namespace GARSAREX
         /// </summary>
         public MachineFinder()
         {
-            this.rs = new byte[rsSize];
         }
 
         /// <summary>
@@ -60,7 +58,7 @@ namespace GARSAREX
         public List<MachineFinderRecord> FindMachines(List<NetworkAdapter> adapters = null, bool multicast = true)
         {
             // The caller gets this same list object. The sockets stay open after return, so
-            // replies that come late may still be appended.
+            // replies that come late may still be appended, under the list's lock: hold it to read.
             Machines = new List<MachineFinderRecord>();
 
             try
@@ -119,7 +117,10 @@ namespace GARSAREX
                     BroadcastWiredEnetMessage(Sockets[adapterIndex], networkAdapters[adapterIndex].adapterIP, networkAdapters[adapterIndex].adapterMAC);
                 }
                 EndPoint remoteEP = new IPEndPoint(IPAddress.Any, 0);
-                this.Sockets[adapterIndex].BeginReceiveFrom(this.rs, 0, rsSize, SocketFlags.None, ref remoteEP, new AsyncCallback(OnReadSocket), this.Sockets[adapterIndex]);
+                // Each socket receives into its own buffer, so replies on several sockets at once
+                // do not overwrite each other.
+                byte[] buffer = new byte[rsSize];
+                this.Sockets[adapterIndex].BeginReceiveFrom(buffer, 0, rsSize, SocketFlags.None, ref remoteEP, new AsyncCallback(OnReadSocket), Tuple.Create(this.Sockets[adapterIndex], buffer));
                 System.Threading.Thread.Sleep(1000); // wait for a second to pickup return results
             }
             catch (Exception)
@@ -452,14 +453,15 @@ namespace GARSAREX
         {
             try
             {
-                Socket s = (Socket)ar.AsyncState;
+                var state = (Tuple<Socket, byte[]>)ar.AsyncState;
+                Socket s = state.Item1;
                 EndPoint s6 = new IPEndPoint(IPAddress.Any, 0);
                 int rxsz = s.EndReceiveFrom(ar, ref s6);
                 if (rxsz > 0)
                 {
                     byte[] bytes = new byte[rxsz];
                     for (int i = 0; i < rxsz; i++)
-                        bytes[i] = rs[i];
+                        bytes[i] = state.Item2[i];
 
                     MachineFinderRecord mfr = new MachineFinderRecord(bytes);
                     // Only replies carrying one of the two magic values are kept.
@@ -476,11 +478,12 @@ namespace GARSAREX
                             break;
                         }
                     }
-                    Machines.Add(mfr);
+                    lock (Machines)
+                        Machines.Add(mfr);
                 }
                 // Starts the next receive so more replies are collected on this socket.
                 EndPoint remoteEP = new IPEndPoint(IPAddress.Any, 0);
-                s.BeginReceiveFrom(this.rs, 0, rsSize, SocketFlags.None, ref remoteEP, new AsyncCallback(OnReadSocket), s);
+                s.BeginReceiveFrom(state.Item2, 0, rsSize, SocketFlags.None, ref remoteEP, new AsyncCallback(OnReadSocket), state);
             }
             catch
             {
