@@ -146,7 +146,6 @@ namespace GARSAREX
             socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, TTL);
             IPEndPoint ipep = new IPEndPoint(iPAddress, multicastPort);
             MulticastOption option = new MulticastOption(iPAddress, localHostAddress);
-            socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, option);
             byte[] bytes = localHostAddress.GetAddressBytes();
             // Makes outgoing multicast leave through this NIC instead of the default route.
             socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, bytes);
@@ -173,6 +172,8 @@ namespace GARSAREX
                 }
                 break;
             }
+            // Joined only once bound: joining on an unbound socket fails on Windows.
+            socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, option);
 
             // build up the packet for frame finding
             byte[] fbytes = new byte[10];

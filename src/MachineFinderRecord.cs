@@ -309,10 +309,6 @@ namespace GARSAREX
 					IPEndPoint point = new IPEndPoint(this.multicastIPAddress, this.multicastPort);
 					MulticastOption option = new MulticastOption(this.multicastIPAddress, def1);
 					
-					// The socket joins the group on the adapter's own address and also sends
-					// through it, so the request leaves through the active adapter.
-					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, option);
-					
 					byte[] addressBytes = def1.GetAddressBytes();
 					
 					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, addressBytes);
@@ -347,6 +343,11 @@ namespace GARSAREX
 							}
 						}
 					}
+
+					// The socket joins the group on the adapter's own address, once bound (joining on an
+					// unbound socket fails on Windows), and also sends through it, so the request
+					// leaves through the active adapter.
+					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, option);
 
 					byte[] data = new byte[18];
 
@@ -439,7 +440,16 @@ namespace GARSAREX
 
 							MulticastOption option = new MulticastOption(this.multicastIPAddress, def1);
 							
-							socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.DropMembership, option);
+							try
+							{
+								// A failed leave, as of a group never joined, is swallowed, so the error
+								// does not escape the finally block in place of the call's own outcome.
+								socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.DropMembership, option);
+							}
+							catch
+							{
+
+							}
 						}
 					}
 					finally
@@ -485,8 +495,6 @@ namespace GARSAREX
 					IPEndPoint point = new IPEndPoint(this.multicastIPAddress, this.multicastPort);
 					MulticastOption option = new MulticastOption(this.multicastIPAddress, def1);
 
-					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, option);
-					
 					byte[] addressBytes = def1.GetAddressBytes();
 					
 					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, addressBytes);
@@ -519,6 +527,9 @@ namespace GARSAREX
 							}
 						}
 					}
+
+					// Joined only once bound: joining on an unbound socket fails on Windows.
+					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, option);
 
 					byte[] data = new byte[18];
 
