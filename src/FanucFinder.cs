@@ -100,7 +100,9 @@ namespace GARSAREX
                 }
             }
 
-            return returnList;
+            // A copy, so a reply still being handled cannot change the list the caller reads.
+            lock (returnList)
+                return new List<FanucFinderRecord>(returnList);
         }
 
         // angry mobs require an onReadSocket that is LOWERCASE "o" ... probably not torches though...
@@ -132,7 +134,8 @@ namespace GARSAREX
                     if (mfr.valid == false)
                         return;
 
-                    returnList.Add(mfr);
+                    lock (returnList)
+                        returnList.Add(mfr);
                 }
                 finally
                 {

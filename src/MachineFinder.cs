@@ -465,9 +465,6 @@ namespace GARSAREX
                         bytes[i] = state.Item2[i];
 
                     MachineFinderRecord mfr = new MachineFinderRecord(bytes);
-                    // Only replies carrying one of the two magic values are kept.
-                    if (mfr.magic != 305419897 & mfr.magic != 305419901)
-                        return;
 
                     // Stays -1 when the receiving local address matches no adapter.
                     mfr.interfaceIndex = -1;
@@ -479,8 +476,11 @@ namespace GARSAREX
                             break;
                         }
                     }
-                    lock (Machines)
-                        Machines.Add(mfr);
+                    // Only replies carrying one of the two magic values are kept; others still
+                    // start the next receive below.
+                    if (mfr.magic == 305419897 | mfr.magic == 305419901)
+                        lock (Machines)
+                            Machines.Add(mfr);
                 }
                 // Starts the next receive so more replies are collected on this socket.
                 EndPoint remoteEP = new IPEndPoint(IPAddress.Any, 0);

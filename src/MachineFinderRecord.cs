@@ -153,21 +153,20 @@ namespace GARSAREX
 			this.objectClasses = new ushort[objClassLen];
 			for (int i = 0; i < objClassLen; i++)
 			{
-				// The strict less-than also leaves the last entry at zero when it ends exactly at
-				// the end of the buffer.
-				if ((index + 2) < bytes.Length)
+				// An entry that ends exactly at the end of the buffer is still read.
+				if ((index + 2) <= bytes.Length)
 				{
 					this.objectClasses[i] = Functions.conv_endian(BitConverter.ToUInt16(bytes, index));
 				}
 				index += 2;
 			}
 
-			// The two names are zero-terminated ASCII strings. The search for the terminator
-			// starts one byte in, so a name is never cut to zero length by its own first byte.
+			// The two names are zero-terminated ASCII strings; an empty one is just its
+			// terminator.
 			int pos = index;
 			if (index < bytes.Length)
 			{
-				for (int j = (index + 1); j < bytes.Length; j++)
+				for (int j = index; j < bytes.Length; j++)
 				{
 					if (bytes[j] == 0)
 					{
@@ -187,7 +186,7 @@ namespace GARSAREX
 
 			if (index < bytes.Length)
 			{
-				for (int i = (index + 1); i < bytes.Length; i++)
+				for (int i = index; i < bytes.Length; i++)
 				{
 					if (bytes[i] == 0)
 					{

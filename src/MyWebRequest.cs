@@ -48,10 +48,16 @@ namespace GARSAREX
             request.ContentLength = byteArray.Length;
             // Get the request stream.
             dataStream = request.GetRequestStream();
-            // Write the data to the request stream.
-            dataStream.Write(byteArray, 0, byteArray.Length);
-            // Close the Stream object.
-            dataStream.Close();
+            try
+            {
+                // Write the data to the request stream.
+                dataStream.Write(byteArray, 0, byteArray.Length);
+            }
+            finally
+            {
+                // Close the Stream object, also when writing throws.
+                dataStream.Close();
+            }
         }
 
         /// <summary>

@@ -27,8 +27,8 @@ namespace GARSAREX.Support
                 Arguments = "-a"
             };
             // The arp path is fixed to the Windows system directory, so Process.Start throws where
-            // that file is absent.
-            var process = Process.Start(psi);
+            // that file is absent. The process is disposed on return, releasing its handle.
+            using var process = Process.Start(psi);
 
             // Read the standard output of arp.
             string strOutput = process.StandardOutput.ReadToEnd();
