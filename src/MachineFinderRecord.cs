@@ -153,21 +153,20 @@ namespace GARSAREX
 			this.objectClasses = new ushort[objClassLen];
 			for (int i = 0; i < objClassLen; i++)
 			{
-				// The strict less-than also leaves the last entry at zero when it ends exactly at
-				// the end of the buffer.
-				if ((index + 2) < bytes.Length)
+				// An entry that ends exactly at the end of the buffer is still read.
+				if ((index + 2) <= bytes.Length)
 				{
 					this.objectClasses[i] = Functions.conv_endian(BitConverter.ToUInt16(bytes, index));
 				}
 				index += 2;
 			}
 
-			// The two names are zero-terminated ASCII strings. The search for the terminator
-			// starts one byte in, so a name is never cut to zero length by its own first byte.
+			// The two names are zero-terminated ASCII strings; an empty one is just its
+			// terminator.
 			int pos = index;
 			if (index < bytes.Length)
 			{
-				for (int j = (index + 1); j < bytes.Length; j++)
+				for (int j = index; j < bytes.Length; j++)
 				{
 					if (bytes[j] == 0)
 					{
@@ -187,7 +186,7 @@ namespace GARSAREX
 
 			if (index < bytes.Length)
 			{
-				for (int i = (index + 1); i < bytes.Length; i++)
+				for (int i = index; i < bytes.Length; i++)
 				{
 					if (bytes[i] == 0)
 					{
@@ -309,10 +308,6 @@ namespace GARSAREX
 					IPEndPoint point = new IPEndPoint(this.multicastIPAddress, this.multicastPort);
 					MulticastOption option = new MulticastOption(this.multicastIPAddress, def1);
 					
-					// The socket joins the group on the adapter's own address and also sends
-					// through it, so the request leaves through the active adapter.
-					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, option);
-					
 					byte[] addressBytes = def1.GetAddressBytes();
 					
 					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, addressBytes);
@@ -347,6 +342,11 @@ namespace GARSAREX
 							}
 						}
 					}
+
+					// The socket joins the group on the adapter's own address, once bound (joining on an
+					// unbound socket fails on Windows), and also sends through it, so the request
+					// leaves through the active adapter.
+					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, option);
 
 					byte[] data = new byte[18];
 
@@ -439,7 +439,16 @@ namespace GARSAREX
 
 							MulticastOption option = new MulticastOption(this.multicastIPAddress, def1);
 							
-							socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.DropMembership, option);
+							try
+							{
+								// A failed leave, as of a group never joined, is swallowed, so the error
+								// does not escape the finally block in place of the call's own outcome.
+								socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.DropMembership, option);
+							}
+							catch
+							{
+
+							}
 						}
 					}
 					finally
@@ -485,8 +494,6 @@ namespace GARSAREX
 					IPEndPoint point = new IPEndPoint(this.multicastIPAddress, this.multicastPort);
 					MulticastOption option = new MulticastOption(this.multicastIPAddress, def1);
 
-					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, option);
-					
 					byte[] addressBytes = def1.GetAddressBytes();
 					
 					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, addressBytes);
@@ -519,6 +526,9 @@ namespace GARSAREX
 							}
 						}
 					}
+
+					// Joined only once bound: joining on an unbound socket fails on Windows.
+					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, option);
 
 					byte[] data = new byte[18];
 
