@@ -95,7 +95,7 @@ namespace GARSAREX
                             // foreach supportedCulture
                             for (int i = 0; i < child.ChildNodes.Count; i++)
                             {
-                                Dictionary<string, string> StrDict = (Dictionary<string, string>)SupportedCultureStrings[child.ChildNodes[i].Name];
+                                Dictionary<string, string> StrDict = SupportedCultureStrings[child.ChildNodes[i].Name];
                                 if (StrDict != null)
                                 {
                                     // Add strid, culturestring to the dictionary
@@ -106,7 +106,7 @@ namespace GARSAREX
                     }
                 } // end foreach str_id in xml
                 // en-US must be one of the cultures, or this throws and no default table exists.
-                DefaultCultureStrings = (Dictionary<string, string>)SupportedCultureStrings["en-US"];
+                DefaultCultureStrings = SupportedCultureStrings["en-US"];
                 // to be safe and prevent a crash, always get the en-US dictionary even if it doesn't get overwritten
                 try
                 {
@@ -118,7 +118,7 @@ namespace GARSAREX
                     {
                         if (SupportedCultures[i].Split('-')[0] == lang)
                         {
-                            LocalCultureStrings = (Dictionary<string, string>)SupportedCultureStrings[SupportedCultures[i]];
+                            LocalCultureStrings = SupportedCultureStrings[SupportedCultures[i]];
                             break;
                         }
                     }
@@ -127,7 +127,7 @@ namespace GARSAREX
                     // This exact-name match runs only if the prefix search throws.
                     if (SupportedCultureStrings.ContainsKey(CultureName))
                     {
-                        LocalCultureStrings = (Dictionary<string, string>)SupportedCultureStrings[CultureName];
+                        LocalCultureStrings = SupportedCultureStrings[CultureName];
                     }
                 }
             }
@@ -173,7 +173,7 @@ namespace GARSAREX
                             {
                                 if (SupportedErrorCultureStrings.ContainsKey(child.ChildNodes[i].Name))
                                 {
-                                    StrDict = (Dictionary<string, string>)SupportedErrorCultureStrings[child.ChildNodes[i].Name];
+                                    StrDict = SupportedErrorCultureStrings[child.ChildNodes[i].Name];
                                     if (StrDict != null)
                                     {
                                         // Add strid, culturestring to the dictionary
@@ -279,7 +279,7 @@ namespace GARSAREX
             try
             {
                 // if the user is using non-default culture, get the non-default culture reference
-                Dictionary<string, string> localDict = (Dictionary<string, string>)SupportedCultureStrings[culture];
+                Dictionary<string, string> localDict = SupportedCultureStrings[culture];
                 if (localDict != null)
                 {
                     retStr = localDict[str];
@@ -347,7 +347,7 @@ namespace GARSAREX
                 {
                     try 
                     {
-                        Dictionary<string, string> retDict = (Dictionary<string, string>)SupportedErrorCultureStrings["en-US"];
+                        Dictionary<string, string> retDict = SupportedErrorCultureStrings["en-US"];
                         if (retDict != null)
                         {
                             retStr = retDict[str];
