@@ -568,20 +568,20 @@ namespace GARSAREX
         /// <returns>The converted string</returns>
         public static string GetLengthOfTime(UInt32 timestamp)
         {
-            string years = "";
-            string days = "";
+            string clockText = "";
+            string calendarText = "";
 
             UInt32 seconds = timestamp;
             // The "00" formatting and parsing back to UInt16 give the same number as the modulo
             // result. Each part is still below 100 except yearPart.
             UInt16 secPart = Convert.ToUInt16((seconds % 60).ToString("00"));
-            years = secPart.ToString() + " " + Localizer.GetLocalizedUIString("Units_Seconds");
+            clockText = secPart.ToString() + " " + Localizer.GetLocalizedUIString("Units_Seconds");
             seconds = seconds / 60;
             UInt16 minPart = Convert.ToUInt16((seconds % 60).ToString("00"));
-            years = minPart.ToString() + " " + Localizer.GetLocalizedUIString("Units_Minutes") + ", " + years;
+            clockText = minPart.ToString() + " " + Localizer.GetLocalizedUIString("Units_Minutes") + ", " + clockText;
             seconds = seconds / 60;
             UInt16 hourPart = Convert.ToUInt16((seconds % 24).ToString("00"));
-            years = hourPart.ToString() + " " + Localizer.GetLocalizedUIString("Units_Hours") + ", " + years;
+            clockText = hourPart.ToString() + " " + Localizer.GetLocalizedUIString("Units_Hours") + ", " + clockText;
             seconds = seconds / 24;
             // Months are taken as 30 days and years as 12 such months, so this is an approximate
             // span and not a calendar difference. For example, 2678400 s (31 days) shows as "1
@@ -589,13 +589,13 @@ namespace GARSAREX
             UInt16 dayPart = Convert.ToUInt16((seconds % 30).ToString("00"));
             if (dayPart > 0)
             {
-                days = dayPart.ToString() + " " + Localizer.GetLocalizedUIString("Units_Days") + ", ";
+                calendarText = dayPart.ToString() + " " + Localizer.GetLocalizedUIString("Units_Days") + ", ";
             }
             seconds = seconds / 30;
             UInt16 monthPart = Convert.ToUInt16((seconds % 12).ToString("00"));
             if (monthPart > 0)
             {
-                days = monthPart.ToString() + " " + Localizer.GetLocalizedUIString("Units_Months") + ", " + days;
+                calendarText = monthPart.ToString() + " " + Localizer.GetLocalizedUIString("Units_Months") + ", " + calendarText;
             }
             seconds = seconds / 12;
             // The largest UInt32 input gives about 138 years, so the conversion to UInt16 cannot
@@ -603,20 +603,20 @@ namespace GARSAREX
             UInt16 yearPart = Convert.ToUInt16((seconds).ToString("00"));
             if (yearPart > 0)
             {
-                days = yearPart.ToString() + " " + Localizer.GetLocalizedUIString("Units_Years") + ", " + days;
+                calendarText = yearPart.ToString() + " " + Localizer.GetLocalizedUIString("Units_Years") + ", " + calendarText;
             }
 
             string fullTime = "";
 
             // Hours, minutes and seconds always appear, even when zero. Day, month and year parts
             // appear only when they are non-zero.
-            if (string.IsNullOrEmpty(days))
+            if (string.IsNullOrEmpty(calendarText))
             {
-                fullTime = years;
+                fullTime = clockText;
             }
             else
             {
-                fullTime = days + " " + years;
+                fullTime = calendarText + " " + clockText;
             }
 
             return fullTime;
