@@ -33,7 +33,7 @@ namespace GARSAREX
 
       destLen = (int)msOutput.Length + zlibHeader.Length + adler32.Length;
       zlibHeader.CopyTo(destBytes, 0);
-      msOutput.ToArray().CopyTo(destBytes, 2);
+      msOutput.ToArray().CopyTo(destBytes, zlibHeader.Length);
       adler32.CopyTo(destBytes, (int)msOutput.Length + zlibHeader.Length);
     }
 
@@ -48,7 +48,7 @@ namespace GARSAREX
       // length, while the checksum position below uses srcLen.
       int compressedLength = srcBytes.Length - 6;
       byte[] compressedData = new byte[compressedLength];
-      Array.Copy(srcBytes, 2, compressedData, 0, compressedLength);
+      Array.Copy(srcBytes, zlibHeader.Length, compressedData, 0, compressedLength);
 
       MemoryStream msOutput = new MemoryStream();
 
