@@ -71,8 +71,8 @@ namespace GARSAREX.ArcLinkXT
         public const int ArcLinkXT_BC_Port = 4323;
 
 
-        private Socket s = null;
-        private Socket s_BC = null;
+        private Socket udpSocket = null;
+        private Socket udpSocketBC = null;
         private EndPoint remoteEndPoint;
         private EndPoint remoteEndPointBC;
         const int bufferSize = 2048;
@@ -178,9 +178,9 @@ namespace GARSAREX.ArcLinkXT
             set
             {
                 timeout = value;
-                if (s != null)
+                if (udpSocket != null)
                 {
-                    s.ReceiveTimeout = timeout;
+                    udpSocket.ReceiveTimeout = timeout;
                 }
             }
         }
@@ -222,18 +222,18 @@ namespace GARSAREX.ArcLinkXT
 
                     DestIPAddress = ipAddr;
 
-                    s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                    s.ReceiveTimeout = 1000;
+                    udpSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                    udpSocket.ReceiveTimeout = 1000;
                     int port = ArcLinkXTPort;
                     IPEndPoint ep = new IPEndPoint(IPAddress.Any, port);
 
-                    s.Bind(ep);
+                    udpSocket.Bind(ep);
                     remoteEndPoint = new IPEndPoint(DestIPAddress, ArcLinkXT_BC_Port);
 
-                    s.Connect(remoteEndPoint);
+                    udpSocket.Connect(remoteEndPoint);
                     // The receive loop starts here. Each completion re-arms itself in
                     // onReadSocket.
-                    s.BeginReceive(recvBuf, 0, bufferSize, SocketFlags.None, new AsyncCallback(onReadSocket), s);
+                    udpSocket.BeginReceive(recvBuf, 0, bufferSize, SocketFlags.None, new AsyncCallback(onReadSocket), udpSocket);
                 }
                 catch (Exception e)
                 {
@@ -250,17 +250,17 @@ namespace GARSAREX.ArcLinkXT
 
             try
             {
-                if (s != null)
+                if (udpSocket != null)
                 {
-                    s.Shutdown(SocketShutdown.Both);
-                    s.Close();
-                    s = null;
+                    udpSocket.Shutdown(SocketShutdown.Both);
+                    udpSocket.Close();
+                    udpSocket = null;
                 }
             }
             catch
             {
-                s?.Close();
-                s = null;
+                udpSocket?.Close();
+                udpSocket = null;
             }
         }
 
@@ -270,14 +270,14 @@ namespace GARSAREX.ArcLinkXT
         /// </summary>
         public void SocketTransaction(ref byte[] inBytes, int inLength, ref byte[] outBytes, ref int outLength, int timeout)
         {
-            if (s != null)
+            if (udpSocket != null)
             {
                 // The flag is reset before sending so a stale reply is never taken for this one.
                 // Replies from other senders arriving in the window are still taken.
                 userResponseLength = -1;
                 lock (this)
                 {
-                    s.Send(inBytes, inLength, SocketFlags.None);
+                    udpSocket.Send(inBytes, inLength, SocketFlags.None);
                 }
                 int i;
                 for (i = 0; i < timeout; i += 5)
@@ -307,11 +307,11 @@ namespace GARSAREX.ArcLinkXT
         /// </summary>
         public void SocketTransaction2(ref byte[] inBytes, int inLength, ref byte[] outBytes, ref int outLength, int timeout)
         {
-            if (s != null)
+            if (udpSocket != null)
             {
                 lock (this)
                 {
-                    s.Send(inBytes, inLength, SocketFlags.None);
+                    udpSocket.Send(inBytes, inLength, SocketFlags.None);
                 }
             }
         }
@@ -346,14 +346,14 @@ namespace GARSAREX.ArcLinkXT
                             userResponseLength = recvLengthBC;
                         }
                     }
-                    s_BC.BeginReceiveFrom(recv_BC_Buf, 0, bufferSize, SocketFlags.None, ref remoteEndPointBC, new AsyncCallback(onBC_ReadSocket), s_BC);
+                    udpSocketBC.BeginReceiveFrom(recv_BC_Buf, 0, bufferSize, SocketFlags.None, ref remoteEndPointBC, new AsyncCallback(onBC_ReadSocket), udpSocketBC);
                 }
                 catch
                 {
                     // A failure re-arms the receive; on a closed socket that throws and the loop ends.
                     try
                     {
-                        s_BC.BeginReceiveFrom(recv_BC_Buf, 0, bufferSize, SocketFlags.None, ref remoteEndPointBC, new AsyncCallback(onBC_ReadSocket), s_BC);
+                        udpSocketBC.BeginReceiveFrom(recv_BC_Buf, 0, bufferSize, SocketFlags.None, ref remoteEndPointBC, new AsyncCallback(onBC_ReadSocket), udpSocketBC);
                     }
                     catch
                     {
@@ -716,7 +716,7 @@ namespace GARSAREX.ArcLinkXT
 
                 // One reply is sent for each destination object, so a group request produces
                 // several datagrams with the same sequence number.
-                s.Send(sendBuf, n, SocketFlags.None);
+                udpSocket.Send(sendBuf, n, SocketFlags.None);
             }
         }
 
