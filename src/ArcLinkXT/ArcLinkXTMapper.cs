@@ -453,20 +453,20 @@ namespace GARSAREX.ArcLinkXT
             _ = inBuf[index++];     // MessageType
 
 
-            AddressMode AM = (AddressMode)inBuf[index++];
+            AddressMode addressMode = (AddressMode)inBuf[index++];
             _ = inBuf[index++];     // Status
             _ = inBuf[index++];     // Instance
             ushort Event = Functions.conv_endian(BitConverter.ToUInt16(inBuf, index));
             index += 2;
-            WeldSeqState WSS = (WeldSeqState)inBuf[index++];
+            WeldSeqState state = (WeldSeqState)inBuf[index++];
             // Sequence states above 15 collapse to Reserved2, so attribute getters never see an
             // out-of-range state value.
-            if ((byte)WSS > 15)
-                WSS = WeldSeqState.Reserved2;
-            Property P = (Property)inBuf[index++];
+            if ((byte)state > 15)
+                state = WeldSeqState.Reserved2;
+            Property property = (Property)inBuf[index++];
             byte DataType = inBuf[index++];
             byte AddrMask = inBuf[index++];
-            Service S = (Service)inBuf[index++];
+            Service service = (Service)inBuf[index++];
             _ = inBuf[index++];     // Req_Pend
             byte PayloadLength = inBuf[index++];
             // This skips the last header byte, so index now points at the first payload byte,
@@ -479,7 +479,7 @@ namespace GARSAREX.ArcLinkXT
             // group gets the request. Otherwise it carries an object address, and only the first
             // object with that address is picked. A value of 0xFF always goes to object zero
             // alone.
-            if (AM == AddressMode.MasterSlaves || AM == AddressMode.PeerPeers)
+            if (addressMode == AddressMode.MasterSlaves || addressMode == AddressMode.PeerPeers)
             {
                 if (AddrMask == 0xFF)
                     destObjects.Add(objects[0]);
@@ -494,7 +494,7 @@ namespace GARSAREX.ArcLinkXT
                     }
                 }
             }
-            else if (AM == default(AddressMode) || AM == AddressMode.PeerPeer)
+            else if (addressMode == default(AddressMode) || addressMode == AddressMode.PeerPeer)
             {
                 if (AddrMask == 0xFF)
                     destObjects.Add(objects[0]);
@@ -523,7 +523,7 @@ namespace GARSAREX.ArcLinkXT
                 try
                 {
                     /* Get request information */
-                    if (S == Service.Action)
+                    if (service == Service.Action)
                     {
                         DebugMessage("Request: Obj " + theObject.objAddress + ", Action " + Event);
                         // A reset action (event 0) is ignored while mapped. The return leaves the
@@ -536,7 +536,7 @@ namespace GARSAREX.ArcLinkXT
                         }
                         outPayload = DoAction(theObject, (Actions.General)Event, inBuf, index, RecvLength - index);
                     }
-                    else if (S == Service.Read)
+                    else if (service == Service.Read)
                     {
                         if (!process_Reads)
                             continue;
@@ -549,31 +549,31 @@ namespace GARSAREX.ArcLinkXT
                             continue;
                         }
                         DebugMessage("Request: Obj " + AddrMask + ", Read attr " + Event);
-                        outPayload = DoReadAttribute(theObject, Event, P, WSS);
+                        outPayload = DoReadAttribute(theObject, Event, property, state);
                     }
-                    else if (S == Service.Write)
+                    else if (service == Service.Write)
                     {
                         DebugMessage("Request: Obj " + AddrMask + ", Write attr " + Event);
-                        DoWriteAttribute(theObject, Event, P, WSS, inBuf, index, RecvLength - index);
+                        DoWriteAttribute(theObject, Event, property, state, inBuf, index, RecvLength - index);
                     }
-                    else if (S == Service.BlockRead)
+                    else if (service == Service.BlockRead)
                     {
                         DebugMessage("Request: Obj " + AddrMask + ", Block read " + Event);
                         outPayload = DoReadBlock(theObject, Event);
                     }
-                    else if (S == Service.BlockUnconfEvent || S == Service.UnconfEvent)
+                    else if (service == Service.BlockUnconfEvent || service == Service.UnconfEvent)
                     {
                         // Unconfirmed events are only forwarded to listeners and never answered,
                         // hence the return at the end. For these messages the DataType byte holds
                         // the sending object, not a data type.
-                        if (S == Service.BlockUnconfEvent && Event == 0x0208 && OnHiSpeedFBMsg != null)
+                        if (service == Service.BlockUnconfEvent && Event == 0x0208 && OnHiSpeedFBMsg != null)
                         {
                             ushort FB1 = Functions.conv_endian(BitConverter.ToUInt16(inBuf, index));
                             ushort FB2 = Functions.conv_endian(BitConverter.ToUInt16(inBuf, index + 2));
                             HiSpeedMsg(DataType, FB1, FB2);
                         }
 
-                        if (S == Service.UnconfEvent && Event == 0x0202 && DataType == 1 && OnArcStatusMsg != null)
+                        if (service == Service.UnconfEvent && Event == 0x0202 && DataType == 1 && OnArcStatusMsg != null)
                         {
                             ushort status16 = Functions.conv_endian(BitConverter.ToUInt16(inBuf, index));
                             ArcStatusMsg(status16);
@@ -611,14 +611,14 @@ namespace GARSAREX.ArcLinkXT
 
                         // For event 2 the extended code is the first two payload bytes, reported
                         // only as a debug message.
-                        if (S == Service.UnconfEvent && Event == 2)
+                        if (service == Service.UnconfEvent && Event == 2)
                         {
                             uint EXT_Event = Functions.conv_endian(BitConverter.ToUInt16(inBuf, index));
                             DebugMessage("Event 2: From Obj " + DataType + ", Code 0x" + EXT_Event.ToString("X4"));
                         }
                         return;
                     }
-                    else if (S == Service.Event)
+                    else if (service == Service.Event)
                     {
                         // A confirmed event is treated the same as the unconfirmed one, but it
                         // falls through to send a success reply.
@@ -656,9 +656,9 @@ namespace GARSAREX.ArcLinkXT
                     }
                     else
                     {
-                        DebugMessage("Request: Obj " + AddrMask + ", Service " + S);
+                        DebugMessage("Request: Obj " + AddrMask + ", Service " + service);
                         // Unknown services become an error reply, not a silent drop.
-                        throw new ArcLinkError(ErrorCode.ServiceNotSupported, AddrMask, S, P, Event);
+                        throw new ArcLinkError(ErrorCode.ServiceNotSupported, AddrMask, service, property, Event);
                     }
                 }
                 catch (ArcLinkError aE)
@@ -703,7 +703,7 @@ namespace GARSAREX.ArcLinkXT
                 sendBuf[n++] = (byte)status;
                 // In PeerPeer mode the source is echoed from the request address; all other modes
                 // answer from the base object address.
-                sendBuf[n++] = (AM == AddressMode.PeerPeer) ? AddrMask : BaseObjAddress;
+                sendBuf[n++] = (addressMode == AddressMode.PeerPeer) ? AddrMask : BaseObjAddress;
                 // The payload length is a single byte, so payloads longer than 255 bytes wrap in
                 // this field while the full bytes are still copied.
                 sendBuf[n++] = (byte)((outPayload != null) ? outPayload.Length : 0);
