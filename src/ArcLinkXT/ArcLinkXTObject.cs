@@ -250,7 +250,7 @@ namespace GARSAREX.ArcLinkXT
             BA = new ByteAttribute(27, PropertyType.Unsigned1, "Module Base Address", 0, 0, 255, Units.None, 0, AttributeEE.NotSaved, AttributeClass.NetworkStatus);
             BA.OnReadValue += (state) =>
             {
-                return (byte)(Owner.BaseObjAddress);
+                return Owner.BaseObjAddress;
             };
             this.attributes.Add(BA);
 
@@ -375,10 +375,10 @@ namespace GARSAREX.ArcLinkXT
                                         // Attribute 31024 is not created in this class; if nothing
                                         // added it the loop simply finds no match and the request
                                         // succeeds without change.
-                                        FloatAttribute zz = (FloatAttribute)this.attributes[j];
+                                        FloatAttribute floatAttribute = (FloatAttribute)this.attributes[j];
                                         float spdLimit = 0;
-                                        spdLimit = (float)BitConverter.ToSingle(new byte[] { inBytes[31], inBytes[30], inBytes[29], inBytes[28] }, 0);
-                                        zz.SetValue(spdLimit);
+                                        spdLimit = BitConverter.ToSingle(new byte[] { inBytes[31], inBytes[30], inBytes[29], inBytes[28] }, 0);
+                                        floatAttribute.SetValue(spdLimit);
                                     }
                                 }
                                 // Stops searching once the Class ID attribute has been handled; if
@@ -414,19 +414,19 @@ namespace GARSAREX.ArcLinkXT
                                 sstpin[1] = inBytes[31];
                                 sstpin[2] = inBytes[30];
                                 sstpin[3] = inBytes[29];
-                                sstp = (float)BitConverter.ToSingle(sstpin, 0);
+                                sstp = BitConverter.ToSingle(sstpin, 0);
 
                                 for (int j = 0; j < this.attributes.Count; j++)
                                 {
                                     if (tolType == 1 && this.attributes[j].ALID == 31024)
                                     {
-                                        FloatAttribute zz = (FloatAttribute)this.attributes[j];
-                                        zz.SetValue(sstp);
+                                        FloatAttribute floatAttribute = (FloatAttribute)this.attributes[j];
+                                        floatAttribute.SetValue(sstp);
                                     }
                                     else if (tolType == 2 && this.attributes[j].ALID == 31032)
                                     {
-                                        FloatAttribute zz = (FloatAttribute)this.attributes[j];
-                                        zz.SetValue(sstp);
+                                        FloatAttribute floatAttribute = (FloatAttribute)this.attributes[j];
+                                        floatAttribute.SetValue(sstp);
                                     }
                                 }
                                 break;
