@@ -332,8 +332,6 @@ namespace GARSAREX.ArcLinkXT
                     {
                         ushort ControlInformation = Functions.conv_endian(BitConverter.ToUInt16(recv_BC_Buf, 0));
 
-                        byte MessageType = recv_BC_Buf[24];
-
                         if ((ControlInformation & 0x03) == 0x02)
                         {
                             /* Receiving a request from ArcLinkXT device */
@@ -380,8 +378,6 @@ namespace GARSAREX.ArcLinkXT
                     if (recvLength > 0)
                     {
                         ushort ControlInformation = Functions.conv_endian(BitConverter.ToUInt16(recvBuf, 0));
-
-                        byte MessageType = recvBuf[24];
 
                         if ((ControlInformation & 0x03) == 0x02)
                         {
