@@ -117,10 +117,10 @@ namespace GARSAREX.ArcLinkXT
                 mapped = value;
                 if (!mapped)
                 {
-                    foreach (ArcLinkXTObject d in objects)
+                    foreach (ArcLinkXTObject obj in objects)
                     {
-                        d.myGroups.Clear();
-                        d.COS_Items.Clear();
+                        obj.myGroups.Clear();
+                        obj.COS_Items.Clear();
                     }
                 }
             }
@@ -1114,12 +1114,12 @@ namespace GARSAREX.ArcLinkXT
                 {
                     if (count != 4)
                         throw new ArcLinkError(ErrorCode.RequestSizeInvalid, theObject.objAddress, Service.Write, property, alid);
-                    byte[] b = new byte[4];
-                    Array.Copy(inBytes, offset, b, 0, 4);
+                    byte[] floatBytes = new byte[4];
+                    Array.Copy(inBytes, offset, floatBytes, 0, 4);
                     // The bytes are swapped to host order before being turned into a float, the
                     // reverse of the read path.
-                    Functions.conv_endian(b, 4);
-                    ((FloatAttribute)attr).SetValue(BitConverter.ToSingle(b, 0), state);
+                    Functions.conv_endian(floatBytes, 4);
+                    ((FloatAttribute)attr).SetValue(BitConverter.ToSingle(floatBytes, 0), state);
                 }
             }
         }
