@@ -71,8 +71,8 @@ namespace GARSAREX.ArcLinkXT
         public const int ArcLinkXT_BC_Port = 4323;
 
 
-        private Socket s = null;
-        private Socket s_BC = null;
+        private Socket udpSocket = null;
+        private Socket udpSocketBC = null;
         private EndPoint remoteEndPoint;
         private EndPoint remoteEndPointBC;
         const int bufferSize = 2048;
@@ -117,10 +117,10 @@ namespace GARSAREX.ArcLinkXT
                 mapped = value;
                 if (!mapped)
                 {
-                    foreach (ArcLinkXTObject d in objects)
+                    foreach (ArcLinkXTObject obj in objects)
                     {
-                        d.myGroups.Clear();
-                        d.COS_Items.Clear();
+                        obj.myGroups.Clear();
+                        obj.COS_Items.Clear();
                     }
                 }
             }
@@ -178,9 +178,9 @@ namespace GARSAREX.ArcLinkXT
             set
             {
                 timeout = value;
-                if (s != null)
+                if (udpSocket != null)
                 {
-                    s.ReceiveTimeout = timeout;
+                    udpSocket.ReceiveTimeout = timeout;
                 }
             }
         }
@@ -222,18 +222,18 @@ namespace GARSAREX.ArcLinkXT
 
                     DestIPAddress = ipAddr;
 
-                    s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                    s.ReceiveTimeout = 1000;
+                    udpSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                    udpSocket.ReceiveTimeout = 1000;
                     int port = ArcLinkXTPort;
                     IPEndPoint ep = new IPEndPoint(IPAddress.Any, port);
 
-                    s.Bind(ep);
+                    udpSocket.Bind(ep);
                     remoteEndPoint = new IPEndPoint(DestIPAddress, ArcLinkXT_BC_Port);
 
-                    s.Connect(remoteEndPoint);
+                    udpSocket.Connect(remoteEndPoint);
                     // The receive loop starts here. Each completion re-arms itself in
                     // onReadSocket.
-                    s.BeginReceive(recvBuf, 0, bufferSize, SocketFlags.None, new AsyncCallback(onReadSocket), s);
+                    udpSocket.BeginReceive(recvBuf, 0, bufferSize, SocketFlags.None, new AsyncCallback(onReadSocket), udpSocket);
                 }
                 catch (Exception e)
                 {
@@ -250,17 +250,17 @@ namespace GARSAREX.ArcLinkXT
 
             try
             {
-                if (s != null)
+                if (udpSocket != null)
                 {
-                    s.Shutdown(SocketShutdown.Both);
-                    s.Close();
-                    s = null;
+                    udpSocket.Shutdown(SocketShutdown.Both);
+                    udpSocket.Close();
+                    udpSocket = null;
                 }
             }
             catch
             {
-                s?.Close();
-                s = null;
+                udpSocket?.Close();
+                udpSocket = null;
             }
         }
 
@@ -270,14 +270,14 @@ namespace GARSAREX.ArcLinkXT
         /// </summary>
         public void SocketTransaction(ref byte[] inBytes, int inLength, ref byte[] outBytes, ref int outLength, int timeout)
         {
-            if (s != null)
+            if (udpSocket != null)
             {
                 // The flag is reset before sending so a stale reply is never taken for this one.
                 // Replies from other senders arriving in the window are still taken.
                 userResponseLength = -1;
                 lock (this)
                 {
-                    s.Send(inBytes, inLength, SocketFlags.None);
+                    udpSocket.Send(inBytes, inLength, SocketFlags.None);
                 }
                 int i;
                 for (i = 0; i < timeout; i += 5)
@@ -307,11 +307,11 @@ namespace GARSAREX.ArcLinkXT
         /// </summary>
         public void SocketTransaction2(ref byte[] inBytes, int inLength, ref byte[] outBytes, ref int outLength, int timeout)
         {
-            if (s != null)
+            if (udpSocket != null)
             {
                 lock (this)
                 {
-                    s.Send(inBytes, inLength, SocketFlags.None);
+                    udpSocket.Send(inBytes, inLength, SocketFlags.None);
                 }
             }
         }
@@ -332,8 +332,6 @@ namespace GARSAREX.ArcLinkXT
                     {
                         ushort ControlInformation = Functions.conv_endian(BitConverter.ToUInt16(recv_BC_Buf, 0));
 
-                        byte MessageType = recv_BC_Buf[24];
-
                         if ((ControlInformation & 0x03) == 0x02)
                         {
                             /* Receiving a request from ArcLinkXT device */
@@ -346,14 +344,14 @@ namespace GARSAREX.ArcLinkXT
                             userResponseLength = recvLengthBC;
                         }
                     }
-                    s_BC.BeginReceiveFrom(recv_BC_Buf, 0, bufferSize, SocketFlags.None, ref remoteEndPointBC, new AsyncCallback(onBC_ReadSocket), s_BC);
+                    udpSocketBC.BeginReceiveFrom(recv_BC_Buf, 0, bufferSize, SocketFlags.None, ref remoteEndPointBC, new AsyncCallback(onBC_ReadSocket), udpSocketBC);
                 }
                 catch
                 {
                     // A failure re-arms the receive; on a closed socket that throws and the loop ends.
                     try
                     {
-                        s_BC.BeginReceiveFrom(recv_BC_Buf, 0, bufferSize, SocketFlags.None, ref remoteEndPointBC, new AsyncCallback(onBC_ReadSocket), s_BC);
+                        udpSocketBC.BeginReceiveFrom(recv_BC_Buf, 0, bufferSize, SocketFlags.None, ref remoteEndPointBC, new AsyncCallback(onBC_ReadSocket), udpSocketBC);
                     }
                     catch
                     {
@@ -380,8 +378,6 @@ namespace GARSAREX.ArcLinkXT
                     if (recvLength > 0)
                     {
                         ushort ControlInformation = Functions.conv_endian(BitConverter.ToUInt16(recvBuf, 0));
-
-                        byte MessageType = recvBuf[24];
 
                         if ((ControlInformation & 0x03) == 0x02)
                         {
@@ -453,20 +449,20 @@ namespace GARSAREX.ArcLinkXT
             _ = inBuf[index++];     // MessageType
 
 
-            AddressMode AM = (AddressMode)inBuf[index++];
+            AddressMode addressMode = (AddressMode)inBuf[index++];
             _ = inBuf[index++];     // Status
             _ = inBuf[index++];     // Instance
             ushort Event = Functions.conv_endian(BitConverter.ToUInt16(inBuf, index));
             index += 2;
-            WeldSeqState WSS = (WeldSeqState)inBuf[index++];
+            WeldSeqState state = (WeldSeqState)inBuf[index++];
             // Sequence states above 15 collapse to Reserved2, so attribute getters never see an
             // out-of-range state value.
-            if ((byte)WSS > 15)
-                WSS = WeldSeqState.Reserved2;
-            Property P = (Property)inBuf[index++];
+            if ((byte)state > 15)
+                state = WeldSeqState.Reserved2;
+            Property property = (Property)inBuf[index++];
             byte DataType = inBuf[index++];
             byte AddrMask = inBuf[index++];
-            Service S = (Service)inBuf[index++];
+            Service service = (Service)inBuf[index++];
             _ = inBuf[index++];     // Req_Pend
             byte PayloadLength = inBuf[index++];
             // This skips the last header byte, so index now points at the first payload byte,
@@ -479,7 +475,7 @@ namespace GARSAREX.ArcLinkXT
             // group gets the request. Otherwise it carries an object address, and only the first
             // object with that address is picked. A value of 0xFF always goes to object zero
             // alone.
-            if (AM == AddressMode.MasterSlaves || AM == AddressMode.PeerPeers)
+            if (addressMode == AddressMode.MasterSlaves || addressMode == AddressMode.PeerPeers)
             {
                 if (AddrMask == 0xFF)
                     destObjects.Add(objects[0]);
@@ -494,7 +490,7 @@ namespace GARSAREX.ArcLinkXT
                     }
                 }
             }
-            else if (AM == default(AddressMode) || AM == AddressMode.PeerPeer)
+            else if (addressMode == default(AddressMode) || addressMode == AddressMode.PeerPeer)
             {
                 if (AddrMask == 0xFF)
                     destObjects.Add(objects[0]);
@@ -523,7 +519,7 @@ namespace GARSAREX.ArcLinkXT
                 try
                 {
                     /* Get request information */
-                    if (S == Service.Action)
+                    if (service == Service.Action)
                     {
                         DebugMessage("Request: Obj " + theObject.objAddress + ", Action " + Event);
                         // A reset action (event 0) is ignored while mapped. The return leaves the
@@ -536,7 +532,7 @@ namespace GARSAREX.ArcLinkXT
                         }
                         outPayload = DoAction(theObject, (Actions.General)Event, inBuf, index, RecvLength - index);
                     }
-                    else if (S == Service.Read)
+                    else if (service == Service.Read)
                     {
                         if (!process_Reads)
                             continue;
@@ -549,31 +545,31 @@ namespace GARSAREX.ArcLinkXT
                             continue;
                         }
                         DebugMessage("Request: Obj " + AddrMask + ", Read attr " + Event);
-                        outPayload = DoReadAttribute(theObject, Event, P, WSS);
+                        outPayload = DoReadAttribute(theObject, Event, property, state);
                     }
-                    else if (S == Service.Write)
+                    else if (service == Service.Write)
                     {
                         DebugMessage("Request: Obj " + AddrMask + ", Write attr " + Event);
-                        DoWriteAttribute(theObject, Event, P, WSS, inBuf, index, RecvLength - index);
+                        DoWriteAttribute(theObject, Event, property, state, inBuf, index, RecvLength - index);
                     }
-                    else if (S == Service.BlockRead)
+                    else if (service == Service.BlockRead)
                     {
                         DebugMessage("Request: Obj " + AddrMask + ", Block read " + Event);
                         outPayload = DoReadBlock(theObject, Event);
                     }
-                    else if (S == Service.BlockUnconfEvent || S == Service.UnconfEvent)
+                    else if (service == Service.BlockUnconfEvent || service == Service.UnconfEvent)
                     {
                         // Unconfirmed events are only forwarded to listeners and never answered,
                         // hence the return at the end. For these messages the DataType byte holds
                         // the sending object, not a data type.
-                        if (S == Service.BlockUnconfEvent && Event == 0x0208 && OnHiSpeedFBMsg != null)
+                        if (service == Service.BlockUnconfEvent && Event == 0x0208 && OnHiSpeedFBMsg != null)
                         {
                             ushort FB1 = Functions.conv_endian(BitConverter.ToUInt16(inBuf, index));
                             ushort FB2 = Functions.conv_endian(BitConverter.ToUInt16(inBuf, index + 2));
                             HiSpeedMsg(DataType, FB1, FB2);
                         }
 
-                        if (S == Service.UnconfEvent && Event == 0x0202 && DataType == 1 && OnArcStatusMsg != null)
+                        if (service == Service.UnconfEvent && Event == 0x0202 && DataType == 1 && OnArcStatusMsg != null)
                         {
                             ushort status16 = Functions.conv_endian(BitConverter.ToUInt16(inBuf, index));
                             ArcStatusMsg(status16);
@@ -611,14 +607,14 @@ namespace GARSAREX.ArcLinkXT
 
                         // For event 2 the extended code is the first two payload bytes, reported
                         // only as a debug message.
-                        if (S == Service.UnconfEvent && Event == 2)
+                        if (service == Service.UnconfEvent && Event == 2)
                         {
                             uint EXT_Event = Functions.conv_endian(BitConverter.ToUInt16(inBuf, index));
                             DebugMessage("Event 2: From Obj " + DataType + ", Code 0x" + EXT_Event.ToString("X4"));
                         }
                         return;
                     }
-                    else if (S == Service.Event)
+                    else if (service == Service.Event)
                     {
                         // A confirmed event is treated the same as the unconfirmed one, but it
                         // falls through to send a success reply.
@@ -656,9 +652,9 @@ namespace GARSAREX.ArcLinkXT
                     }
                     else
                     {
-                        DebugMessage("Request: Obj " + AddrMask + ", Service " + S);
+                        DebugMessage("Request: Obj " + AddrMask + ", Service " + service);
                         // Unknown services become an error reply, not a silent drop.
-                        throw new ArcLinkError(ErrorCode.ServiceNotSupported, AddrMask, S, P, Event);
+                        throw new ArcLinkError(ErrorCode.ServiceNotSupported, AddrMask, service, property, Event);
                     }
                 }
                 catch (ArcLinkError aE)
@@ -703,7 +699,7 @@ namespace GARSAREX.ArcLinkXT
                 sendBuf[n++] = (byte)status;
                 // In PeerPeer mode the source is echoed from the request address; all other modes
                 // answer from the base object address.
-                sendBuf[n++] = (AM == AddressMode.PeerPeer) ? AddrMask : BaseObjAddress;
+                sendBuf[n++] = (addressMode == AddressMode.PeerPeer) ? AddrMask : BaseObjAddress;
                 // The payload length is a single byte, so payloads longer than 255 bytes wrap in
                 // this field while the full bytes are still copied.
                 sendBuf[n++] = (byte)((outPayload != null) ? outPayload.Length : 0);
@@ -716,7 +712,7 @@ namespace GARSAREX.ArcLinkXT
 
                 // One reply is sent for each destination object, so a group request produces
                 // several datagrams with the same sequence number.
-                s.Send(sendBuf, n, SocketFlags.None);
+                udpSocket.Send(sendBuf, n, SocketFlags.None);
             }
         }
 
@@ -1118,12 +1114,12 @@ namespace GARSAREX.ArcLinkXT
                 {
                     if (count != 4)
                         throw new ArcLinkError(ErrorCode.RequestSizeInvalid, theObject.objAddress, Service.Write, property, alid);
-                    byte[] b = new byte[4];
-                    Array.Copy(inBytes, offset, b, 0, 4);
+                    byte[] floatBytes = new byte[4];
+                    Array.Copy(inBytes, offset, floatBytes, 0, 4);
                     // The bytes are swapped to host order before being turned into a float, the
                     // reverse of the read path.
-                    Functions.conv_endian(b, 4);
-                    ((FloatAttribute)attr).SetValue(BitConverter.ToSingle(b, 0), state);
+                    Functions.conv_endian(floatBytes, 4);
+                    ((FloatAttribute)attr).SetValue(BitConverter.ToSingle(floatBytes, 0), state);
                 }
             }
         }
