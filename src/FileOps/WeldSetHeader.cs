@@ -143,16 +143,15 @@ namespace GARSAREX.FileOps
 		/// unchanged.
 		/// </summary>
 		public byte[] Erase(){
-			string magic = Convert.ToChar('L').ToString() + Convert.ToChar('E').ToString();
+			string magic = "LE";
 			ushort headerVersion = 0;
 			uint size = 0;
 			uint checksum = 0;
 			FileType fileType = FileType.WeldSetFormat11;
-			string year = string.Empty;
+			string emptyField = string.Empty;
 			for(int i = 0 ; i < 16; i++) {
-				year += "\0";
+				emptyField += "\0";
 			}
-			byte[] b = UTF8Encoding.UTF8.GetBytes(year);
 			
 			byte[] outBytes = new byte[64];
 			int idx = 0;
@@ -169,13 +168,13 @@ namespace GARSAREX.FileOps
 			
 			Array.Copy(BitConverter.GetBytes(Functions.conv_endian((UInt32)fileType)), 0, outBytes, idx, 4);
 			idx += 4;
-			Array.Copy(Encoding.ASCII.GetBytes(year), 0, outBytes, idx, year.Length);
+			Array.Copy(Encoding.ASCII.GetBytes(emptyField), 0, outBytes, idx, emptyField.Length);
 			idx += 16;
 			
-			Array.Copy(Encoding.ASCII.GetBytes(year), 0, outBytes, idx, year.Length);
+			Array.Copy(Encoding.ASCII.GetBytes(emptyField), 0, outBytes, idx, emptyField.Length);
 			idx += 16;
 			
-			Array.Copy(Encoding.ASCII.GetBytes(year), 0, outBytes, idx, year.Length);
+			Array.Copy(Encoding.ASCII.GetBytes(emptyField), 0, outBytes, idx, emptyField.Length);
 			idx += 16;
 			
 			return outBytes;
