@@ -144,7 +144,7 @@ namespace GARSAREX
 								int cnt = 0;
 								for (int a = 0; a < attrs.Length; a++)
 								{
-									ms.WriteByte(0);
+									ms.WriteByte(REC_ATTRIBUTE);
 									SnapShotAttributeContainer attr = new SnapShotAttributeContainer();
 									attr.Populate(cnx, objs[o], (ushort)attrs[a]);
 									attr.AppendToStream(ms);
@@ -174,11 +174,10 @@ namespace GARSAREX
 								{
 									for (int e = 0; e < els.Count; e++)
 									{
-										ms.WriteByte(1);
+										ms.WriteByte(REC_EVENT_LOG);
 										ms.WriteByte((byte)objs[o]);
 										ms.Write(BitConverter.GetBytes((UInt16)els[e].Code), 0, 2);
-										ms.Write(BitConverter.GetBytes((UInt32)els[e].TimeStamp), 0, 4);
-										if (BitConverter.GetBytes((UInt32)els[e].TimeStamp).Length != 4) throw new System.ApplicationException("Hi");
+										ms.Write(BitConverter.GetBytes(els[e].TimeStamp), 0, 4);
 										ms.Write(els[e].Data, 0, 4);
 									}
 								}
@@ -205,7 +204,7 @@ namespace GARSAREX
 								statusText += e.Message;
 								partialSnapshot = true;
 							}
-							if ((attrs == null) || (cnx.ReadShortAttribute(objs[o], General.ClassID) != 10))
+							if ((attrs == null) || ((ObjectClass)cnx.ReadShortAttribute(objs[o], General.ClassID) != ObjectClass.Robot))
 							{
 								int embeddedObjNum = -1;
 								try
@@ -246,7 +245,7 @@ namespace GARSAREX
 										{
 											for (int f = 0; f < fels.Count; f++)
 											{
-												ms.WriteByte(2);
+												ms.WriteByte(REC_FATAL_LOG);
 												ms.WriteByte((byte)objs[o]);
 												ms.Write(fels[f].Data, 0, 512);
 											}
@@ -318,8 +317,8 @@ namespace GARSAREX
 												}
 												if (eeBytes != null)
 												{
-													ms.WriteByte(7);
-													ms.Write(BitConverter.GetBytes((UInt16)cnx.ReadShortAttribute(objs[o], General.ClassID)), 0, 2);
+													ms.WriteByte(REC_EE_MEM_VAR);
+													ms.Write(BitConverter.GetBytes(cnx.ReadShortAttribute(objs[o], General.ClassID)), 0, 2);
 													ms.WriteByte((byte)objs[o]);
 													ms.WriteByte(0);
 													ms.Write(BitConverter.GetBytes(size), 0, 4);
@@ -386,7 +385,7 @@ namespace GARSAREX
 				{
 					error = f.Message + "\r\n" + f.StackTrace;
 				}
-				ms.WriteByte(10);
+				ms.WriteByte(REC_VERSIONINFO);
 				byte[] info = new byte[532];
 				Array.Clear(info, 0, info.Length);
 				string version = "3.1.0.0";
