@@ -81,7 +81,7 @@ namespace GARSAREX
         {
             bool bResult = false;
             // The object must have an Ethernet class ID.
-            if (cnx.ReadShortAttribute(obj, ArcLink.Attributes.General.ClassID) == 8)
+            if ((ArcLink.ObjectClass)cnx.ReadShortAttribute(obj, ArcLink.Attributes.General.ClassID) == ArcLink.ObjectClass.Ethernet)
             {
                 // If the action is recognized then the mechanism is supported.
                 // A Busy error will also indicate that the mechanism is supported,
@@ -118,7 +118,7 @@ namespace GARSAREX
             bool eth = false;
             WeldDaqChannel wdc = null;
 
-            if (cnx.ReadShortAttribute(obj, ArcLink.Attributes.General.ClassID) == 8)
+            if ((ArcLink.ObjectClass)cnx.ReadShortAttribute(obj, ArcLink.Attributes.General.ClassID) == ArcLink.ObjectClass.Ethernet)
                 eth = true;
 
             if (eth)
@@ -155,7 +155,7 @@ namespace GARSAREX
             byte[] rcvData = null;
             bool eth = false;
 
-            if (cnx.ReadShortAttribute(obj, ArcLink.Attributes.General.ClassID) == 8)
+            if ((ArcLink.ObjectClass)cnx.ReadShortAttribute(obj, ArcLink.Attributes.General.ClassID) == ArcLink.ObjectClass.Ethernet)
                 eth = true;
 
             // Retrieve number of WeldDaqChannels from object.
@@ -174,7 +174,7 @@ namespace GARSAREX
             if (rcvData.Length == 1)
                 numChannels = rcvData[0];
             else
-                numChannels = (int)Functions.conv_endian(BitConverter.ToUInt16(rcvData, 0));
+                numChannels = Functions.conv_endian(BitConverter.ToUInt16(rcvData, 0));
 
             // Get each of the WeldDaqChannels supported.
             for (int i = 0; i < numChannels; i++)
@@ -257,7 +257,7 @@ namespace GARSAREX
             }
             bool eth = false;
 
-            if (cnx.ReadShortAttribute(obj, ArcLink.Attributes.General.ClassID) == 8)
+            if ((ArcLink.ObjectClass)cnx.ReadShortAttribute(obj, ArcLink.Attributes.General.ClassID) == ArcLink.ObjectClass.Ethernet)
                 eth = true;
 
             if (eth)
@@ -445,7 +445,7 @@ namespace GARSAREX
             }
 
             bool eth = false;
-            if (cnx.ReadShortAttribute(obj, ArcLink.Attributes.General.ClassID) == 8)
+            if ((ArcLink.ObjectClass)cnx.ReadShortAttribute(obj, ArcLink.Attributes.General.ClassID) == ArcLink.ObjectClass.Ethernet)
                 eth = true;
 
             if (eth)
@@ -506,7 +506,7 @@ namespace GARSAREX
             int offset;
             bool eth = false;
 
-            if (cnx.ReadShortAttribute(obj, ArcLink.Attributes.General.ClassID) == 8)
+            if ((ArcLink.ObjectClass)cnx.ReadShortAttribute(obj, ArcLink.Attributes.General.ClassID) == ArcLink.ObjectClass.Ethernet)
                 eth = true;
 
             if (!eth)
@@ -748,7 +748,7 @@ namespace GARSAREX
                     return;
 
                 // The packet layout must match the configured channels.
-                int channelCount = (int)weldDaqTempHeader.numChannels;
+                int channelCount = weldDaqTempHeader.numChannels;
                 bool layoutMatches = selectedWeldDaqChannels != null
                     && weldDaqData != null
                     && channelCount <= selectedWeldDaqChannels.Count
@@ -756,7 +756,7 @@ namespace GARSAREX
                 int pointBits = 0;
                 for (int c = 0; layoutMatches && c < channelCount; c++)
                 {
-                    int res = (int)weldDaqTempHeader.chanRes[c];
+                    int res = weldDaqTempHeader.chanRes[c];
                     if (res < 0 || res > 32 || res > (int)selectedWeldDaqChannels[c].resMax)
                         layoutMatches = false;
                     else
@@ -767,7 +767,7 @@ namespace GARSAREX
                 if (OnReceiveWeldDaqData != null && layoutMatches)
                 {
 
-                    int numChannels;
+                    int channel;
                     int resolution;
                     int bitOffset = 7;
                     int  ii, shift, v;
@@ -775,9 +775,9 @@ namespace GARSAREX
                     int maxPoints = weldDaqData.GetLength(1);
                     while (offset < dataLength && offset + pointBytes <= dataLength && index < maxPoints)
                     {
-                        for (numChannels = 0; numChannels < weldDaqTempHeader.numChannels; numChannels++)
+                        for (channel = 0; channel < weldDaqTempHeader.numChannels; channel++)
                         {
-                            resolution = weldDaqTempHeader.chanRes[numChannels];
+                            resolution = weldDaqTempHeader.chanRes[channel];
                             ii = 0;
                             v = 0;
 
@@ -796,8 +796,8 @@ namespace GARSAREX
                                 v |= shift << (resolution - ii);
                             }
 
-                            WeldDaqChannel wdc = selectedWeldDaqChannels[numChannels];
-                            shift = (int)(wdc.resMax - weldDaqTempHeader.chanRes[numChannels]);
+                            WeldDaqChannel wdc = selectedWeldDaqChannels[channel];
+                            shift = (int)(wdc.resMax - weldDaqTempHeader.chanRes[channel]);
 
                             // Preserve signed representation.
                             v <<= shift;
@@ -833,21 +833,21 @@ namespace GARSAREX
                             {
                                 if (shift != 0)
                                 {
-                                    int v4 = (int)v;
+                                    int v4 = v;
                                     if (v4 < 0)
                                         v4 += (Int16)longBitMaskR[shift - 1];
 
                                     dv = v4;
                                 }
                                 else
-                                    dv = (int)v;
+                                    dv = v;
                             }
                             else
                                 dv = (uint)v;
 
                             // Apply the multiplier/offset/etc to the data.
                             dv = (dv + wdc.offset) * wdc.multiplier / wdc.divisor / Functions.powersOfTen[wdc.decimalPlaces];
-                            weldDaqData[numChannels, index] = dv;
+                            weldDaqData[channel, index] = dv;
                         }
 
                         if (bitOffset != 7)
@@ -892,7 +892,7 @@ namespace GARSAREX
             double[,] buffer = null;
             bool eth = false;
 
-            if (cnx.ReadShortAttribute(obj, ArcLink.Attributes.General.ClassID) == 8)
+            if ((ArcLink.ObjectClass)cnx.ReadShortAttribute(obj, ArcLink.Attributes.General.ClassID) == ArcLink.ObjectClass.Ethernet)
                 eth = true;
 
             byte[] retVal = null;
@@ -924,27 +924,27 @@ namespace GARSAREX
                 if (traceChannels != null) traceChannels.Add(traceChanList[i]);
             }
 
-            UInt32 tempVal = 0;
+            UInt32 pointBytes = 0;
             for (int i = 0; i < header.numChannels; i++)
             {
-                tempVal += header.chanRes[i];
+                pointBytes += header.chanRes[i];
             }
-            if ((tempVal % 8) != 0)
+            if ((pointBytes % 8) != 0)
             {
-                tempVal /= 8;
-                tempVal++;
+                pointBytes /= 8;
+                pointBytes++;
             }
             else
             {
-                tempVal /= 8;
+                pointBytes /= 8;
             }
 
-            UInt32 totalToCopy = (UInt32)size;
+            UInt32 totalToCopy = size;
             UInt32 startRead = bufferPtr + headerOffset;
             UInt32 firstPartSize = dwActualStartPtr - startRead;
-            if ((firstPartSize > 0) && (tempVal > 0))
+            if ((firstPartSize > 0) && (pointBytes > 0))
             {
-                firstPartSize += totalToCopy % tempVal;
+                firstPartSize += totalToCopy % pointBytes;
             }
             len = totalToCopy - firstPartSize;
 
@@ -961,22 +961,22 @@ namespace GARSAREX
 
             UInt32 totalCopiedLen = len + secondPartSize;
 
-            if (tempVal != 0)
+            if (pointBytes != 0)
             {
                 // Partial byte entries are ignored
-                UInt32 mod=totalCopiedLen % tempVal;
+                UInt32 mod=totalCopiedLen % pointBytes;
                 if (mod != 0)
                     totalCopiedLen -= mod;
             }
 
             UInt32 numPoints = 0;
-            if (tempVal > 0)
-                numPoints = totalCopiedLen / tempVal;
+            if (pointBytes > 0)
+                numPoints = totalCopiedLen / pointBytes;
 
             buffer = new double[header.numChannels, (int)numPoints + 1];
             int sourceOffset = 0;
             int bitOffset = 7;
-            int numChannels;
+            int channel;
             int resolution;
             UInt32 v;
             int ii, shift;
@@ -984,9 +984,9 @@ namespace GARSAREX
 
             while (sourceOffset < totalCopiedLen)
             {
-                for (numChannels = 0; numChannels < header.numChannels; numChannels++)
+                for (channel = 0; channel < header.numChannels; channel++)
                 {
-                    resolution = header.chanRes[numChannels];
+                    resolution = header.chanRes[channel];
                     ii = 0;
                     v = 0;
 
@@ -1005,8 +1005,8 @@ namespace GARSAREX
                         v |= (uint)(shift << (resolution - ii));
                     }
 
-                    WeldDaqChannel wdc = traceChanList[numChannels];
-                    shift = (int)(wdc.resMax - header.chanRes[numChannels]);
+                    WeldDaqChannel wdc = traceChanList[channel];
+                    shift = (int)(wdc.resMax - header.chanRes[channel]);
 
                     // Preserve signed representation.
                     v <<= shift;
@@ -1052,11 +1052,11 @@ namespace GARSAREX
                             dv = (int)v;
                     }
                     else
-                        dv = (uint)v;
+                        dv = v;
 
                     // Apply the multiplier/offset/etc to the data.
                     dv = (dv + wdc.offset) * wdc.multiplier / wdc.divisor / Functions.powersOfTen[wdc.decimalPlaces];
-                    buffer[numChannels, index] = dv;
+                    buffer[channel, index] = dv;
                 }
                 if (bitOffset != 7)
                 {
