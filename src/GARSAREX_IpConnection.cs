@@ -507,12 +507,12 @@ namespace GARSAREX
                             {
                                 try
                                 {
-                                    long tusec = DateTime.Now.Ticks - start;
+                                    long elapsedTicks = DateTime.Now.Ticks - start;
 
                                     GARSAREX_Connection.AvgResponseList rl = this.GetRespList(service, obj);
                                     if (rl != null)
                                     {
-                                        rl.Add(tusec);
+                                        rl.Add(elapsedTicks);
                                     }
                                 }
                                 catch
@@ -597,8 +597,7 @@ namespace GARSAREX
                     }
                     catch (ServerException ex)
                     {
-                        string tmpstr = string.Format("ArcLinkRX>ServerExc>err={0} {1} occurred for {2}:{3} RetryCnt={4}", (int)ex.error, ex.Message, this.address, ((IPEndPoint)socket.LocalEndPoint).Port, retryCount);
-                        logger.LogDebug(tmpstr);
+                        logger.LogDebug(string.Format("ArcLinkRX>ServerExc>err={0} {1} occurred for {2}:{3} RetryCnt={4}", (int)ex.error, ex.Message, this.address, ((IPEndPoint)socket.LocalEndPoint).Port, retryCount));
                         if (this.enableStats)
                         {
                             this.statNumRetries++;
@@ -809,7 +808,7 @@ namespace GARSAREX
                 {
                     long tValue = DateTime.Now.Ticks - sendTime;
                     logger.LogTrace("ArcLinkRX>Timeout Seq=0x" + expectedSeq.ToString("X4") + " took " + tValue / 10000.0 + " ms RetryCnt=" + retryCount + " occurred for " + this.address + ":" + ((IPEndPoint)socket.LocalEndPoint).Port);
-                    throw new SocketException(10060);// wsaETIMEDOUT);
+                    throw new SocketException((int)SocketError.TimedOut);
                 }
 
                 if (numReceived <= 0)
@@ -859,7 +858,7 @@ namespace GARSAREX
                 int? prevSessionId = this.SessionId;
 
                 logger.LogDebug(string.Format("SessionID: {0}", SessionId));
-                this.SessionId = BitConverter.ToInt32(this.ServerTransaction(null, (ServerCommands)ServerCommands.GetSessionID), 0);
+                this.SessionId = BitConverter.ToInt32(this.ServerTransaction(null, ServerCommands.GetSessionID), 0);
                 logger.LogDebug(string.Format("Updated SessionID: {0}", SessionId));
 
                 if (this.UseGARSAREXCache)
@@ -910,8 +909,7 @@ namespace GARSAREX
 
         protected virtual AltcpMessage GetAltcpMessage()
         {
-            AltcpMessage result = new AltcpMessage();
-            return result;
+            return new AltcpMessage();
         }
 
         public string LocalEndPointAddress { get {
@@ -935,17 +933,17 @@ namespace GARSAREX
             weldDaqDataId = dataId;
 
             // action invoked to start the data stream
-            byte[] buf2 = new byte[14];
+            byte[] actionData = new byte[14];
             // The first 12 bytes stay zero. Byte 12 is 1 to start or 0 to stop, and byte 13 holds
             // the data id.
             int i = 0;
             i += 4; // action type
             i += 6; // props
             i += 2; // service
-            buf2[i++] = 0x01;
-            buf2[i++] = (byte)dataId;
+            actionData[i++] = 0x01;
+            actionData[i++] = (byte)dataId;
 
-            Action(obj, GARSAREX.ArcLink.Actions.Ethernet.StartWeldDaq, buf2);
+            Action(obj, GARSAREX.ArcLink.Actions.Ethernet.StartWeldDaq, actionData);
 
             // The buffer passed to the callback is reused for every frame, so a callback that
             // keeps the data must copy it before returning.
@@ -1233,14 +1231,14 @@ namespace GARSAREX
             this.rs = null;
 
             // action invoked to stop the data stream
-            byte[] buf2 = new byte[14];
+            byte[] actionData = new byte[14];
             int i = 0;
             i += 4; // action type
             i += 6; // props
             i += 2; // service
-            buf2[i++] = 0x00;
-            buf2[i++] = (byte)this.weldDaqDataId;
-            this.Action(this.weldDaqObj, GARSAREX.ArcLink.Actions.Ethernet.StartWeldDaq, buf2);
+            actionData[i++] = 0x00;
+            actionData[i++] = (byte)this.weldDaqDataId;
+            this.Action(this.weldDaqObj, GARSAREX.ArcLink.Actions.Ethernet.StartWeldDaq, actionData);
         }
 
         /// <summary>
@@ -1260,14 +1258,14 @@ namespace GARSAREX
             }
 
             // action invoked to stop the data stream
-            byte[] buf2 = new byte[14];
+            byte[] actionData = new byte[14];
             int i = 0;
             i += 4; // action type
             i += 6; // props
             i += 2; // service
-            buf2[i++] = 0x00;
-            buf2[i++] = (byte)this.weldDaqDataId;
-            this.Action(this.weldDaqObj, GARSAREX.ArcLink.Actions.Ethernet.StartWeldDaq, buf2);
+            actionData[i++] = 0x00;
+            actionData[i++] = (byte)this.weldDaqDataId;
+            this.Action(this.weldDaqObj, GARSAREX.ArcLink.Actions.Ethernet.StartWeldDaq, actionData);
         }
     }
 }
