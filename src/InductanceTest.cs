@@ -583,8 +583,8 @@ namespace GARSAREX
             }
             else
             {
-                int num_pages = 32;
-                uint readsize = (uint)(num_pages * WeldTrace.WeldTraceRecord.byteCount);
+                int recordsPerPage = 32;
+                uint readsize = (uint)(recordsPerPage * WeldTrace.WeldTraceRecord.byteCount);
                 WeldTrace.WeldTraceRecord record;
                 int recordIndex = 0;
 
@@ -607,7 +607,7 @@ namespace GARSAREX
                 for (uint current_address = start_address; current_address <= start_address + trace_size; current_address += readsize)
                 {
                     byte[] recBuffer = cnx.ReadMemory(objWC, current_address, readsize);
-                    for (int k = 0; k < num_pages; k++)
+                    for (int k = 0; k < recordsPerPage; k++)
                     {
                         if (recordIndex >= nRecords)
                         {
@@ -853,7 +853,7 @@ namespace GARSAREX
                 time += (average_i * average_i) * resistance * timePerPoint;
                 volt += VoltageDropLerp(parameters, average_i) * average_i * timePerPoint;
             }
-            double denom = (double)(points[startIndex].i * points[startIndex].i - points[stopIndex].i * points[stopIndex].i);
+            double denom = points[startIndex].i * points[startIndex].i - points[stopIndex].i * points[stopIndex].i;
             // Energy balance over the fall from startIndex to stopIndex: L·(I1² − I2²)/2 equals
             // the I²R loss plus the lead-drop loss, so L = 2·(time + volt)/denom. For example, 270
             // A falling to 150 A gives denom = 72900 − 22500 = 50400.
@@ -885,9 +885,9 @@ namespace GARSAREX
 
                 // Same energy balance as the overall inductance, applied to one window. The
                 // denominator uses the first and last samples of the window.
-                denom = (double)(points[resultPointsIndex].i * points[resultPointsIndex].i - points[resultPointsIndex + increment - 1].i * points[resultPointsIndex + increment - 1].i);
-                double iTime = 2.0 * (time + volt) / denom;
-                iTime = iTime * 1E6;
+                denom = points[resultPointsIndex].i * points[resultPointsIndex].i - points[resultPointsIndex + increment - 1].i * points[resultPointsIndex + increment - 1].i;
+                double windowInductance = 2.0 * (time + volt) / denom;
+                windowInductance = windowInductance * 1E6;
                 disp = points[resultPointsIndex].i - points[resultPointsIndex + increment - 1].i;
                 if (points[resultPointsIndex].i > maxDis)
                 {
@@ -897,7 +897,7 @@ namespace GARSAREX
                 {
                     minDis = points[resultPointsIndex + increment - 1].i;
                 }
-                resultPoints.Add(new InductanceTestResultPoint(points[resultPointsIndex].i, iTime));
+                resultPoints.Add(new InductanceTestResultPoint(points[resultPointsIndex].i, windowInductance));
                 resultPointsIndex++;
             } while (disp > 5);
 
