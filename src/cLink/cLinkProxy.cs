@@ -37,7 +37,7 @@ namespace GARSAREX.cLink
 				rqData = cnx.Action(obj, GARSAREX.ArcLink.Actions.General.CLink, rqData);
 				// A count larger than the reply holds throws inside the loop, and the catch
 				// returns the devices parsed so far.
-				int numDevices = ((int)rqData[1]);
+				int numDevices = rqData[1];
 				int offset = 4;
 				for(int i =0; i < numDevices; i++){
 					cLinkDevice dev = new cLinkDevice(rqData, offset);
@@ -152,7 +152,7 @@ namespace GARSAREX.cLink
 			
 			// Bootstrap to reset the cLink device, but only write the attribute if the current value !=
 			//	the new value
-			if(((int)ReadAttribute(cnx, alObj, clObj, cLinkAttributes.General.Bootstrap) != 0) == bootstrap)
+			if((ReadAttribute(cnx, alObj, clObj, cLinkAttributes.General.Bootstrap) != 0) == bootstrap)
 				return;
 				
 			try{
@@ -180,7 +180,7 @@ namespace GARSAREX.cLink
 						clObj = devs[newClObj].deviceNumber;
 
 						// Retry bootstrap if the value is wrong (bus might be reset,etc.)
-						if (((int)ReadAttribute(cnx, alObj, clObj, cLinkAttributes.General.Bootstrap) != 0) != bootstrap)
+						if ((ReadAttribute(cnx, alObj, clObj, cLinkAttributes.General.Bootstrap) != 0) != bootstrap)
 						{
 							try{
 								WriteAttribute(cnx, alObj, clObj, cLinkAttributes.General.Bootstrap, (ushort)(bootstrap ? 1 : 0));
@@ -308,9 +308,9 @@ namespace GARSAREX.cLink
 			// and any other type returns an empty string.
 			if(12 >= id)
 				name = ((cLinkAttributes.General)id).ToString();
-			else if(0 == deviceType)
+			else if((int)cLinkDeviceType.sbLinkSwitchboard == deviceType)
 				name = ((cLinkAttributes.sbLinkSwitchboard)id).ToString();
-			else if(2 == deviceType)
+			else if((int)cLinkDeviceType.Switchboard == deviceType)
 				name = ((cLinkAttributes.Switchboard)id).ToString();
 			return name;
 		}
@@ -526,9 +526,9 @@ namespace GARSAREX.cLink
 					
 					// Verify our values with machine
 					byte []result = cnx.Action(0, cLinkAction.General.CommitMode0, null);
-					if(checksumCF != (uint)Functions.conv_endian(BitConverter.ToUInt32(result, 0)))
+					if(checksumCF != Functions.conv_endian(BitConverter.ToUInt32(result, 0)))
 						throw new ApplicationException("Checksum of EDS data does not match checksum returned by machine.");
-					if(checksumFG != (uint)Functions.conv_endian(BitConverter.ToUInt32(result, 4)))
+					if(checksumFG != Functions.conv_endian(BitConverter.ToUInt32(result, 4)))
 						throw new ApplicationException("Checksum of FGen data does not match checksum returned by machine.");
 				}
 				else
@@ -554,7 +554,7 @@ namespace GARSAREX.cLink
 					// This version's commit sends the CF length in bytes.
 					byte []rawFile = BitConverter.GetBytes(Functions.conv_endian(length));
 					byte []result = cnx.Action(0, cLinkAction.General.CommitMode0, rawFile);
-					if(checksumCF != (uint)Functions.conv_endian(BitConverter.ToUInt32(result, 0)))
+					if(checksumCF != Functions.conv_endian(BitConverter.ToUInt32(result, 0)))
 						throw new ApplicationException("Checksum of EDS data does not match checksum returned by machine.");
 				}
 				
