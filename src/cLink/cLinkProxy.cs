@@ -31,7 +31,7 @@ namespace GARSAREX.cLink
 		/// </summary>
 		public static List<cLinkDevice> GetDevices(GARSAREX_Connection cnx, int obj)
 		{
-			List<cLinkDevice> l = new List<cLinkDevice>();
+			List<cLinkDevice> devices = new List<cLinkDevice>();
 			try{
 				byte []rqData = new byte[4] { (byte)cLinkProxyCommand.GetDeviceInfo, 0, 0, 0xff };
 				rqData = cnx.Action(obj, GARSAREX.ArcLink.Actions.General.CLink, rqData);
@@ -41,12 +41,12 @@ namespace GARSAREX.cLink
 				int offset = 4;
 				for(int i =0; i < numDevices; i++){
 					cLinkDevice dev = new cLinkDevice(rqData, offset);
-					l.Add(dev);
+					devices.Add(dev);
 					offset += 30;
 				}
 			}
 			catch{ }
-			return l;
+			return devices;
 		}
 	
 	
@@ -252,10 +252,10 @@ namespace GARSAREX.cLink
 			if(overrideSize == -1)
 			{
 				while(stream.Position < stream.Length){
-					int num = (int)(stream.Length - stream.Position);
-					byte []b = new byte[(num > 64 ? 64 : num)];
-					stream.Read(b, 0, b.Length);
-					DownloadData(cnx, alObj, clObj, b, 0, b.Length);
+					int remaining = (int)(stream.Length - stream.Position);
+					byte []chunk = new byte[(remaining > 64 ? 64 : remaining)];
+					stream.Read(chunk, 0, chunk.Length);
+					DownloadData(cnx, alObj, clObj, chunk, 0, chunk.Length);
 					
 					// Update progress... Only once every 8 cycles
 					if((count++ % 8) == 0 && progressCallback != null)
@@ -437,16 +437,16 @@ namespace GARSAREX.cLink
 				IntPtr hLib = LoadLibrary(el_dir + "\\WeldDevDll_g6568_v" + (version % 1000) + ".dll");
 				if(hLib != IntPtr.Zero)
 				{
-                    IntPtr pFuncPtr = GetProcAddress(hLib, "ImportAndExportWeldModeV" + (version % 1000));
-                    IntPtr pFuncPtr2 = GetProcAddress(hLib, "FreeVCLStuff");
-					if(pFuncPtr != IntPtr.Zero)
+                    IntPtr importFuncPtr = GetProcAddress(hLib, "ImportAndExportWeldModeV" + (version % 1000));
+                    IntPtr freeFuncPtr = GetProcAddress(hLib, "FreeVCLStuff");
+					if(importFuncPtr != IntPtr.Zero)
 					{
 						try {
-			                WeldDev_ImportAndExportWeldMode cff = (WeldDev_ImportAndExportWeldMode) System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(pFuncPtr, typeof(WeldDev_ImportAndExportWeldMode));
-							ret =  cff(fileName, cfName, fgenName, error, warnings);
+			                WeldDev_ImportAndExportWeldMode importAndExport = (WeldDev_ImportAndExportWeldMode) System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(importFuncPtr, typeof(WeldDev_ImportAndExportWeldMode));
+							ret =  importAndExport(fileName, cfName, fgenName, error, warnings);
 							
-							WeldDev_FreeStuff fflib = (WeldDev_FreeStuff)System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(pFuncPtr2, typeof(WeldDev_FreeStuff));
-							fflib();
+							WeldDev_FreeStuff freeStuff = (WeldDev_FreeStuff)System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(freeFuncPtr, typeof(WeldDev_FreeStuff));
+							freeStuff();
 						}
 						finally{
                             // The library is freed even when the converter throws. The temporary
@@ -485,9 +485,9 @@ namespace GARSAREX.cLink
 						// trailing byte is never sent.
 						for(int i = 0; i < numWords; i++)
 						{
-							ushort t = br.ReadUInt16();
-							WriteMemory(cnx, addr, t);
-							checksumCF += (uint)( (t&0xff) + ((t&0xff00)>>8) );
+							ushort word = br.ReadUInt16();
+							WriteMemory(cnx, addr, word);
+							checksumCF += (uint)( (word&0xff) + ((word&0xff00)>>8) );
 							addr++;
 						}
 					}
@@ -510,9 +510,9 @@ namespace GARSAREX.cLink
 						int numWords = (int)(fs.Length / 2);
 						for(int i = 0; i < numWords; i++)
 						{
-							ushort t = br.ReadUInt16();
-							WriteMemory(cnx, addr, t);
-							checksumFG += (uint)( (t&0xff) + ((t&0xff00)>>8) );
+							ushort word = br.ReadUInt16();
+							WriteMemory(cnx, addr, word);
+							checksumFG += (uint)( (word&0xff) + ((word&0xff00)>>8) );
 							addr++;
 						}
 					}
@@ -544,16 +544,16 @@ namespace GARSAREX.cLink
 						int numWords = (int)(fs.Length / 2);
 						for(int i = 0; i < numWords; i++)
 						{
-							ushort t = br.ReadUInt16();
-							WriteMemory(cnx, addr, t);
-							checksumCF += (uint)( (t&0xff) + ((t&0xff00)>>8) );
+							ushort word = br.ReadUInt16();
+							WriteMemory(cnx, addr, word);
+							checksumCF += (uint)( (word&0xff) + ((word&0xff00)>>8) );
 							addr++;
 						}
 					}
 					
 					// This version's commit sends the CF length in bytes.
-					byte []rawFile = BitConverter.GetBytes(Functions.conv_endian(length));
-					byte []result = cnx.Action(0, cLinkAction.General.CommitMode0, rawFile);
+					byte []lengthBytes = BitConverter.GetBytes(Functions.conv_endian(length));
+					byte []result = cnx.Action(0, cLinkAction.General.CommitMode0, lengthBytes);
 					if(checksumCF != Functions.conv_endian(BitConverter.ToUInt32(result, 0)))
 						throw new ApplicationException("Checksum of EDS data does not match checksum returned by machine.");
 				}
