@@ -143,12 +143,12 @@ namespace GARSAREX.UserInterface
 
         public static void WriteParameterList(GARSAREX_Connection cnx, int obj, List<byte> list)
         {
-            byte[] _ret = new byte[list.Count];
+            byte[] data = new byte[list.Count];
             for (int i = 0; i < list.Count; i++)
             {
-                _ret[i] = list[i];
+                data[i] = list[i];
             }
-            cnx.Action(obj, Actions.UserInterface.SetEEParams, _ret);
+            cnx.Action(obj, Actions.UserInterface.SetEEParams, data);
         }
 
         public static List<byte> ReadParameterWithLimitList(GARSAREX_Connection cnx, int obj)
@@ -169,12 +169,12 @@ namespace GARSAREX.UserInterface
 
         public static void WriteParameterWithLimitList(GARSAREX_Connection cnx, int obj, List<byte> list)
         {
-            byte[] _ret = new byte[list.Count];
+            byte[] data = new byte[list.Count];
             for (int i = 0; i < list.Count; i++)
             {
-                _ret[i] = list[i];
+                data[i] = list[i];
             }
-            cnx.Action(obj, Actions.UserInterface.SetLimitParams, _ret);
+            cnx.Action(obj, Actions.UserInterface.SetLimitParams, data);
         }
 
         /// <summary>
@@ -256,34 +256,34 @@ namespace GARSAREX.UserInterface
         public static Dictionary<byte, ParamEnum> ReadParameterWithEnumDictionary(GARSAREX_Connection cnx, int obj)
         {
             Dictionary<byte, ParamEnum> ret = new Dictionary<byte, ParamEnum>();
-            ParamEnum AlidTmp = new ParamEnum()
+            ParamEnum param0Enum = new ParamEnum()
             {
                 obcl = ObjectClass.WeldCont,
                 alid = -1,
                 etype = ParamEnumType.SpecialNumberAndValue,
             };
-            ret.Add((byte)0, AlidTmp);
-            ParamEnum AlidTmp2 = new ParamEnum()
+            ret.Add((byte)0, param0Enum);
+            ParamEnum param57Enum = new ParamEnum()
             {
                 obcl = ObjectClass.NotValid,
                 alid = -1,
                 etype = ParamEnumType.ListOfNumbers,
             };
-            ret.Add((byte)57, AlidTmp2);
-            ParamEnum AlidTmp3 = new ParamEnum()
+            ret.Add((byte)57, param57Enum);
+            ParamEnum param58Enum = new ParamEnum()
             {
                 obcl = ObjectClass.WeldSeq,
                 alid = 522,
                 etype = ParamEnumType.AssociatedAttribute,
             };
-            ret.Add((byte)58, AlidTmp3);
-            ParamEnum AlidTmp4 = new ParamEnum()
+            ret.Add((byte)58, param58Enum);
+            ParamEnum param59Enum = new ParamEnum()
             {
                 obcl = ObjectClass.WeldSeq,
                 alid = -1,
                 etype = ParamEnumType.AssociatedParameter,
             };
-            ret.Add((byte)59, AlidTmp4);
+            ret.Add((byte)59, param59Enum);
             return ret;
         }
 
