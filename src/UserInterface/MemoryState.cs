@@ -189,7 +189,7 @@ namespace GARSAREX.UserInterface
 							parameters[j].hasEnumerations = true;
 							// Parameter 59 is a bit field. Each enumeration entry names which bit
 							// controls manual tuning of the parameter at the same position.
-							if (parameters[j].paramID == 59) {
+							if (parameters[j].paramID == (int)HMIMemoryParameters.ManualEnabled) {
                                 // Manual and Auto Selections went though these functions, the machine returns the status for each param 59 bit.
                                 bool crackfreeparameterselect = parameters[j].isRelevant;
                                 // This reads the scaled value. For example, 0x05 enables manual
@@ -261,7 +261,7 @@ namespace GARSAREX.UserInterface
 		{
 			// The weld mode list is built from the weld controller's modes rather than from an
 			// attribute enumeration. The -1 alid reflects this.
-			if (parameters[j].paramID == 0) // Weld mode
+			if (parameters[j].paramID == (int)HMIMemoryParameters.WeldModeIndex) // Weld mode
 			{
 				// the parameters enum object id and weldMode have been stuffed into the "reserved"/unused place is memory.
 				int uiobj = cnx.SearchObjects(0, ObjectClass.WeldCont, true)[0];
@@ -292,10 +292,8 @@ namespace GARSAREX.UserInterface
 				// Arc ID # could be 1 to 255 directly or specific values on MSP.
 				// The parameters enum object id and alid are not retreived from the machine so they are set to less then 0.
 				parameters[j].enumerations = new List<AttributeEnumeration>((int)parameters[j].absoluteHighLimit+1);
-				int uiobj = -1;
-				int uialid = -1;
-				parameters[j].enumurationObj = uiobj;
-				parameters[j].enumurationAlid = uialid;
+				parameters[j].enumurationObj = -1;
+				parameters[j].enumurationAlid = -1;
 				parameters[j].enumerationType = UIFunctions.ParamEnumType.ListOfNumbers;
 
 				AttributeEnumeration item = null;
@@ -308,7 +306,7 @@ namespace GARSAREX.UserInterface
 					parameters[j].enumerations.Add(item);
 				}
 			}
-			else if (parameters[j].paramID == 59) //Package Search and fill, Manual and Auto
+			else if (parameters[j].paramID == (int)HMIMemoryParameters.ManualEnabled) //Package Search and fill, Manual and Auto
 			{
 				// The parameter enumerations are separated from the machine's data table.
 				// Depending on machine series, wow file controls the enumerations displayed.
@@ -579,11 +577,10 @@ namespace GARSAREX.UserInterface
 
 			// Set up the IdLists
 			List<byte> penum = UIFunctions.ReadParameterWithEnumList(null, -1);
-			uint tmp = (uint)penum.Count;
 			enumIdList = new List<byte>();
-			for (int i=0; i < tmp; i++)
+			for (int i=0; i < penum.Count; i++)
 			{
-				enumIdList.Add((byte)penum[i]);
+				enumIdList.Add(penum[i]);
 			}
 
 			// Set the something dealing with enumerations
