@@ -404,14 +404,14 @@ namespace GARSAREX.UserInterface
 			UIFunctions.WriteParameterWithLimitList(cnx, obj, limitIdList);
 
 			// Get the memory data values
-			byte[] d1 = GetBytes();
+			byte[] memoryBytes = GetBytes();
 			// Payload layout is head, memory, data type 5 and one zero byte, followed by the
 			// GetBytes block, including its checksum.
-			byte[] wd = new byte[d1.Length+4];
+			byte[] wd = new byte[memoryBytes.Length+4];
 			wd[0] = (byte)head;
 			wd[1] = (byte)memory;
 			wd[2] = 5;
-			Array.Copy(d1, 0, wd, 4, d1.Length);
+			Array.Copy(memoryBytes, 0, wd, 4, memoryBytes.Length);
 		
 			// Send the memory
 			if (procedureMem) {
@@ -626,8 +626,8 @@ namespace GARSAREX.UserInterface
 			byte[] wd = new byte[250];
 			wd[0] = 5; // Memory data type
 			wd[1] = 0; // Reserved
-			byte[] d1 = GetBytes();
-			Array.Copy(d1, 0, wd, 2, d1.Length);
+			byte[] memoryBytes = GetBytes();
+			Array.Copy(memoryBytes, 0, wd, 2, memoryBytes.Length);
 			r.Write(wd, 0, 250);
 
 			// The user limits (not as part of a procedure)
