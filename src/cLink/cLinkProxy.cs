@@ -31,22 +31,22 @@ namespace GARSAREX.cLink
 		/// </summary>
 		public static List<cLinkDevice> GetDevices(GARSAREX_Connection cnx, int obj)
 		{
-			List<cLinkDevice> l = new List<cLinkDevice>();
+			List<cLinkDevice> devices = new List<cLinkDevice>();
 			try{
 				byte []rqData = new byte[4] { (byte)cLinkProxyCommand.GetDeviceInfo, 0, 0, 0xff };
 				rqData = cnx.Action(obj, GARSAREX.ArcLink.Actions.General.CLink, rqData);
 				// A count larger than the reply holds throws inside the loop, and the catch
 				// returns the devices parsed so far.
-				int numDevices = ((int)rqData[1]);
+				int numDevices = rqData[1];
 				int offset = 4;
 				for(int i =0; i < numDevices; i++){
 					cLinkDevice dev = new cLinkDevice(rqData, offset);
-					l.Add(dev);
+					devices.Add(dev);
 					offset += 30;
 				}
 			}
 			catch{ }
-			return l;
+			return devices;
 		}
 	
 	
@@ -152,7 +152,7 @@ namespace GARSAREX.cLink
 			
 			// Bootstrap to reset the cLink device, but only write the attribute if the current value !=
 			//	the new value
-			if(((int)ReadAttribute(cnx, alObj, clObj, cLinkAttributes.General.Bootstrap) != 0) == bootstrap)
+			if((ReadAttribute(cnx, alObj, clObj, cLinkAttributes.General.Bootstrap) != 0) == bootstrap)
 				return;
 				
 			try{
@@ -180,7 +180,7 @@ namespace GARSAREX.cLink
 						clObj = devs[newClObj].deviceNumber;
 
 						// Retry bootstrap if the value is wrong (bus might be reset,etc.)
-						if (((int)ReadAttribute(cnx, alObj, clObj, cLinkAttributes.General.Bootstrap) != 0) != bootstrap)
+						if ((ReadAttribute(cnx, alObj, clObj, cLinkAttributes.General.Bootstrap) != 0) != bootstrap)
 						{
 							try{
 								WriteAttribute(cnx, alObj, clObj, cLinkAttributes.General.Bootstrap, (ushort)(bootstrap ? 1 : 0));
@@ -252,10 +252,10 @@ namespace GARSAREX.cLink
 			if(overrideSize == -1)
 			{
 				while(stream.Position < stream.Length){
-					int num = (int)(stream.Length - stream.Position);
-					byte []b = new byte[(num > 64 ? 64 : num)];
-					stream.Read(b, 0, b.Length);
-					DownloadData(cnx, alObj, clObj, b, 0, b.Length);
+					int remaining = (int)(stream.Length - stream.Position);
+					byte []chunk = new byte[(remaining > 64 ? 64 : remaining)];
+					stream.Read(chunk, 0, chunk.Length);
+					DownloadData(cnx, alObj, clObj, chunk, 0, chunk.Length);
 					
 					// Update progress... Only once every 8 cycles
 					if((count++ % 8) == 0 && progressCallback != null)
@@ -308,9 +308,9 @@ namespace GARSAREX.cLink
 			// and any other type returns an empty string.
 			if(12 >= id)
 				name = ((cLinkAttributes.General)id).ToString();
-			else if(0 == deviceType)
+			else if((int)cLinkDeviceType.sbLinkSwitchboard == deviceType)
 				name = ((cLinkAttributes.sbLinkSwitchboard)id).ToString();
-			else if(2 == deviceType)
+			else if((int)cLinkDeviceType.Switchboard == deviceType)
 				name = ((cLinkAttributes.Switchboard)id).ToString();
 			return name;
 		}
@@ -437,16 +437,16 @@ namespace GARSAREX.cLink
 				IntPtr hLib = LoadLibrary(el_dir + "\\WeldDevDll_g6568_v" + (version % 1000) + ".dll");
 				if(hLib != IntPtr.Zero)
 				{
-                    IntPtr pFuncPtr = GetProcAddress(hLib, "ImportAndExportWeldModeV" + (version % 1000));
-                    IntPtr pFuncPtr2 = GetProcAddress(hLib, "FreeVCLStuff");
-					if(pFuncPtr != IntPtr.Zero)
+                    IntPtr importFuncPtr = GetProcAddress(hLib, "ImportAndExportWeldModeV" + (version % 1000));
+                    IntPtr freeFuncPtr = GetProcAddress(hLib, "FreeVCLStuff");
+					if(importFuncPtr != IntPtr.Zero)
 					{
 						try {
-			                WeldDev_ImportAndExportWeldMode cff = (WeldDev_ImportAndExportWeldMode) System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(pFuncPtr, typeof(WeldDev_ImportAndExportWeldMode));
-							ret =  cff(fileName, cfName, fgenName, error, warnings);
+			                WeldDev_ImportAndExportWeldMode importAndExport = (WeldDev_ImportAndExportWeldMode) System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(importFuncPtr, typeof(WeldDev_ImportAndExportWeldMode));
+							ret =  importAndExport(fileName, cfName, fgenName, error, warnings);
 							
-							WeldDev_FreeStuff fflib = (WeldDev_FreeStuff)System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(pFuncPtr2, typeof(WeldDev_FreeStuff));
-							fflib();
+							WeldDev_FreeStuff freeStuff = (WeldDev_FreeStuff)System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(freeFuncPtr, typeof(WeldDev_FreeStuff));
+							freeStuff();
 						}
 						finally{
                             // The library is freed even when the converter throws. The temporary
@@ -485,9 +485,9 @@ namespace GARSAREX.cLink
 						// trailing byte is never sent.
 						for(int i = 0; i < numWords; i++)
 						{
-							ushort t = br.ReadUInt16();
-							WriteMemory(cnx, addr, t);
-							checksumCF += (uint)( (t&0xff) + ((t&0xff00)>>8) );
+							ushort word = br.ReadUInt16();
+							WriteMemory(cnx, addr, word);
+							checksumCF += (uint)( (word&0xff) + ((word&0xff00)>>8) );
 							addr++;
 						}
 					}
@@ -510,9 +510,9 @@ namespace GARSAREX.cLink
 						int numWords = (int)(fs.Length / 2);
 						for(int i = 0; i < numWords; i++)
 						{
-							ushort t = br.ReadUInt16();
-							WriteMemory(cnx, addr, t);
-							checksumFG += (uint)( (t&0xff) + ((t&0xff00)>>8) );
+							ushort word = br.ReadUInt16();
+							WriteMemory(cnx, addr, word);
+							checksumFG += (uint)( (word&0xff) + ((word&0xff00)>>8) );
 							addr++;
 						}
 					}
@@ -526,9 +526,9 @@ namespace GARSAREX.cLink
 					
 					// Verify our values with machine
 					byte []result = cnx.Action(0, cLinkAction.General.CommitMode0, null);
-					if(checksumCF != (uint)Functions.conv_endian(BitConverter.ToUInt32(result, 0)))
+					if(checksumCF != Functions.conv_endian(BitConverter.ToUInt32(result, 0)))
 						throw new ApplicationException("Checksum of EDS data does not match checksum returned by machine.");
-					if(checksumFG != (uint)Functions.conv_endian(BitConverter.ToUInt32(result, 4)))
+					if(checksumFG != Functions.conv_endian(BitConverter.ToUInt32(result, 4)))
 						throw new ApplicationException("Checksum of FGen data does not match checksum returned by machine.");
 				}
 				else
@@ -544,17 +544,17 @@ namespace GARSAREX.cLink
 						int numWords = (int)(fs.Length / 2);
 						for(int i = 0; i < numWords; i++)
 						{
-							ushort t = br.ReadUInt16();
-							WriteMemory(cnx, addr, t);
-							checksumCF += (uint)( (t&0xff) + ((t&0xff00)>>8) );
+							ushort word = br.ReadUInt16();
+							WriteMemory(cnx, addr, word);
+							checksumCF += (uint)( (word&0xff) + ((word&0xff00)>>8) );
 							addr++;
 						}
 					}
 					
 					// This version's commit sends the CF length in bytes.
-					byte []rawFile = BitConverter.GetBytes(Functions.conv_endian(length));
-					byte []result = cnx.Action(0, cLinkAction.General.CommitMode0, rawFile);
-					if(checksumCF != (uint)Functions.conv_endian(BitConverter.ToUInt32(result, 0)))
+					byte []lengthBytes = BitConverter.GetBytes(Functions.conv_endian(length));
+					byte []result = cnx.Action(0, cLinkAction.General.CommitMode0, lengthBytes);
+					if(checksumCF != Functions.conv_endian(BitConverter.ToUInt32(result, 0)))
 						throw new ApplicationException("Checksum of EDS data does not match checksum returned by machine.");
 				}
 				
