@@ -11,7 +11,7 @@ namespace GARSAREX
 	
 	#endregion
 
-	#region Class[0]:MachineFinderRecord
+	#region MachineFinderRecord
 
 	public class MachineFinderRecord
 	{
@@ -299,22 +299,22 @@ namespace GARSAREX
 
 				if (adapter.interfaceType == NetworkInterfaceType.Wireless80211)
 				{
-					int length = 1;
-					IPAddress def1 = IPAddress.Any;
-					def1 = IPAddress.Parse(adapter.adapterIP);
+					int ttl = 1;
+					IPAddress localAddress = IPAddress.Any;
+					localAddress = IPAddress.Parse(adapter.adapterIP);
 					
-					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, length);
+					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, ttl);
 					
 					IPEndPoint point = new IPEndPoint(this.multicastIPAddress, this.multicastPort);
-					MulticastOption option = new MulticastOption(this.multicastIPAddress, def1);
+					MulticastOption option = new MulticastOption(this.multicastIPAddress, localAddress);
 					
-					byte[] addressBytes = def1.GetAddressBytes();
+					byte[] addressBytes = localAddress.GetAddressBytes();
 					
 					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, addressBytes);
 					
 					socket.ReceiveTimeout = 500;
 
-					IPEndPoint def2;
+					IPEndPoint localEndPoint;
 
 					int port = 1234;
 
@@ -324,8 +324,8 @@ namespace GARSAREX
 					{
 						try
 						{
-							def2 = new IPEndPoint(IPAddress.Parse(adapter.adapterIP), port);
-							socket.Bind(def2);
+							localEndPoint = new IPEndPoint(IPAddress.Parse(adapter.adapterIP), port);
+							socket.Bind(localEndPoint);
 							break;
 						}
 						catch
@@ -364,7 +364,7 @@ namespace GARSAREX
 					data[16] = (byte)(on ? 1 : 0);
 					data[17] = 0;
 					
-					socket.SendTo(data, 0, (int)data.Length, SocketFlags.None, point);
+					socket.SendTo(data, 0, data.Length, SocketFlags.None, point);
 				}
 				else
 				{
@@ -372,7 +372,7 @@ namespace GARSAREX
 					
 					socket.EnableBroadcast = true;
 
-					IPEndPoint def2;
+					IPEndPoint localEndPoint;
 
 					int port = 1234;
 
@@ -380,8 +380,8 @@ namespace GARSAREX
 					{
 						try
 						{
-							def2 = new IPEndPoint(IPAddress.Any, port);
-							socket.Bind(def2);
+							localEndPoint = new IPEndPoint(IPAddress.Any, port);
+							socket.Bind(localEndPoint);
 							break;
 						}
 						catch
@@ -412,7 +412,7 @@ namespace GARSAREX
 					data[16] = (byte)(on ? 1 : 0);
 					data[17] = 0;
 					
-					socket.SendTo(data, new IPEndPoint(Functions.BroadcastAddress, 4320));
+					socket.SendTo(data, new IPEndPoint(Functions.BroadcastAddress, this.multicastPort));
 				}
 			}
 			catch
@@ -429,15 +429,15 @@ namespace GARSAREX
 						// path joined the group, so only that path drops it.
 						if (socket.EnableBroadcast == false)
 						{
-							IPAddress def1 = IPAddress.Any;
+							IPAddress localAddress = IPAddress.Any;
 							if (socket.LocalEndPoint != null)
 							{
 								// A socket that never bound reports a null local endpoint, and the
 								// leave then uses the Any address.
-								def1 = ((socket.LocalEndPoint as IPEndPoint)?.Address);
+								localAddress = ((socket.LocalEndPoint as IPEndPoint)?.Address);
 							}
 
-							MulticastOption option = new MulticastOption(this.multicastIPAddress, def1);
+							MulticastOption option = new MulticastOption(this.multicastIPAddress, localAddress);
 							
 							try
 							{
@@ -485,22 +485,22 @@ namespace GARSAREX
 
 				if (adapter.interfaceType == NetworkInterfaceType.Wireless80211)
 				{
-					int length = 1;
-					IPAddress def1 = IPAddress.Any;
-					def1 = IPAddress.Parse(adapter.adapterIP);
+					int ttl = 1;
+					IPAddress localAddress = IPAddress.Any;
+					localAddress = IPAddress.Parse(adapter.adapterIP);
 
-					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, length);
+					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, ttl);
 					
 					IPEndPoint point = new IPEndPoint(this.multicastIPAddress, this.multicastPort);
-					MulticastOption option = new MulticastOption(this.multicastIPAddress, def1);
+					MulticastOption option = new MulticastOption(this.multicastIPAddress, localAddress);
 
-					byte[] addressBytes = def1.GetAddressBytes();
+					byte[] addressBytes = localAddress.GetAddressBytes();
 					
 					socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, addressBytes);
 					
 					socket.ReceiveTimeout = 500;
 
-					IPEndPoint def2;
+					IPEndPoint localEndPoint;
 
 					int port = 1234;
 
@@ -508,8 +508,8 @@ namespace GARSAREX
 					{
 						try
 						{
-							def2 = new IPEndPoint(IPAddress.Parse(adapter.adapterIP), port);
-							socket.Bind(def2);
+							localEndPoint = new IPEndPoint(IPAddress.Parse(adapter.adapterIP), port);
+							socket.Bind(localEndPoint);
 							break;
 						}
 						catch
@@ -543,14 +543,14 @@ namespace GARSAREX
 					data[16] = (byte)(on ? 1 : 0);
 					data[17] = 0;
 					
-					socket.SendTo(data, 0, (int)data.Length, SocketFlags.None, point);
+					socket.SendTo(data, 0, data.Length, SocketFlags.None, point);
 				}
 				else
 				{
 					socket.ReceiveTimeout = 1000;
 					socket.EnableBroadcast = true;
 
-					IPEndPoint def2;
+					IPEndPoint localEndPoint;
 
 					int port = 1234;
 
@@ -558,8 +558,8 @@ namespace GARSAREX
 					{
 						try
 						{
-							def2 = new IPEndPoint(IPAddress.Any, port);
-							socket.Bind(def2);
+							localEndPoint = new IPEndPoint(IPAddress.Any, port);
+							socket.Bind(localEndPoint);
 							break;
 						}
 						catch
@@ -590,7 +590,7 @@ namespace GARSAREX
 					data[16] = (byte)(on ? 1 : 0);
 					data[17] = 0;
 					
-					socket.SendTo(data, new IPEndPoint(Functions.BroadcastAddress, 4320));
+					socket.SendTo(data, new IPEndPoint(Functions.BroadcastAddress, this.multicastPort));
 				}
 			}
 			catch
@@ -605,13 +605,13 @@ namespace GARSAREX
 					{
 						if (socket.EnableBroadcast == false)
 						{
-							IPAddress def1 = IPAddress.Any;
+							IPAddress localAddress = IPAddress.Any;
 							if (socket.LocalEndPoint != null)
 							{
-								def1 = ((socket.LocalEndPoint as IPEndPoint).Address);
+								localAddress = ((socket.LocalEndPoint as IPEndPoint).Address);
 							}
 
-							MulticastOption option = new MulticastOption(this.multicastIPAddress, def1);
+							MulticastOption option = new MulticastOption(this.multicastIPAddress, localAddress);
 							
 							try
 							{
