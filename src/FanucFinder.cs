@@ -14,13 +14,13 @@ namespace GARSAREX
     {
         List<FanucFinderRecord> returnList;
 
-        byte[] rs;
-        private const int rsSize = 1024;
+        byte[] receiveBuffer;
+        private const int receiveBufferSize = 1024;
 
         public FanucFinder()
         {
             
-            rs = new byte[rsSize];
+            receiveBuffer = new byte[receiveBufferSize];
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace GARSAREX
 
 
                 EndPoint remoteEP = new IPEndPoint(IPAddress.Any, 0);
-                socket.BeginReceiveFrom(rs, 0, rsSize, SocketFlags.None, ref remoteEP, new AsyncCallback(OnReadSocket), socket);
+                socket.BeginReceiveFrom(receiveBuffer, 0, receiveBufferSize, SocketFlags.None, ref remoteEP, new AsyncCallback(OnReadSocket), socket);
 
                 // Closing the socket after this wait ends the receive chain, so later replies are
                 // not read.
@@ -120,17 +120,17 @@ namespace GARSAREX
             try
             {
                 Socket socket = (Socket)ar.AsyncState;
-                EndPoint socket6 = new IPEndPoint(IPAddress.Any, 0);
-                int rxsz = socket.EndReceiveFrom(ar, ref socket6);
+                EndPoint sender = new IPEndPoint(IPAddress.Any, 0);
+                int rxsz = socket.EndReceiveFrom(ar, ref sender);
                 try
                 {
                     if (rxsz <= 0)
                         return;
 
                     byte[] bytes = new byte[rxsz];
-                    // rs is reused by the next receive, so the reply is copied out first.
-                    Array.Copy(rs, bytes, rxsz);
-                    FanucFinderRecord mfr = new FanucFinderRecord(((System.Net.IPEndPoint)socket6).Address, bytes);
+                    // receiveBuffer is reused by the next receive, so the reply is copied out first.
+                    Array.Copy(receiveBuffer, bytes, rxsz);
+                    FanucFinderRecord mfr = new FanucFinderRecord(((System.Net.IPEndPoint)sender).Address, bytes);
                     if (mfr.valid == false)
                         return;
 
@@ -140,7 +140,7 @@ namespace GARSAREX
                 finally
                 {
                     EndPoint remoteEP = new IPEndPoint(IPAddress.Any, 0);
-                    socket.BeginReceiveFrom(rs, 0, rsSize, SocketFlags.None, ref remoteEP, new AsyncCallback(OnReadSocket), socket);
+                    socket.BeginReceiveFrom(receiveBuffer, 0, receiveBufferSize, SocketFlags.None, ref remoteEP, new AsyncCallback(OnReadSocket), socket);
                 }
             }
             catch
