@@ -35,7 +35,7 @@ namespace GARSAREX
         /// Kept so OnReadSocket can map the local address a reply came in on to an adapter index.
         /// </summary>
         List<NetworkAdapter> networkAdapters;
-        private const int rsSize = 1024;
+        private const int receiveBufferSize = 1024;
         /// <summary>
         /// Both the multicast join in BroadcastWifiMessage and the drop in ResetSockets use this
         /// group.
@@ -119,8 +119,8 @@ namespace GARSAREX
                 EndPoint remoteEP = new IPEndPoint(IPAddress.Any, 0);
                 // Each socket receives into its own buffer, so replies on several sockets at once
                 // do not overwrite each other.
-                byte[] buffer = new byte[rsSize];
-                this.Sockets[adapterIndex].BeginReceiveFrom(buffer, 0, rsSize, SocketFlags.None, ref remoteEP, new AsyncCallback(OnReadSocket), Tuple.Create(this.Sockets[adapterIndex], buffer));
+                byte[] buffer = new byte[receiveBufferSize];
+                this.Sockets[adapterIndex].BeginReceiveFrom(buffer, 0, receiveBufferSize, SocketFlags.None, ref remoteEP, new AsyncCallback(OnReadSocket), Tuple.Create(this.Sockets[adapterIndex], buffer));
                 System.Threading.Thread.Sleep(1000); // wait for a second to pickup return results
             }
             catch (Exception)
@@ -141,11 +141,10 @@ namespace GARSAREX
             localHostAddress = IPAddress.Parse(nicIP); // be able to break down the use of the NIC as well
 
             // Multicast socket setup
-            IPAddress iPAddress = multicastIPAddress;
             // A TTL of 1 keeps the multicast inside the local subnet.
             socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, TTL);
-            IPEndPoint ipep = new IPEndPoint(iPAddress, multicastPort);
-            MulticastOption option = new MulticastOption(iPAddress, localHostAddress);
+            IPEndPoint ipep = new IPEndPoint(multicastIPAddress, multicastPort);
+            MulticastOption option = new MulticastOption(multicastIPAddress, localHostAddress);
             byte[] bytes = localHostAddress.GetAddressBytes();
             // Makes outgoing multicast leave through this NIC instead of the default route.
             socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, bytes);
@@ -455,9 +454,9 @@ namespace GARSAREX
             try
             {
                 var state = (Tuple<Socket, byte[]>)ar.AsyncState;
-                Socket s = state.Item1;
-                EndPoint s6 = new IPEndPoint(IPAddress.Any, 0);
-                int rxsz = s.EndReceiveFrom(ar, ref s6);
+                Socket socket = state.Item1;
+                EndPoint sender = new IPEndPoint(IPAddress.Any, 0);
+                int rxsz = socket.EndReceiveFrom(ar, ref sender);
                 if (rxsz > 0)
                 {
                     byte[] bytes = new byte[rxsz];
@@ -470,7 +469,7 @@ namespace GARSAREX
                     mfr.interfaceIndex = -1;
                     for (int i = 0; i < this.networkAdapters.Count; i++)
                     {
-                        if (this.networkAdapters[i].adapterIP == ((System.Net.IPEndPoint)s.LocalEndPoint).Address.ToString())
+                        if (this.networkAdapters[i].adapterIP == ((System.Net.IPEndPoint)socket.LocalEndPoint).Address.ToString())
                         {
                             mfr.interfaceIndex = i;
                             break;
@@ -484,7 +483,7 @@ namespace GARSAREX
                 }
                 // Starts the next receive so more replies are collected on this socket.
                 EndPoint remoteEP = new IPEndPoint(IPAddress.Any, 0);
-                s.BeginReceiveFrom(state.Item2, 0, rsSize, SocketFlags.None, ref remoteEP, new AsyncCallback(OnReadSocket), state);
+                socket.BeginReceiveFrom(state.Item2, 0, receiveBufferSize, SocketFlags.None, ref remoteEP, new AsyncCallback(OnReadSocket), state);
             }
             catch
             {
