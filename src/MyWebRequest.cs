@@ -40,8 +40,7 @@ namespace GARSAREX
         public MyWebRequest(String url, String method, String data) : this(url, method)
         {
             // Create POST data and convert it to a byte array.
-            string postData = data;
-            byte[] byteArray = Encoding.UTF8.GetBytes(postData);
+            byte[] byteArray = Encoding.UTF8.GetBytes(data);
             // Set the ContentType property of the WebRequest.
             request.ContentType = "application/x-www-form-urlencoded";
             // Set the ContentLength property of the WebRequest.
@@ -76,8 +75,7 @@ namespace GARSAREX
             try
             {
                 // The finally block closes the reader, stream and response even if reading throws.
-                string responseFromServer = reader.ReadToEnd();
-                return responseFromServer;
+                return reader.ReadToEnd();
             }
             finally
             {
