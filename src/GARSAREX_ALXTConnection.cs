@@ -85,7 +85,6 @@ namespace GARSAREX
 				  int		outLen			=	28+((inBytes == null)?(0):(inBytes.Length));
 				  ushort	bitmask;
 				  int		outPtr			=	0;
-				  int		errorOffset		=	0;
 
 				  // Passing false reuses the previous sequence number; only an incremented
 				  // request advances the counter.
@@ -163,7 +162,6 @@ namespace GARSAREX
 							  else if ( recvLen < 10 )
 								  throw new GARSAREX.ServerException ( GARSAREX.ServerError.DataFormatInvalid );
 
-							  errorOffset  =  0;
 							  outPtr	=	0;
 							  // The reply header mirrors the request: status, sequence, a 32-bit
 							  // error and a bitmask, all big-endian and 10 bytes long.
@@ -189,7 +187,7 @@ namespace GARSAREX
 							  // 001 event          1b
 							  // 000 none           0b
 
-							  int	msgType	=	(status>>((int)13)) & 0x07;
+							  int	msgType	=	(status>>13) & 0x07;
 
 							  // The top three status bits give the message type; 5 carries a
 							  // device error code, and any other non-zero type is a server error.
