@@ -89,9 +89,9 @@ namespace GARSAREX
             byte[] actionPayload = new byte[3];
             Array.Copy(BitConverter.GetBytes(Functions.conv_endian((ushort)alid)), 0, actionPayload, 0, 2);
             actionPayload[2] = (byte)whichEnum;
-            byte[] s = Action(obj, Actions.General.ReadEnumString, actionPayload);
+            byte[] inBytes = Action(obj, Actions.General.ReadEnumString, actionPayload);
             // The last byte of the reply is dropped as the string terminator.
-            return Encoding.ASCII.GetString(s, 0, s.Length - 1);
+            return Encoding.ASCII.GetString(inBytes, 0, inBytes.Length - 1);
         }
 
         public string ReadAttributeEnumeration(int obj, object alid) { return ReadAttributeEnumeration(obj, Convert.ToInt32(alid)); }
@@ -102,8 +102,8 @@ namespace GARSAREX
             // The current value of the attribute is used as the enum index, so only indices 0 to
             // 255 are reachable.
             actionPayload[2] = (byte)Convert.ToInt16(ReadAttribute(obj, alid));
-            byte[] s = Action(obj, Actions.General.ReadEnumString, actionPayload);
-            return Encoding.ASCII.GetString(s, 0, s.Length - 1);
+            byte[] inBytes = Action(obj, Actions.General.ReadEnumString, actionPayload);
+            return Encoding.ASCII.GetString(inBytes, 0, inBytes.Length - 1);
         }
 
         public System.Collections.Generic.List<ArcLink.AttributeEnumeration> ReadAttributeEnumerationValues(int obj, object alid) { return ReadAttributeEnumerationValues(obj, Convert.ToInt32(alid)); }
@@ -601,13 +601,13 @@ namespace GARSAREX
 
                 // A second search by serial number sets obj to the module's current object number.
                 // If no match is found, obj keeps its old value and no error is raised.
-                int[] m = SearchObjects();
-                for (int i = 0; i < m.Length; i++)
+                int[] modules = SearchObjects();
+                for (int i = 0; i < modules.Length; i++)
                 {
-                    ushort sn = ReadShortAttribute(m[i], ArcLink.Attributes.General.SiliconSerialNum, true);
+                    ushort sn = ReadShortAttribute(modules[i], ArcLink.Attributes.General.SiliconSerialNum, true);
                     if (ssn == sn)
                     {
-                        obj = m[i];                        
+                        obj = modules[i];                        
                         return;
                     }
                 }
@@ -2028,7 +2028,7 @@ namespace GARSAREX
             // make the timeout reflect the size of the data sent at an estimated
             // connection speed of 20KB per second, but the retries handle the failure
             // of that to be accurate.  This overrides the standard timeout on the command
-            int ts = Timeout;
+            int oldTimeout = Timeout;
             try
             {
                 // Erasing flash can outlast the normal timeout, so the timeout scales with the
@@ -2040,26 +2040,26 @@ namespace GARSAREX
             }
             finally
             {
-                Timeout = ts;
+                Timeout = oldTimeout;
             }
         }
 
         private void DownloadClose(int obj)
         {
-            int ts = Timeout;
+            int oldTimeout = Timeout;
             try
             {
                 Timeout = 5000;
                 Action(obj, Actions.General.FileClose);
             }
             finally
-            { Timeout = ts; }
+            { Timeout = oldTimeout; }
         }
 
         private void DownloadData(int obj, byte[] data)
         {         
             // flashing in data can take awhile
-            int ts = Timeout;
+            int oldTimeout = Timeout;
             try
             {
                 // Each FileData block gets a fixed 5 s timeout, because writing to flash is slower
@@ -2069,7 +2069,7 @@ namespace GARSAREX
             }
             finally
             {
-                Timeout = ts;
+                Timeout = oldTimeout;
             }
         }
         #endregion
@@ -2095,32 +2095,32 @@ namespace GARSAREX
             {
                 vendorID = cnx.ReadShortAttribute(obj, ArcLink.Attributes.General.VendorID);
                 this.Reset();
-                int sig = 0;
+                int bankIndex = 0;
                 int totalSections = 0;
-                // The directory is fetched in banks, with sig as the bank index. A bank holding
+                // The directory is fetched in banks, counted by bankIndex. A bank holding
                 // fewer than 10 records is the last one, and so is an ArcLink error or a reply
                 // with zero sections.
                 do
                 {
-                    byte[] r = null;
-                    byte[] p = new byte[1];
+                    byte[] inBytes = null;
+                    byte[] outBytes = new byte[1];
                     try
                     {
-                        p[0] = (byte)sig++;
-                        r = cnx.Action(obj, ArcLink.Actions.General.GetFlashAddress, p);
+                        outBytes[0] = (byte)bankIndex++;
+                        inBytes = cnx.Action(obj, ArcLink.Actions.General.GetFlashAddress, outBytes);
                     }
                     catch (ArcLinkError e) { break; }
-                    if (r != null)
+                    if (inBytes != null)
                     {
                         int bytePtr = 0;
-                        totalSections = Functions.conv_endian(BitConverter.ToUInt16(r, 0));
+                        totalSections = Functions.conv_endian(BitConverter.ToUInt16(inBytes, 0));
                         bytePtr += 2;
                         for (int i = 0; i < totalSections; i++)
                         {
                             FirmwareFlashFileRecord newRec = new FirmwareFlashFileRecord();
                             // A truncated record, with fewer than 25 bytes left, stops parsing of
                             // this bank. The records parsed before it are kept.
-                            if (!newRec.Init(r, ref bytePtr)) break;
+                            if (!newRec.Init(inBytes, ref bytePtr)) break;
                             FileList.Add(newRec);
                         }
                         if (totalSections < FirmwareFlashFileDirectory.BankMaxRecs) break;
@@ -2221,8 +2221,8 @@ namespace GARSAREX
 
             public FirmwareFlashFileRecord(FirmwareFlashFileRecord original)
             {
-                int a = 0;
-                Init(original.recBytes, ref a);
+                int bytePtr = 0;
+                Init(original.recBytes, ref bytePtr);
             }
 
             public bool Init(byte[] rs, ref int bytePtr)
@@ -2254,12 +2254,12 @@ namespace GARSAREX
                 {
                     if (recBytes != null)
                     {                        
-                        byte[] tmp = new byte[16];
+                        byte[] nameBytes = new byte[16];
                         // At most 15 name bytes are taken, and a NUL is forced at the end, so an
                         // unterminated name is still cut off.
-                        Array.Copy(recBytes, 0x0A, tmp, 0, 15);
-                        tmp[15] = 0;
-                        string ret = Encoding.UTF8.GetString(tmp);
+                        Array.Copy(recBytes, 0x0A, nameBytes, 0, 15);
+                        nameBytes[15] = 0;
+                        string ret = Encoding.UTF8.GetString(nameBytes);
                         int i = ret.IndexOf('\0');
                         if (i >= 0)
                             ret = ret.Substring(0, i);
@@ -2654,17 +2654,17 @@ namespace GARSAREX
             FirmwareFlashFileDirectory finder = new FirmwareFlashFileDirectory();
             try
             {
-                uint add = 0, si = 0;
+                uint sectionAddress = 0, sectionSize = 0;
                 finder.Init(this, obj);
                 int i = 0;
                 while (finder.HasMoreRecords)
                 {
-                    if (finder.GetNextMatchingSection(firmwareType, ref add, ref si))
+                    if (finder.GetNextMatchingSection(firmwareType, ref sectionAddress, ref sectionSize))
                     {
                         if (instance == i++)
                         {
-                            address = add;
-                            size = si;
+                            address = sectionAddress;
+                            size = sectionSize;
                             return;
                         }
                     }
@@ -2803,11 +2803,11 @@ namespace GARSAREX
                 {
                     try
                     {
-                        short moby = cnx.ReadByteAttribute(obj, Attributes.General.EmbeddedObjNum);
+                        short embeddedObjNum = cnx.ReadByteAttribute(obj, Attributes.General.EmbeddedObjNum);
                         // The embedded object number is this object's offset from its main node.
                         // For example, object 5 with offset 2 belongs to module 3. A result below
                         // 0 is clamped to 0.
-                        modID = obj - moby;
+                        modID = obj - embeddedObjNum;
                         if (modID < 0) modID = 0;
                     }
                     catch (ArcLinkError e) { }
@@ -2836,10 +2836,10 @@ namespace GARSAREX
                     // Only the first 1 KB of the file is examined, with a NUL forced at the end. A
                     // file with no "xml" in it counts as version 1.
                     buf[0x3FF] = 0;
-                    String tmp = Encoding.ASCII.GetString(buf);
-                    if (!tmp.Contains("xml"))
+                    String header = Encoding.ASCII.GetString(buf);
+                    if (!header.Contains("xml"))
                         return 1;
-                    String[] list = tmp.Split(new char[] { '"' });
+                    String[] list = header.Split(new char[] { '"' });
                     for (int i = 0; i < list.Length; i++)
                         if (list[i].Contains("weldmode version"))
                             return Convert.ToInt32(list[i + 1]);
@@ -2905,13 +2905,13 @@ namespace GARSAREX
                     IntPtr hModule = LoadLibrary(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + "\\WeldDevDll_v" + version + ".dll");
                     if (hModule != IntPtr.Zero)
                     {
-                        IntPtr distObjPtr = GetProcAddress(hModule, "ImportAndExportWeldModeV" + version);
+                        IntPtr importExportPtr = GetProcAddress(hModule, "ImportAndExportWeldModeV" + version);
                         IntPtr freeStuffPtr = GetProcAddress(hModule, "FreeVCLStuff");
-                        if (distObjPtr != IntPtr.Zero)
+                        if (importExportPtr != IntPtr.Zero)
                         {
                             try
                             {
-                                result = (Marshal.GetDelegateForFunctionPointer(distObjPtr, typeof(WeldDev_ImportAndExportWeldMode)) as WeldDev_ImportAndExportWeldMode).Invoke(fileName, exportPath, destAddress, fgenAddress, errorString, warnString);
+                                result = (Marshal.GetDelegateForFunctionPointer(importExportPtr, typeof(WeldDev_ImportAndExportWeldMode)) as WeldDev_ImportAndExportWeldMode).Invoke(fileName, exportPath, destAddress, fgenAddress, errorString, warnString);
                                 // The DLL's cleanup routine, when it exists, is called before the
                                 // library is unloaded.
                                 if (freeStuffPtr != IntPtr.Zero)
@@ -3063,46 +3063,46 @@ namespace GARSAREX
         public List<ushort> SearchWeldModes(int obj, ModeDescriptor desc, ModeDescriptor descCareMask)
         {
             List<ushort> rs = new List<ushort>();
-            ushort s = 0;
+            ushort startMode = 0;
             // Up to 64 modes are requested per pass. A full page means more modes may follow, and
             // the next pass starts one past the last mode received.
-            int r = 0x40; // Defined in WeldSrc_2 source code
+            int modesPerPass = 0x40; // Defined in WeldSrc_2 source code
             int count = 0;
             do
             {
-                int b = 0;
+                int place = 0;
                 byte[] outBytes = new byte[16];
 
-                Array.Copy(BitConverter.GetBytes(Functions.conv_endian((uint)desc)), 0, outBytes, b, 4);  //ModeDescriptor
-                b += 4;
-                Array.Copy(BitConverter.GetBytes(Functions.conv_endian((uint)descCareMask)), 0, outBytes, b, 4);  //ModeDescriptorCareMask
-                b += 4;
-                Array.Copy(BitConverter.GetBytes(Functions.conv_endian(s)), 0, outBytes, b, 2);  //Starting Weld location
-                b += 2;
-                outBytes[b++] = (byte) r;  // NumModesToRead
-                outBytes[b++] = 0; 
-                outBytes[b++] = 0; 
-                outBytes[b++] = 0; 
-                outBytes[b++] = 0; 
+                Array.Copy(BitConverter.GetBytes(Functions.conv_endian((uint)desc)), 0, outBytes, place, 4);  //ModeDescriptor
+                place += 4;
+                Array.Copy(BitConverter.GetBytes(Functions.conv_endian((uint)descCareMask)), 0, outBytes, place, 4);  //ModeDescriptorCareMask
+                place += 4;
+                Array.Copy(BitConverter.GetBytes(Functions.conv_endian(startMode)), 0, outBytes, place, 2);  //Starting Weld location
+                place += 2;
+                outBytes[place++] = (byte) modesPerPass;  // NumModesToRead
+                outBytes[place++] = 0; 
+                outBytes[place++] = 0; 
+                outBytes[place++] = 0; 
+                outBytes[place++] = 0; 
                 //Search Resolution
                 //0 - return all weld modes, starting with Weld Mode  
                 // Values 1-4 refer to which character (1-4) of a 4-character workpoint description is used. Only this character will be examined for changes when using optimized search  
-                outBytes[b++] = (byte) ((int) descCareMask == 0 ? 0 : 16); 
+                outBytes[place++] = (byte) ((int) descCareMask == 0 ? 0 : 16); 
                 
-                byte[] rs2 = this.Action(obj, ArcLink.Actions.WeldController.SearchWeldTable, outBytes);
+                byte[] inBytes = this.Action(obj, ArcLink.Actions.WeldController.SearchWeldTable, outBytes);
 
-                count = rs2.Length / 2;
+                count = inBytes.Length / 2;
                 for (int j = 0; j < count; j++)
-                    rs.Add(Functions.conv_endian(BitConverter.ToUInt16(rs2, j * 2)));
+                    rs.Add(Functions.conv_endian(BitConverter.ToUInt16(inBytes, j * 2)));
 
                 // rs holds every mode found so far, so this break triggers only when the first
                 // pass returns nothing.
                 if (rs.Count == 0)
                     break;
 
-                s = (ushort)(rs[rs.Count - 1] + 1);
+                startMode = (ushort)(rs[rs.Count - 1] + 1);
             }
-            while (count == r);
+            while (count == modesPerPass);
             return rs;
         }
 
@@ -3113,41 +3113,41 @@ namespace GARSAREX
         public List<ushort> SearchWeldModes(int obj, WeldProcessType processType)
         {
             List<ushort> rs = new List<ushort>();
-            ushort s = 0;
-            int r = 0x40; // Defined in WeldSrc_2 source code
+            ushort startMode = 0;
+            int modesPerPass = 0x40; // Defined in WeldSrc_2 source code
             int count = 0;
             do
             {
-                int b = 0;
+                int place = 0;
                 byte[] outBytes = new byte[16];
 
-                Array.Copy(BitConverter.GetBytes(Functions.conv_endian(0u)), 0, outBytes, b, 4);  //ModeDescriptor
-                b += 4;
-                Array.Copy(BitConverter.GetBytes(Functions.conv_endian(0u)), 0, outBytes, b, 4);  //ModeDescriptorCareMask
-                b += 4;
-                Array.Copy(BitConverter.GetBytes(Functions.conv_endian(s)), 0, outBytes, b, 2);  //Starting Weld location
-                b += 2;
-                outBytes[b++] = (byte)r;  // NumModesToRead
-                outBytes[b++] = (byte)processType;
-                outBytes[b++] = 0;
-                outBytes[b++] = 0;
-                outBytes[b++] = 0;
-                outBytes[b++] = 1; //Search Resolution
+                Array.Copy(BitConverter.GetBytes(Functions.conv_endian(0u)), 0, outBytes, place, 4);  //ModeDescriptor
+                place += 4;
+                Array.Copy(BitConverter.GetBytes(Functions.conv_endian(0u)), 0, outBytes, place, 4);  //ModeDescriptorCareMask
+                place += 4;
+                Array.Copy(BitConverter.GetBytes(Functions.conv_endian(startMode)), 0, outBytes, place, 2);  //Starting Weld location
+                place += 2;
+                outBytes[place++] = (byte)modesPerPass;  // NumModesToRead
+                outBytes[place++] = (byte)processType;
+                outBytes[place++] = 0;
+                outBytes[place++] = 0;
+                outBytes[place++] = 0;
+                outBytes[place++] = 1; //Search Resolution
                                    //0 - return all weld modes, starting with Weld Mode  
                                    // Values 1-4 refer to which character (1-4) of a 4-character workpoint description is used. Only this character will be examined for changes when using optimized search  
 
-                byte[] rs2 = this.Action(obj, ArcLink.Actions.WeldController.SearchWeldTable, outBytes);
+                byte[] inBytes = this.Action(obj, ArcLink.Actions.WeldController.SearchWeldTable, outBytes);
 
-                count = rs2.Length / 2;
+                count = inBytes.Length / 2;
                 for (int j = 0; j < count; j++)
-                    rs.Add(Functions.conv_endian(BitConverter.ToUInt16(rs2, j * 2)));
+                    rs.Add(Functions.conv_endian(BitConverter.ToUInt16(inBytes, j * 2)));
 
                 if (rs.Count == 0)
                     break;
 
-                s = (ushort)(rs[rs.Count - 1] + 1);
+                startMode = (ushort)(rs[rs.Count - 1] + 1);
             }
-            while (count == r);
+            while (count == modesPerPass);
             return rs;
         }
 
@@ -3156,13 +3156,13 @@ namespace GARSAREX
             List<string> list = new List<string>(numberOfCategories);
             for (int i = 0; i < numberOfCategories; ++i)
             {
-                string tmp = "";
+                string categoryName = "";
                 try
                 {
-                    tmp = this.GetWeldModeCategoryName(obj, (char)i, languageID, returnDefault);
+                    categoryName = this.GetWeldModeCategoryName(obj, (char)i, languageID, returnDefault);
                 }
-                catch (ArcLinkError) { tmp = GARSAREX.Localizer.GetLocalizedUIString("msg_Unknown"); }
-                list.Insert(i, tmp);
+                catch (ArcLinkError) { categoryName = GARSAREX.Localizer.GetLocalizedUIString("msg_Unknown"); }
+                list.Insert(i, categoryName);
             }
             return list;
         }
@@ -3265,17 +3265,17 @@ namespace GARSAREX
             Array.Copy(BitConverter.GetBytes(Functions.conv_endian(weldMode)), 0, outBytes, place, 2);
             place += 2;
             
-            byte[] s = this.Action(obj, Actions.WeldController.ReadSysIntItems, outBytes);
+            byte[] inBytes = this.Action(obj, Actions.WeldController.ReadSysIntItems, outBytes);
 
             // The reply gives frequency and balance in min, nominal, max order, even though the
             // parameters list max first.
-            minFreq = (short)Functions.conv_endian(BitConverter.ToUInt16(s, 0));
-            nomFreq = (short)Functions.conv_endian(BitConverter.ToUInt16(s, 2));
-            maxFreq = (short)Functions.conv_endian(BitConverter.ToUInt16(s, 4));
-            minBal = (short)Functions.conv_endian(BitConverter.ToUInt16(s, 6));
-            nomBal = (short)Functions.conv_endian(BitConverter.ToUInt16(s, 8));
-            maxBal = (short)Functions.conv_endian(BitConverter.ToUInt16(s, 10));
-            waveCtrlNumDCOffset = s[12];
+            minFreq = (short)Functions.conv_endian(BitConverter.ToUInt16(inBytes, 0));
+            nomFreq = (short)Functions.conv_endian(BitConverter.ToUInt16(inBytes, 2));
+            maxFreq = (short)Functions.conv_endian(BitConverter.ToUInt16(inBytes, 4));
+            minBal = (short)Functions.conv_endian(BitConverter.ToUInt16(inBytes, 6));
+            nomBal = (short)Functions.conv_endian(BitConverter.ToUInt16(inBytes, 8));
+            maxBal = (short)Functions.conv_endian(BitConverter.ToUInt16(inBytes, 10));
+            waveCtrlNumDCOffset = inBytes[12];
         }
 
         /// <summary>
@@ -3749,10 +3749,10 @@ namespace GARSAREX
         /// <summary>Writes the attribute (as a string)</summary>
         public void WriteStringAttribute(int obj, int alid, string value, WeldSeqState state, Property property, Encoding encoding)
         {
-            byte[] e = encoding.GetBytes(value);
-            byte[] b = new byte[e.Length + 1];
-            Array.Copy(e, b, e.Length);
-            b[e.Length] = 0;
+            byte[] encoded = encoding.GetBytes(value);
+            byte[] b = new byte[encoded.Length + 1];
+            Array.Copy(encoded, b, encoded.Length);
+            b[encoded.Length] = 0;
             this.ArcLinkTransaction(b, obj, Service.Write, (ushort)alid, property, state);
             this.CachedObjects?.GetObject(obj)?.UpdateCachedProperty(alid, (int)property, b);
         }
@@ -4784,18 +4784,18 @@ namespace GARSAREX
             // An empty fatal log means no bootstrap is needed, so the module stays online.
             if (this.ReadFatalLogLight(obj).Count == 0) 
                 return;
-            int obj2 = obj;
+            int objCopy = obj;
             // This works on a copy, so the caller's object number is not changed if the module
             // comes back under a different number.
-            this.ModuleBootstrap(ref obj2, true, bootstrapAttrID, false, null, 15000, true);
+            this.ModuleBootstrap(ref objCopy, true, bootstrapAttrID, false, null, 15000, true);
             uint address = 0, size = 0;
-            this.GetFirmwareAddress(obj2, ArcLink.FirmwareFileType.FatalLog, ref address, ref size);
+            this.GetFirmwareAddress(objCopy, ArcLink.FirmwareFileType.FatalLog, ref address, ref size);
             if (address > 0 && size > 0)
             {
                 // Opening a download over the fatal-log region erases it. No data is sent, and the
                 // module is taken out of bootstrap, waiting for it when waitForBootExit is set.
-                this.DownloadOpen(obj2, address, size, 0x01);
-                this.ModuleBootstrap(ref obj2, false, bootstrapAttrID, false, null, 15000, waitForBootExit);
+                this.DownloadOpen(objCopy, address, size, 0x01);
+                this.ModuleBootstrap(ref objCopy, false, bootstrapAttrID, false, null, 15000, waitForBootExit);
             }
         }
 
