@@ -1121,7 +1121,7 @@ namespace GARSAREX
         /// <summary>Reads the attribute (as a ushort)</summary>
         public ushort ReadShortAttribute(int obj, object alid) { return ReadShortAttribute(obj, Convert.ToInt32(alid), WeldSeqState.Idle, Property.Value, false); }
         /// <summary>Reads the attribute (as a ushort)</summary>
-        public ushort ReadShortAttribute(int obj, object alid, bool overrideleal) { return ReadShortAttribute(obj, Convert.ToInt32(alid), WeldSeqState.Idle, Property.Value, overrideleal); }
+        public ushort ReadShortAttribute(int obj, object alid, bool overrideGARSAREXCache) { return ReadShortAttribute(obj, Convert.ToInt32(alid), WeldSeqState.Idle, Property.Value, overrideGARSAREXCache); }
         /// <summary>Reads the attribute (as a ushort)</summary>
         public ushort ReadShortAttribute(int obj, object alid, WeldSeqState state) { return ReadShortAttribute(obj, Convert.ToInt32(alid), state, Property.Value, false); }
 
