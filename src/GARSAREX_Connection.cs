@@ -2696,40 +2696,40 @@ namespace GARSAREX
                     switch (firmwareType)
                     {
                         case ArcLink.FirmwareFileType.Boot:
-                            address = 0x040000;
-                            size = 0x080000;
+                            address = FirmwareAddress.BootCode;
+                            size = FirmwareAddress.BootCodeSize;
                             break;
                         case ArcLink.FirmwareFileType.DSP:
-                            address = 0x140000;
-                            size = 0x020000;
+                            address = FirmwareAddress.DSPCode;
+                            size = FirmwareAddress.DSPCodeSize;
                             break;
                         case ArcLink.FirmwareFileType.EEPROM:
-                            address = 0x90000000;
-                            size = 0x010000;
+                            address = FirmwareAddress.EEPROM;
+                            size = FirmwareAddress.EEPROMSize;
                             break;
                         case ArcLink.FirmwareFileType.FatalLog:
-                            address = 0x020000;
-                            size = 0x020000;
+                            address = FirmwareAddress.FatalLogs;
+                            size = FirmwareAddress.FatalLogsSize;
                             break;
                         case ArcLink.FirmwareFileType.FGen:
-                            address = 0x0E0000;
-                            size = 0x060000;
+                            address = FirmwareAddress.FGenCode;
+                            size = FirmwareAddress.FGenCodeSize;
                             break;
                         case ArcLink.FirmwareFileType.FPGA:
-                            address = 0x0C0000;
-                            size = 0x020000;
+                            address = FirmwareAddress.FPGACode;
+                            size = FirmwareAddress.FPGACodeSize;
                             break;
                         case ArcLink.FirmwareFileType.Main:
-                            address = 0x180000;
-                            size = 0x200000;
+                            address = FirmwareAddress.MainCode;
+                            size = FirmwareAddress.MainCodeSize;
                             break;
                         case ArcLink.FirmwareFileType.Param:
-                            address = 0x160000;
-                            size = 0x020000;
+                            address = FirmwareAddress.Parameters;
+                            size = FirmwareAddress.ParametersSize;
                             break;
                         case ArcLink.FirmwareFileType.WeldSet:
-                            address = 0x400000;
-                            size = 0x080000;
+                            address = FirmwareAddress.WeldSet;
+                            size = FirmwareAddress.WeldSetSize;
                             break;
                     }
                 }
@@ -2745,36 +2745,36 @@ namespace GARSAREX
                     switch (firmwareType)
                     {
                         case FirmwareFileType.Boot:
-                            address = 0x008000;
-                            size = 0x018000;
+                            address = FirmwareAddressOld.BootCode;
+                            size = FirmwareAddressOld.BootCodeSize;
                             break;
                         case FirmwareFileType.DSP:
                             address = 0x0E0000;
                             size = 0x005742;
                             break;
                         case FirmwareFileType.EEPROM:
-                            address = burst ? 0x600000u : 0x200000u;
-                            size = 0x004000;
+                            address = burst ? FirmwareAddressOld.EthernetEEPROM : FirmwareAddressOld.EEPROM;
+                            size = FirmwareAddressOld.EEPROMSize;
                             break;
                         case FirmwareFileType.FatalLog:
-                            address = 0x006200;
-                            size = 0x001E00;
+                            address = FirmwareAddressOld.FatalLogs;
+                            size = FirmwareAddressOld.FatalLogsSize;
                             break;
                         case FirmwareFileType.FPGA:
-                            address = 0x0E0000;
-                            size = 0x005742;
+                            address = FirmwareAddressOld.FPGACode;
+                            size = FirmwareAddressOld.FPGACodeSize;
                             break;
                         case FirmwareFileType.Main:
-                            address = burst ? 0x030000u : 0x020000u;
-                            size = 0x040000;
+                            address = burst ? FirmwareAddressOld.EthernetMainCode : FirmwareAddressOld.MainCode;
+                            size = FirmwareAddressOld.MainCodeSize;
                             break;
                         case FirmwareFileType.Param:
-                            address = 0x004000;
-                            size = 0x000200;
+                            address = FirmwareAddressOld.Parameters;
+                            size = FirmwareAddressOld.ParametersSize;
                             break;
                         case FirmwareFileType.WeldSet:
-                            address = 0x080000;
-                            size = 0x020000;
+                            address = FirmwareAddressOld.WeldSet;
+                            size = FirmwareAddressOld.WeldSetSize;
                             break;
                     }
                 }
