@@ -151,13 +151,13 @@ namespace GARSAREX
         }
 
         /// <summary>Reads and returns one byte at the specified address (as a byte)</summary>
-        public byte ReadMemoryByte(int obj, uint address) { return ReadMemorySimple(obj, address, sizeof(byte), 0x08675309)[0]; }
+        public byte ReadMemoryByte(int obj, uint address) { return ReadMemorySimple(obj, address, sizeof(byte), Constants.AL_PASSWORD)[0]; }
 
         /// <summary>Reads and returns one word at the specified address (as a ushort)</summary>
-        public ushort ReadMemoryWord(int obj, uint address) { return Functions.conv_endian(BitConverter.ToUInt16(ReadMemorySimple(obj, address, sizeof(ushort), 0x08675309), 0)); }
+        public ushort ReadMemoryWord(int obj, uint address) { return Functions.conv_endian(BitConverter.ToUInt16(ReadMemorySimple(obj, address, sizeof(ushort), Constants.AL_PASSWORD), 0)); }
 
         /// <summary>Reads and returns one long at the specified address (as a uint)</summary>
-        public uint ReadMemoryLong(int obj, uint address) { return Functions.conv_endian(BitConverter.ToUInt32(ReadMemorySimple(obj, address, sizeof(uint), 0x08675309), 0)); }
+        public uint ReadMemoryLong(int obj, uint address) { return Functions.conv_endian(BitConverter.ToUInt32(ReadMemorySimple(obj, address, sizeof(uint), Constants.AL_PASSWORD), 0)); }
 
         /// <summary>Reads numBytes from the specified address</summary>
         public byte[] ReadMemory(int obj, uint address, uint numBytes)
@@ -170,7 +170,7 @@ namespace GARSAREX
                 // 252 bytes is the most a single ReadMemory action returns.
                 uint bytesToRead = 252;
                 if (bytesToRead > numBytes - i) bytesToRead = (uint)(numBytes - i);
-                byte[] curBytes = ReadMemorySimple(obj, (uint)(address + i), bytesToRead, 0x08675309);
+                byte[] curBytes = ReadMemorySimple(obj, (uint)(address + i), bytesToRead, Constants.AL_PASSWORD);
                 // The copy is limited by the space left in ret, so a reply longer than asked for
                 // cannot overflow it. i advances by the bytes actually returned.
                 Array.Copy(curBytes, 0, ret, (long)i, (curBytes.Length > numBytes - i ? numBytes - i : curBytes.Length));
@@ -2022,7 +2022,7 @@ namespace GARSAREX
             outBytes[3] = 0;  // old release return as 0... new release returns address mapping id!
             Array.Copy(BitConverter.GetBytes(Functions.conv_endian(address)), 0, outBytes, 4, 4);
             Array.Copy(BitConverter.GetBytes(Functions.conv_endian(size)), 0, outBytes, 8, 4);
-            Array.Copy(BitConverter.GetBytes(Functions.conv_endian(0x08675309u)), 0, outBytes, 12, 4);
+            Array.Copy(BitConverter.GetBytes(Functions.conv_endian(Constants.AL_PASSWORD)), 0, outBytes, 12, 4);
 
             // erase sectors in bootloader.  This can take awhile!  We attempt to
             // make the timeout reflect the size of the data sent at an estimated
