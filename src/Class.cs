@@ -723,7 +723,7 @@ namespace GARSAREX
         public byte[] ToBytes()
         {
             // The reserved byte is always written as 0, whatever value was read in.
-            byte[] retybes = new byte[2];
+            byte[] retybes = new byte[bytes_size];
             using (MemoryStream memstream = new MemoryStream(retybes))
             {
                 using (BinaryWriter writer = new BinaryWriter(memstream))
@@ -765,7 +765,7 @@ namespace GARSAREX
         public byte[] ToBytes()
         {
             byte[] rsRecord = this.response_rec.ToBytes();
-            byte[] retval = new byte[2 + rsRecord.Length];
+            byte[] retval = new byte[AltcpResponseHeader.bytes_size + rsRecord.Length];
             using (MemoryStream memstream = new MemoryStream(retval))
             {
                 using (BinaryWriter writer = new BinaryWriter(memstream))
