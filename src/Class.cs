@@ -606,8 +606,8 @@ namespace GARSAREX
         /// <returns>header representation as a byte array.</returns>
         public byte[] ToBytes()
         {
-            byte[] retybes = new byte[bytes_size];
-            using (MemoryStream memstream = new MemoryStream(retybes))
+            byte[] retval = new byte[bytes_size];
+            using (MemoryStream memstream = new MemoryStream(retval))
             {
                 using (BinaryWriter writer = new BinaryWriter(memstream))
                 {
@@ -636,7 +636,7 @@ namespace GARSAREX
                 }
             }
 
-            return retybes;
+            return retval;
         }
     }
 
@@ -723,8 +723,8 @@ namespace GARSAREX
         public byte[] ToBytes()
         {
             // The reserved byte is always written as 0, whatever value was read in.
-            byte[] retybes = new byte[bytes_size];
-            using (MemoryStream memstream = new MemoryStream(retybes))
+            byte[] retval = new byte[bytes_size];
+            using (MemoryStream memstream = new MemoryStream(retval))
             {
                 using (BinaryWriter writer = new BinaryWriter(memstream))
                 {
@@ -733,7 +733,7 @@ namespace GARSAREX
                 }
             }
 
-            return retybes;
+            return retval;
         }
 
         public override string ToString()
