@@ -4714,13 +4714,13 @@ namespace GARSAREX
             outBytes[2] = 0;
             byte[] inBytes = this.Action(obj, ArcLink.Actions.General.ReadEventLog, outBytes);            
             // Event log entries are 10 bytes each, and any leftover bytes at the end are ignored.
-            int num = inBytes.Length / 10;
+            int numEntries = inBytes.Length / EventLogEntry.SizeInBytes;
             List<EventLogEntry> rs = new List<EventLogEntry>();
             int ptr = 0;
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < numEntries; i++)
             {
                 rs.Add(new EventLogEntry(inBytes, ptr));
-                ptr += 10;
+                ptr += EventLogEntry.SizeInBytes;
             }
             return rs;
         }
@@ -4744,10 +4744,10 @@ namespace GARSAREX
             {
                 // Fatal records are 0x200 bytes each. The first record number of 0xFFFFFFFF, which
                 // is the value of erased flash, ends the list.
-                int numFatals = (int)size / 0x200;
+                int numFatals = (int)size / FatalLogEntry.SizeInBytes;
                 for (int i = 0; i < numFatals; i++)
                 {
-                    byte[] inBytes = this.ReadMemory(obj, (uint)(address + i * (0x200)), 0x200);
+                    byte[] inBytes = this.ReadMemory(obj, (uint)(address + i * FatalLogEntry.SizeInBytes), FatalLogEntry.SizeInBytes);
                     uint recNum = BitConverter.ToUInt32(inBytes, 0);
                     if (recNum == 0xffffffff) break;
                     freshFataLogEnties.Add(new FatalLogEntry(inBytes, 0));
@@ -4763,10 +4763,10 @@ namespace GARSAREX
             this.GetFirmwareAddress(obj, ArcLink.FirmwareFileType.FatalLog, ref address, ref size);
             if (address > 0 && size > 0)
             {
-                int numFatals = (int)size / 0x200;
+                int numFatals = (int)size / FatalLogEntry.SizeInBytes;
                 for (int i = 0; i < numFatals; i++)
                 {
-                    uint recNum = this.ReadMemoryLong(obj, (uint)(address + i * (0x200)));
+                    uint recNum = this.ReadMemoryLong(obj, (uint)(address + i * FatalLogEntry.SizeInBytes));
                     if (recNum == 0xffffffff) break;
                     ret.Add((ushort)(recNum & 0xffff));
                 }
