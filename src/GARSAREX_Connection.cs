@@ -1432,13 +1432,13 @@ namespace GARSAREX
         /// <summary>
         /// Returns the alternate IP Address in string format. Empty string if not found.        
         /// </summary>
-        /// <param name="i">board number of the module.</param>
+        /// <param name="obj">board number of the module.</param>
         /// <returns></returns>
-        private string GetAlternateIPAddress(int i)
+        private string GetAlternateIPAddress(int obj)
         {
             System.Net.IPAddress ipAddress = null;
             //Get the IP Address
-            try { ipAddress = new System.Net.IPAddress(BitConverter.GetBytes((System.Net.IPAddress.NetworkToHostOrder((int)ReadLongAttribute(i, ArcLink.Attributes.Ethernet.AlternateIP))))); }
+            try { ipAddress = new System.Net.IPAddress(BitConverter.GetBytes((System.Net.IPAddress.NetworkToHostOrder((int)ReadLongAttribute(obj, ArcLink.Attributes.Ethernet.AlternateIP))))); }
             catch (Exception e) { ipAddress = null; }
             string str = ipAddress == null ? null : ipAddress.ToString();
             if (str == null) str = string.Empty;            
@@ -1449,11 +1449,11 @@ namespace GARSAREX
         /// Determines if the object is Ethernet and the connected module supports the 
         /// IP address attribute.
         /// </summary>        
-        private bool IsEthernetObject(int i)
+        private bool IsEthernetObject(int obj)
         {
             // Both the attribute and its NetworkStatus class have to be present, because the same
             // alid alone does not prove that the object is Ethernet.
-            return (this.AttributeExists(i, Attributes.Ethernet.IPAddress) && this.ReadAttributeClass(i, Attributes.Ethernet.IPAddress, true) == AttributeClass.NetworkStatus);
+            return (this.AttributeExists(obj, Attributes.Ethernet.IPAddress) && this.ReadAttributeClass(obj, Attributes.Ethernet.IPAddress, true) == AttributeClass.NetworkStatus);
         }
 
 
